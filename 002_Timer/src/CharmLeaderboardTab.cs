@@ -1,0 +1,27 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class CharmLeaderboardTab : TabSubviewBase
+{
+    public LeaderboardDisplay display;
+
+    public override void Refresh()
+    {
+        // When the fetch is not started, the list is cleared right away instead of waiting for a
+        // callback.
+        if (!Singleton<LeaderboardFetcher>.Instance.FetchLeaderboardData(RankType.Charm, onGotData))
+            _clearView();
+    }
+
+    private void _clearView()
+    {
+        display.Clear();
+    }
+
+    private void onGotData(System.Object data)
+    {
+        display.SetTopAnchor(-137);
+        // If data is not a List<RankingPlayer>, the cast gives null.
+        display.Display(data as List<RankingPlayer>);
+    }
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public class MyUIInput : UIInput
+{
+	private string exceptChars = string.Empty;
+
+	public void SetExcept(string chars)
+	{
+		exceptChars = chars;
+	}
+
+	public void Start()
+	{
+		base.Start();
+		EventDelegate.Add(base.onChange, OnChange);
+	}
+
+	/// <summary>
+	/// Runs on every edit. It strips characters the label's font cannot draw, keeping colour tags
+	/// and the chars passed to SetExcept, then masks sensitive words.
+	/// </summary>
+	private void OnChange()
+	{
+		string legalString = MyUtils.GetLegalString(base.value, base.label.bitmapFont, ignoreColor: true, exceptChars);
+		base.value = Utility.ReplaceSensitiveWords(legalString);
+	}
+
+	private void OnSubmit()
+	{
+	}
+}
