@@ -1,0 +1,161 @@
+// The start: plays the engine's part. It builds the main scene, runs frames on the wall clock and
+// reads typed commands, one a line: click PATH, type PATH TEXT, wait SECONDS, show, quit.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+    // The main scene's objects, each built by the prefab rule once its class is in the build.
+    static readonly string[] SceneObjects =
+    {
+        "CloudNet", "WebSocketClient", "RoomClient", "DataCenter", "DFE", "SingleGameManager", "GamePlayback",
+        "MyTracking", "PurchaseBridge", "SpeedHackDectecting", "TerrainMgr", "GameCamera", "TutorialManager", "HUD",
+    };
+
+    static readonly Stopwatch clock = Stopwatch.StartNew();
+    static double last;
+
+    static int Main()
+    {
+        Assembly game = Assembly.Load("Game");
+        foreach (string name in SceneObjects)
+            if (game.GetType(name) != null)
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name)).name = name;
+
+        bool quit = false;
+        Application.quitting += () => quit = true;
+        BlockingCollection<string> input = new BlockingCollection<string>();
+        new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) input.Add(line);
+            input.CompleteAdding();
+        }) { IsBackground = true }.Start();
+
+        while (!quit)
+        {
+            Frame();
+            if (input.TryTake(out string command, FrameTime)) Run(command.Trim());
+            else if (input.IsCompleted) Application.Quit();
+        }
+        return 0;
+    }
+
+    static int FrameTime { get { return 1000 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); } }
+
+    static void Frame()
+    {
+        double now = clock.Elapsed.TotalSeconds;
+        EngineLoop.Frame((float)(now - last));
+        last = now;
+    }
+
+    static void Run(string command)
+    {
+        string[] parts = command.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0 || parts[0].StartsWith("#")) return;
+        switch (parts[0])
+        {
+            case "quit":
+                Application.Quit();
+                break;
+            case "wait":
+                double until = clock.Elapsed.TotalSeconds + double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
+                while (clock.Elapsed.TotalSeconds < until)
+                {
+                    Thread.Sleep(FrameTime);
+                    Frame();
+                }
+                break;
+            case "show":
+                Show();
+                break;
+            case "click":
+                Click(command.Substring(6).Trim());
+                break;
+            case "type":
+                TypeInto(parts[1], parts.Length > 2 ? parts[2] : "");
+                break;
+            default:
+                Console.WriteLine("? " + command);
+                break;
+        }
+    }
+
+    /// <summary>A hierarchy path from a root, or the name of one active object.</summary>
+    static GameObject Find(string path)
+    {
+        GameObject[] matches = Scene.AllObjects()
+            .Where(go => go.activeInHierarchy && (PathOf(go) == path || go.name == path)).ToArray();
+        if (matches.Length == 1) return matches[0];
+        Console.WriteLine(matches.Length == 0 ? "no active object " + path : "several objects are named " + path + "; give the path");
+        return null;
+    }
+
+    static string PathOf(GameObject go)
+    {
+        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+    }
+
+    // A click is the OnClick message that the UI camera sends to what was touched; an OnGUI
+    // button is pressed by its text.
+    static void Click(string path)
+    {
+        if (GUI.Recorded.Any(c => c.kind == "button" && c.text == path))
+        {
+            GUI.Press(path);
+            return;
+        }
+        Find(path)?.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+    }
+
+    // Typing sets an input's value, then submits it.
+    static void TypeInto(string path, string text)
+    {
+        GameObject go = Find(path);
+        if (go == null) return;
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            PropertyInfo value = c.GetType().GetProperty("value", typeof(string));
+            MethodInfo submit = c.GetType().GetMethod("Submit", System.Type.EmptyTypes);
+            if (value == null || submit == null) continue;
+            value.SetValue(c, text);
+            submit.Invoke(c, null);
+            return;
+        }
+        Console.WriteLine("no input on " + path);
+    }
+
+    // The screen: each active object by its path, with what it shows (texts, sprite names) and
+    // whether its button is enabled; then the OnGUI controls of the last frame.
+    static void Show()
+    {
+        foreach (GameObject go in Scene.AllObjects().Where(g => g.activeInHierarchy))
+        {
+            string line = PathOf(go);
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                if (c is Behaviour b && !b.enabled) continue;
+                line += Shown(c, "text", "\"{0}\"") + Shown(c, "spriteName", " sprite={0}") + Shown(c, "isEnabled", " {0}");
+            }
+            Console.WriteLine(line);
+        }
+        foreach (GUI.Control control in GUI.Recorded)
+            Console.WriteLine("GUI " + control.kind + " \"" + control.text + "\"" + (control.enabled ? "" : " (disabled)"));
+        Console.WriteLine("--");
+    }
+
+    static string Shown(Component c, string property, string format)
+    {
+        PropertyInfo p = c.GetType().GetProperty(property);
+        if (p == null) return "";
+        object value = p.GetValue(c);
+        if (property == "isEnabled") value = (bool)value ? "[button]" : "[button disabled]";
+        return value == null || value as string == "" ? "" : " " + string.Format(format, value).Trim();
+    }
+}
