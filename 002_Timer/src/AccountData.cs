@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using MsgPack;
 
 /// <summary>
 /// Account state. Properties stored in PlayerPrefs survive restarts, while email, phone and info

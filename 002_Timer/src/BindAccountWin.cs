@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CloudLib;
-using MiniJSON;
 using Newtonsoft.Json;
 using UnityEngine;
 using System.Collections;

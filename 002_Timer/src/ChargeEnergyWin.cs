@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using CloudLib;
-using MiniJSON;
 using Newtonsoft.Json;
 
 /// <summary>

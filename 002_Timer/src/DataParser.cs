@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using CodeStage.AntiCheat.ObscuredTypes;
-using MsgPack;
 using Newtonsoft.Json;
 
 /// <summary>

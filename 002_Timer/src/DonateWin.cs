@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Amount picker: a slider plus +/- buttons choose an integer in [min,max], passed to the handler

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Free-reward page with check-in, invite, free-gold and share tabs at indices 0 to 3.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MsgPack;
 using System;
 using System.Collections.Generic;
 

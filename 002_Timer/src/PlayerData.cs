@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-using cc.narrative;
 
 [Serializable]
 public class PlayerData : Singleton<PlayerData>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
-using DG.Tweening;
 using System;
 /// <summary>
 /// Shows the arena reached by the player's score, its rewards, the season countdown and the

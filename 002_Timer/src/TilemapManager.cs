@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DarkTonic.MasterAudio.Examples;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 
 /// <summary>

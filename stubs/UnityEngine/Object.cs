@@ -119,8 +119,7 @@ namespace UnityEngine
             root.transform.localPosition = original.transform.localPosition;
             root.transform.localRotation = original.transform.localRotation;
             root.transform.localScale = original.transform.localScale;
-            if (parent != null) root.transform.SetParent(parent, worldStays);
-            Scene.Add(root);
+            root.transform.SetParent(parent, worldStays);
             root.SetAssetState(false);
             root.Activate();
             return root;
