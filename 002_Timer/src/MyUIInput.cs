@@ -21,7 +21,7 @@ public class MyUIInput : UIInput
 	/// </summary>
 	private void OnChange()
 	{
-		string legalString = MyUtils.GetLegalString(base.value, base.label.bitmapFont, ignoreColor: true, exceptChars);
+		string legalString = MyUtils.GetLegalString(base.value, base.label.bitmapFont, banNoGlyph: true, exceptChars);
 		base.value = Utility.ReplaceSensitiveWords(legalString);
 	}
 
