@@ -306,6 +306,8 @@ namespace UnityEngine
     {
         public static Camera main { get { return FindObjectOfType<Camera>(); } }
         public float orthographicSize { get; set; } = 1f;
+        public int pixelWidth { get { return Screen.width; } }
+        public int pixelHeight { get { return Screen.height; } }
     }
 
     public sealed class Animation : Behaviour
