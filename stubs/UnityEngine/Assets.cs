@@ -50,9 +50,8 @@ namespace UnityEngine
 
         static Object Make(string path, Type type)
         {
-            string file = Directory.Exists(Path.GetDirectoryName(Path.Combine(Root, path)))
-                ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(Root, path)), Path.GetFileName(path) + ".*").FirstOrDefault()
-                : null;
+            string folder = Path.GetDirectoryName(Path.Combine(Root, path));
+            string file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
             if (type == null) type = file == null ? typeof(GameObject) : file.EndsWith(".png") ? typeof(Texture2D) : typeof(TextAsset);
             if (type == typeof(GameObject) || type == typeof(Object)) return Prefabs.Build(path);
             if (type == typeof(TextAsset)) return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
