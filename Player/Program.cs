@@ -6,11 +6,12 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using CodeStage.AntiCheat.Detectors;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
-    // The main scene's objects, each built by the prefab rule once its class is in the build.
+    // The main scene's objects, each built by the prefab rule, in this order.
     static readonly string[] SceneObjects =
     {
         "CloudNet", "WebSocketClient", "RoomClient", "DataCenter", "DFE", "SingleGameManager", "GamePlayback",
@@ -20,12 +21,22 @@ static class Program
     static readonly Stopwatch clock = Stopwatch.StartNew();
     static double last;
 
+    /// <summary>
+    /// Builds the main scene: its objects with the scene's settings (CloudNet asks the local
+    /// launcher, 127.0.0.1:8080), and the speed-hack detector reporting to SpeedHackDectecting.
+    /// The HUD opens the title page on the first frame.
+    /// </summary>
+    public static void BuildScene()
+    {
+        Resources.Load<GameObject>("CloudNet").GetComponent<CloudNet>().launcherType = CloudNet.LaumcherType.local;
+        foreach (string name in SceneObjects)
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name)).name = name;
+        SpeedHackDetector.StartDetection(UnityEngine.Object.FindObjectOfType<SpeedHackDectecting>().OnSpeedHackDetected);
+    }
+
     static int Main()
     {
-        Assembly game = Assembly.Load("Game");
-        foreach (string name in SceneObjects)
-            if (game.GetType(name) != null)
-                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name)).name = name;
+        BuildScene();
 
         bool quit = false;
         Application.quitting += () => quit = true;
@@ -103,12 +114,14 @@ static class Program
     }
 
     // A click is the OnClick message that the UI camera sends to what was touched; an OnGUI
-    // button is pressed by its text.
+    // button is pressed by its text, or by the start of it when one button's text starts so.
     static void Click(string path)
     {
-        if (GUI.Recorded.Any(c => c.kind == "button" && c.text == path))
+        string[] buttons = GUI.Recorded.Where(c => c.kind == "button").Select(c => c.text).ToArray();
+        string[] starting = buttons.Where(t => t.StartsWith(path)).Distinct().ToArray();
+        if (buttons.Contains(path) || starting.Length == 1)
         {
-            GUI.Press(path);
+            GUI.Press(buttons.Contains(path) ? path : starting[0]);
             return;
         }
         Find(path)?.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
@@ -146,7 +159,7 @@ static class Program
             Console.WriteLine(line);
         }
         foreach (GUI.Control control in GUI.Recorded)
-            Console.WriteLine("GUI " + control.kind + " \"" + control.text + "\"" + (control.enabled ? "" : " (disabled)"));
+            Console.WriteLine("GUI " + control.kind + " \"" + control.text.Replace("\n", "\\n") + "\"" + (control.enabled ? "" : " (disabled)"));
         Console.WriteLine("--");
     }
 

@@ -10,7 +10,8 @@ public class ActivityCell : MonoBehaviour
         TopAccount,
         TopBlackMarket,
         TopNewbiePack,
-        TopCount
+        TopCount,
+        SPECIAL = TopAccount, RECHARGE = TopBlackMarket, NEWPLAYER = TopNewbiePack
     };
 
     public UIButton icon_btn;   // 按钮背景。

@@ -15,7 +15,7 @@ public class Attack : Entity, IUnifyComponent {
     private bool launch;
 
     //特殊状态，无实际战斗意义，外部访问
-    public Troop agent = null;
+    [NonSerialized] public Troop agent = null;
     public bool customFlag = false;
     private Troop target;
 	
@@ -368,7 +368,7 @@ public class Attack : Entity, IUnifyComponent {
                 // still gets a chance to register.
                 AttackPath.EndCondition endType = string.IsNullOrEmpty(wss) ? AttackPath.EndCondition.Time:AttackPath.EndCondition.Immediately;
                 AttackStep step = AttackStep.Obtain(wss, "VFX");
-                step.path = AttackPath.Obtain(AttackPath.Type.Line, target, path, 2.8f, endType);
+                step.path = AttackPath.Obtain(AttackPath.Type.Line, target, path, 2.8f, endType, 0f);
                 step.checker = DamageChecker.Obtain(DamageChecker.TargetType.Specified, target, damage, false, DamageChecker.Type.FullRange);
                 step.checker.InitialTime(false, -1f, true);
                 attack.attackStep.Add(step);
@@ -520,7 +520,7 @@ public class Attack : Entity, IUnifyComponent {
 
         // Initial
         step.checker = DamageChecker.Obtain(targetType, null, attack.damage, false, DamageChecker.Type.Circle, (float)skillInfo.area);
-        step.checker.InitialTime(false);
+        step.checker.InitialTime(false, -1f, true);
         ParticleVector metro = null;
 
         step.onStartStep = (Attack atkEntity) => {

@@ -75,8 +75,8 @@ public class ChestWin : MonoBehaviour {
 		int otherUnlockCount = 0;
 		for(int i=0;i<LobbyPage.instance.chests.Length;++i)
 		{
-			// Skips this window's own entry when counting other unlocking chests.
-			if(LobbyPage.instance.chests[i] == this)
+			// Skips the shown chest itself when counting other unlocking chests.
+			if(LobbyPage.instance.chests[i] == _chest)
 			{
 				continue;
 			}

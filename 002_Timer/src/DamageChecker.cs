@@ -20,7 +20,8 @@ public class DamageChecker : IPoolable
         LeftSideWithoutHero,
         RightSide,
         RightSideWithoutHero,
-        SpecifiedAndRange
+        SpecifiedAndRange,
+        EnemyHero = RightSide, CommonEnemy = LeftSide
     }
 
     public enum Type
@@ -98,7 +99,7 @@ public class DamageChecker : IPoolable
         this.damageRepeated = repeat;
     }
 
-    public void InitialTime(bool loop, float interval, bool checkAtEnd = false)
+    public void InitialTime(bool loop, float interval = 0f, bool checkAtEnd = false)
     {
         this.isLoop = loop;
         // interval is a float field holding a fixed-point value, which matches the fixed-point

@@ -54,7 +54,7 @@ public class HaloDisplay : MonoBehaviour {
     /// Loading the same path again is skipped, so repeated refreshes do not rebuild the effect. An
     /// empty path clears the display and leaves it empty.
     /// </summary>
-    public void Display(string path, int layerOffset){
+    public void Display(string path, int layerOffset = 0){
         if (path.Equals (lastPath))
             return;
         Clear ();

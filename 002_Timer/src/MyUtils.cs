@@ -505,15 +505,11 @@ public class MyUtils
 		return sb.ToString();
 	}
 
-	/// <summary>
-	/// The upper bound of Random.Range is exclusive for ints, so the last index is never picked as
-	/// a swap partner.
-	/// </summary>
 	public static void ListRandom(List<int> myList)
 	{
 		for (int i = 0; i < myList.Count; i++)
 		{
-			int r = UnityEngine.Random.Range(0, myList.Count - 1);
+			int r = UnityEngine.Random.Range(0, myList.Count);
 			int tmp = myList[i];
 			myList[i] = myList[r];
 			myList[r] = tmp;

@@ -309,7 +309,7 @@ public class PlayerSyncData : IPoolable
         tsSwitch.Append(this.playerUserId, changedData);
     }
 
-    public void TSAppend(int troopID, bool isOn, float nextEnableTime)
+    public void TSAppend(int troopID, bool isOn, float nextEnableTime = -1f)
     {
         tsSwitch.Append(this.playerUserId, troopID, isOn, nextEnableTime);
     }

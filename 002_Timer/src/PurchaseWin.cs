@@ -6,6 +6,7 @@ using UnityEngine;
 /// </summary>
 public class PurchaseWin : MonoBehaviour
 {
+    public static class WinContentType { public const int REPAIR_HALO_DUR = ProductList.REPAIR_HALO; }
     public UILabel title_txt;
     public UILabel info_txt;
     public UIInput input_txt;

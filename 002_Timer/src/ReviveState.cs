@@ -48,17 +48,17 @@ public class ReviveState : StateBase
 	{
 	}
 
-	public void Init(Troop troop, float hpPercent)
+	public void Init(Troop troop, float hpPercent = 1f)
 	{
 		target = troop;
 		percent = hpPercent;
 		_priority = 10;
+		_state = State.Revive;
 	}
 
 	public override void Enter()
 	{
-		// Assumes the stored sub-state is not already Die. If it is, the setter does not replay
-		// the death clip.
+		// Init left the sub-state on Revive, so this replays the death clip.
 		_isOver = false;
 		curState = State.Die;
 	}

@@ -438,6 +438,7 @@ public class MentorShip
 }
 public class MentorPlayerInfo
 {
+    public static class MentorType { public const int Mentor = 0, Apprentice = 1, FellowApprentice = 2; }
     public int id;
     public string nickname;
     public int lv;

@@ -25,17 +25,11 @@ public class TerrainMgr : MonoBehaviour
         terrainRoot = gameObject;
 
         curID = -1;
+        _tileObj = Resources.Load<GameObject>("NewTerrain/Prefab/TileObj");
 
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.TERRAIN_LOAD, OnNotifyLoadTerrain);
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.TERRAIN_UNLOAD, OnNotifyUnloadTerrain);
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.TERRAIN_CHANGE_VISIBLE, OnNotifyChangeVisible);
-    }
-
-    private void Start()
-    {
-        // Loaded in Start, so a load notification that arrives before Start would instantiate from
-        // a null prefab.
-        _tileObj = Resources.Load<GameObject>("NewTerrain/Prefab/TileObj");
     }
 
     private void OnNotifyLoadTerrain(Notification no)

@@ -13,7 +13,7 @@ public class TroopDetailIcon : TroopIcon
 	/// HideDetail runs after the base setup, so the level label and halo stay hidden until
 	/// SetDetail is called. Their tint is still set so it matches the enabled state when they show.
 	/// </summary>
-	public override void SetTroopID(int id, bool enable, bool circleIcon = false)
+	public override void SetTroopID(int id, bool enable = true, bool circleIcon = false)
 	{
 		base.SetTroopID(id, enable, circleIcon);
 		HideDetail();

@@ -43,7 +43,7 @@ public class TroopIcon : IconBase
 		clickCallback = callback;
 	}
 
-	public virtual void SetTroopID(int id, bool enable, bool circleIcon = false)
+	public virtual void SetTroopID(int id, bool enable = true, bool circleIcon = false)
 	{
 		// Trial state is cleared each time so a reused icon does not keep an earlier trial label.
 		trialId = 0;

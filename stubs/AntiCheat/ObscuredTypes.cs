@@ -116,6 +116,8 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static bool operator !=(ObscuredString a, ObscuredString b) { return (string)a != (string)b; }
 
         public override bool Equals(object obj) { return obj is ObscuredString other && this == other; }
+        // As the toolkit's: chosen for a string argument too, so type.Equals("coupon") compares the text.
+        public bool Equals(ObscuredString other) { return this == other; }
         public override int GetHashCode() { return Value.GetHashCode(); }
         public override string ToString() { return Value; }
     }

@@ -14,8 +14,8 @@ public static class Localization
 
     static string mLanguage;
 
-    /// <summary>The languages whose text is loaded: none.</summary>
-    public static string[] knownLanguages { get { return new string[0]; } }
+    /// <summary>The languages offered: those the game's screens name (their texts are not loaded).</summary>
+    public static string[] knownLanguages { get { return new[] { "English", "中文" }; } }
 
     /// <summary>The chosen language, kept in PlayerPrefs ("Language"); a change calls onLocalize.</summary>
     public static string language

@@ -31,6 +31,18 @@ namespace UnityEngine
         public byte[] bytes { get; }
     }
 
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get { return true; } }
+        public float progress { get { return 1f; } }
+    }
+
+    /// <summary>A Resources.LoadAsync request; the stand-in loads at once.</summary>
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
@@ -63,6 +75,11 @@ namespace UnityEngine
             return blank;
         }
 
+        /// <summary>Loads at once: the request is already done.</summary>
+        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, null); }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+        public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { asset = Load(path, type) }; }
+
         public static void UnloadAsset(Object assetToUnload)
         {
             foreach (var pair in loaded.Where(p => ReferenceEquals(p.Value, assetToUnload)).ToList()) loaded.Remove(pair.Key);
@@ -72,7 +89,8 @@ namespace UnityEngine
 
     /// <summary>
     /// The prefab rule: a prefab is described by the lines of Resources/prefabs.txt that name it
-    /// ("Name: Type Type" for its root, "Name/child/...: Type" for a child); a prefab with no line
+    /// ("Name: Type Type" for its root, "Name/child/...: Type" for a child; an entry
+    /// "Type.Method(argument)" is a click handler, see PrefabCall); a prefab with no line
     /// carries the MonoBehaviour named like it, if there is one; anything else is an empty object.
     /// Each serialized Component or GameObject field left null is then wired as a prefab would be.
     /// </summary>
@@ -122,6 +140,11 @@ namespace UnityEngine
                 }
                 foreach (string typeName in line.Value)
                 {
+                    if (typeName.Contains("("))
+                    {
+                        ((PrefabCall)target.AttachSilently(typeof(PrefabCall))).call = typeName;
+                        continue;
+                    }
                     Type t = FindType(typeName);
                     if (t == null) Debug.LogError("prefabs.txt: no component type " + typeName);
                     else target.AttachSilently(t);
@@ -131,16 +154,45 @@ namespace UnityEngine
             return root;
         }
 
-        /// <summary>Null Component and GameObject fields get the component on the object or an
-        /// ancestor, else a new child named after the field carrying that type.</summary>
+        /// <summary>Null Component and GameObject fields get the object below named after the field
+        /// (with that component, added if it lacks it), else the component on the object or an
+        /// ancestor, else a new child named after the field carrying that type. Null arrays of them
+        /// get the components of that type below the object named after the field if there is one,
+        /// else below this object (the children, for GameObject[]).</summary>
         static void Wire(Component c)
         {
             if (c is Transform) return;
             foreach (FieldInfo f in Cloner.SerializedFields(c.GetType()))
             {
                 Type t = f.FieldType;
+                Type e = t.IsArray ? t.GetElementType() : null;
+                if (e != null && f.GetValue(c) == null && (e == typeof(GameObject) || typeof(Component).IsAssignableFrom(e)))
+                {
+                    List<Object> below = new List<Object>();
+                    Transform holder = Named(c.transform, f.Name) ?? c.transform;
+                    foreach (Transform sub in holder.Children())
+                        if (e == typeof(GameObject)) below.Add(sub.gameObject);
+                        else foreach (Component found in sub.gameObject.GetComponentsInChildren<Component>(true)) if (e.IsInstanceOfType(found)) below.Add(found);
+                    Array array = Array.CreateInstance(e, below.Count);
+                    for (int i = 0; i < below.Count; i++) array.SetValue(below[i], i);
+                    f.SetValue(c, array);
+                    continue;
+                }
                 bool isObject = t == typeof(GameObject), isComponent = typeof(Component).IsAssignableFrom(t);
                 if (!isObject && !isComponent || f.GetValue(c) as Object != null) continue;
+                Transform named = Named(c.transform, f.Name);
+                if (named != null)
+                {
+                    if (isObject) { f.SetValue(c, named.gameObject); continue; }
+                    Component on = named.gameObject.GetComponent(t);
+                    if (on == null && !t.IsAbstract)
+                    {
+                        on = named.gameObject.AttachSilently(t);
+                        Wire(on);
+                    }
+                    f.SetValue(c, on);
+                    continue;
+                }
                 if (isComponent)
                 {
                     Component found = null;
@@ -154,6 +206,19 @@ namespace UnityEngine
                 f.SetValue(c, added);
                 Wire(added);
             }
+        }
+
+        /// <summary>The first object below t (nearest first) of that name.</summary>
+        static Transform Named(Transform t, string name)
+        {
+            Queue<Transform> queue = new Queue<Transform>(t.Children());
+            while (queue.Count > 0)
+            {
+                Transform next = queue.Dequeue();
+                if (next.name == name) return next;
+                foreach (Transform child in next.Children()) queue.Enqueue(child);
+            }
+            return null;
         }
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
@@ -175,6 +240,28 @@ namespace UnityEngine
                         found = t;
             }
             return types[name] = found;
+        }
+    }
+
+    /// <summary>
+    /// A prefab button's handler, given in prefabs.txt as "Type.Method(argument)": a click calls
+    /// the static method (a property's setter is set_Name), or the method of the scene's object of
+    /// that type, with the argument (one at most; parameters left out take their default values).
+    /// </summary>
+    sealed class PrefabCall : MonoBehaviour
+    {
+        [SerializeField] internal string call;
+
+        void OnClick()
+        {
+            int dot = call.IndexOf('.'), open = call.IndexOf('(');
+            string typeName = call.Substring(0, dot);
+            Type type = Prefabs.FindType(typeName) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+            MethodInfo method = type.GetMethod(call.Substring(dot + 1, open - dot - 1));
+            string argument = call.Substring(open + 1, call.Length - open - 2);
+            object[] args = method.GetParameters().Select((p, i) => i == 0 && argument.Length > 0
+                ? Convert.ChangeType(argument, p.ParameterType, System.Globalization.CultureInfo.InvariantCulture) : p.DefaultValue).ToArray();
+            method.Invoke(method.IsStatic ? null : FindObjectOfType(type), args);
         }
     }
 
@@ -271,6 +358,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        Material() { } // a blank placeholder that Resources.Load makes
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; renderQueue = source.renderQueue; mainTexture = source.mainTexture; }
         public Shader shader { get; set; }
@@ -348,6 +436,7 @@ namespace UnityEngine
         public void Play(bool withChildren) { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Stop(bool withChildren) { isPlaying = false; }
+        public void Pause() { isPlaying = false; }
     }
 
     /// <summary>No Android runtime here: a Java object answers every call with its type's default.</summary>

@@ -173,6 +173,13 @@ namespace UnityEngine
         public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
     }
 
+    public struct RangeInt
+    {
+        public int start, length;
+        public RangeInt(int start, int length) { this.start = start; this.length = length; }
+        public int end { get { return start + length; } }
+    }
+
     public struct Rect
     {
         public float x, y, width, height;

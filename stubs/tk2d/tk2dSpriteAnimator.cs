@@ -29,6 +29,8 @@ public class tk2dSpriteAnimator : MonoBehaviour
     public float ClipFps { get; private set; }
     /// <summary>Multiplies the speed of play.</summary>
     public float TimeScale { get; set; } = 1f;
+    /// <summary>Whether a clip is playing: false once a Once clip has stopped on its last frame.</summary>
+    public bool Playing { get { return playing; } }
 
     public tk2dSprite Sprite
     {

@@ -1,0 +1,8 @@
+/// <summary>
+/// The two sides of a battle.
+/// </summary>
+public enum BattleTeam
+{
+    Left,
+    Right
+}

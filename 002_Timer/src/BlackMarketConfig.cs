@@ -1,0 +1,7 @@
+/// <summary>
+/// A black market offer.
+/// </summary>
+public class BlackMarketConfig
+{
+    public int id;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// An explore site.
+/// </summary>
+public class ExploreConfig
+{
+    public int id;
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A row of goodybagconfig (no field is read yet).
+/// </summary>
+public class GoodyBagConfig
+{
+}

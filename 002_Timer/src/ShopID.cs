@@ -1,0 +1,7 @@
+/// <summary>
+/// Shop product ids the code names.
+/// </summary>
+public enum ShopID
+{
+    HERO_RENAME_1 = ProductList.RENAME
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// A request's handler: it applies the request (its arguments by name, as WebSocketClient sends
+/// them) to the session's player and whoever else it concerns, pushes the state that changed
+/// (Session.Update/UpdatePlayer), and gives null when the request succeeded, else the error key
+/// that the client shows.
+/// </summary>
+delegate string Handler(Session session, JObject args);
+
+static class Handlers
+{
+    // One handler per command the server answers; a request with none is refused "not-supported".
+    public static readonly Dictionary<SocketCmd, Handler> table = new Dictionary<SocketCmd, Handler>
+    {
+        { SocketCmd.LOGIN, Login },
+        { SocketCmd.SET_NAME, SetName },
+        { SocketCmd.LIVE_OPEN, LiveOpen },
+    };
+
+    /// <summary>
+    /// {account, session, device, createUser, version, channel}: an account's login needs the
+    /// session the account server gave; a guest is known by its device, and a new guest player is
+    /// made only with createUser. A refused login is closed with ERROR_ACCOUNT_VERIFY_FAILED; an
+    /// accepted one closes the player's older connection (ERROR_KICK_BY_LOGIN) and pushes the
+    /// config tables, the server time and the whole player.
+    /// </summary>
+    static string Login(Session s, JObject args)
+    {
+        string accountId = (string)args["account"];
+        string device = (string)args["device"];
+        Account account = null;
+        Player player;
+        if (!string.IsNullOrEmpty(accountId))
+        {
+            account = Accounts.Verify(accountId, (string)args["session"]);
+            if (account == null)
+                return s.Refuse(MyWebSocket.MyCloseStatusCode.ERROR_ACCOUNT_VERIFY_FAILED, "account-verify-failed");
+            player = Players.Find(p => p.account == account.id) ?? Players.Create(null, account.id);
+        }
+        else
+        {
+            player = Players.Find(p => p.account == 0 && !string.IsNullOrEmpty(device) && p.device == device);
+            if (player == null)
+            {
+                if (string.IsNullOrEmpty(device) || !(bool)args["createUser"])
+                    return s.Refuse(MyWebSocket.MyCloseStatusCode.ERROR_ACCOUNT_VERIFY_FAILED, "account-verify-failed");
+                player = Players.Create(device, 0);
+            }
+        }
+        if (player.session != null && player.session != s)
+            player.session.Close(MyWebSocket.MyCloseStatusCode.ERROR_KICK_BY_LOGIN);
+        player.session = s;
+        s.player = player;
+
+        var update = new JObject
+        {
+            ["configData"] = Config.tables,
+            ["serverData"] = new JObject { ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() },
+            ["playerData"] = player.data,
+        };
+        if (account != null)
+        {
+            update["accountData"] = new JObject
+            {
+                ["id"] = account.id.ToString(),
+                ["session"] = account.session,
+                ["email"] = account.email ?? string.Empty,
+                ["phone"] = account.phone ?? string.Empty,
+            };
+        }
+        s.Update(update);
+        Console.WriteLine("[socket] player {0} logged in", player.id);
+        return null;
+    }
+
+    /// <summary>
+    /// {name}: the first name is free (needRename); a later one needs a rename card, which the
+    /// plain player does not hold.
+    /// </summary>
+    static string SetName(Session s, JObject args)
+    {
+        string name = ((string)args["name"] ?? string.Empty).Trim();
+        if (name.Length < 3)
+            return "type-des";
+        if (Players.Find(p => p != s.player && (string)p.data["nickname"] == name) != null)
+            return "name-exist";
+        if (!(bool)s.player.data["needRename"])
+            return "not-have-name-card";
+        s.UpdatePlayer("needRename", false);
+        s.UpdatePlayer("nickname", name);
+        return null;
+    }
+
+    /// <summary>
+    /// {open}: whether the player's battles are shown live (effect.live).
+    /// </summary>
+    static string LiveOpen(Session s, JObject args)
+    {
+        var effect = (JObject)s.player.data["effect"];
+        effect["live"] = (bool)args["open"];
+        s.UpdatePlayer("effect", effect);
+        return null;
+    }
+}
