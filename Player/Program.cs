@@ -23,20 +23,24 @@ public static class Program
 
     /// <summary>
     /// Builds the main scene: its objects with the scene's settings (CloudNet asks the local
-    /// launcher, 127.0.0.1:8080), and the speed-hack detector reporting to SpeedHackDectecting.
-    /// The HUD opens the title page on the first frame.
+    /// launcher, 127.0.0.1:8080, or the dev launcher given), and the speed-hack detector reporting
+    /// to SpeedHackDectecting. The HUD opens the title page on the first frame.
     /// </summary>
-    public static void BuildScene()
+    public static void BuildScene(string launcher = null)
     {
-        Resources.Load<GameObject>("CloudNet").GetComponent<CloudNet>().launcherType = CloudNet.LaumcherType.local;
+        CloudNet cloudNet = Resources.Load<GameObject>("CloudNet").GetComponent<CloudNet>();
+        cloudNet.launcherType = launcher == null ? CloudNet.LaumcherType.local : CloudNet.LaumcherType.dev;
+        if (launcher != null) cloudNet.launcher = launcher;
         foreach (string name in SceneObjects)
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>(name)).name = name;
         SpeedHackDetector.StartDetection(UnityEngine.Object.FindObjectOfType<SpeedHackDectecting>().OnSpeedHackDetected);
     }
 
-    static int Main()
+    // --launcher URL: another launcher on this machine (a stand-in server on another port).
+    static int Main(string[] args)
     {
-        BuildScene();
+        int at = Array.IndexOf(args, "--launcher");
+        BuildScene(at >= 0 && at + 1 < args.Length ? args[at + 1] : null);
 
         bool quit = false;
         Application.quitting += () => quit = true;

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 delegate string Handler(Session session, JObject args);
 
-static class Handlers
+static partial class Handlers
 {
     // One handler per command the server answers; a request with none is refused "not-supported".
     public static readonly Dictionary<SocketCmd, Handler> table = new Dictionary<SocketCmd, Handler>
@@ -19,6 +19,26 @@ static class Handlers
         { SocketCmd.SET_NAME, SetName },
         { SocketCmd.LIVE_OPEN, LiveOpen },
     };
+
+    // Each area's file (Handlers.<Area>.cs) adds the handlers of its commands to the table.
+    static Handlers()
+    {
+        AddAccounts();
+        AddLobby();
+        AddShop();
+        AddTroops();
+        AddSocial();
+        AddProfile();
+        AddActivities();
+    }
+
+    static partial void AddAccounts();
+    static partial void AddLobby();
+    static partial void AddShop();
+    static partial void AddTroops();
+    static partial void AddSocial();
+    static partial void AddProfile();
+    static partial void AddActivities();
 
     /// <summary>
     /// {account, session, device, createUser, version, channel}: an account's login needs the
