@@ -1,5 +1,6 @@
 // The start: plays the engine's part. It builds the main scene, runs frames on the wall clock and
-// reads typed commands, one a line: click PATH, type PATH TEXT, wait SECONDS, show, quit.
+// reads typed commands, one a line: click PATH, type PATH TEXT, drag PATH TOPATH, press/release PATH,
+// wait SECONDS, show, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -15,7 +16,7 @@ public static class Program
     static readonly string[] SceneObjects =
     {
         "CloudNet", "WebSocketClient", "RoomClient", "DataCenter", "DFE", "SingleGameManager", "GamePlayback",
-        "MyTracking", "PurchaseBridge", "SpeedHackDectecting", "TerrainMgr", "GameCamera", "TutorialManager", "HUD",
+        "MyTracking", "PurchaseBridge", "SpeedHackDectecting", "TerrainMgr", "GameCamera", "TutorialManager", "TestComponent", "HUD",
     };
 
     static readonly Stopwatch clock = Stopwatch.StartNew();
@@ -96,17 +97,29 @@ public static class Program
             case "type":
                 TypeInto(parts[1], parts.Length > 2 ? parts[2] : "");
                 break;
+            case "drag":
+                Drag(parts[1], parts.Length > 2 ? parts[2] : parts[1]);
+                break;
+            case "press":
+            case "release":
+                // A touch held down on PATH (an arena chest shows its drops while held), let go.
+                Find(parts[1])?.SendMessage("OnPress", parts[0] == "press", SendMessageOptions.DontRequireReceiver);
+                break;
             default:
                 Console.WriteLine("? " + command);
                 break;
         }
     }
 
-    /// <summary>A hierarchy path from a root, or the name of one active object.</summary>
+    /// <summary>A hierarchy path from a root, or the name of one active object; PATH#N is the Nth
+    /// (from 1, in the order show lists them) of several, as the cells of a list.</summary>
     static GameObject Find(string path)
     {
+        int hash = path.LastIndexOf('#'), nth = 0;
+        if (hash > 0 && int.TryParse(path.Substring(hash + 1), out nth)) path = path.Substring(0, hash);
         GameObject[] matches = Scene.AllObjects()
             .Where(go => go.activeInHierarchy && (PathOf(go) == path || go.name == path)).ToArray();
+        if (nth > 0 && nth <= matches.Length) return matches[nth - 1];
         if (matches.Length == 1) return matches[0];
         Console.WriteLine(matches.Length == 0 ? "no active object " + path : "several objects are named " + path + "; give the path");
         return null;
@@ -131,6 +144,16 @@ public static class Program
         Find(path)?.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
     }
 
+    // A drag presses the object, moves the touch to where the other one is, and lets go.
+    static void Drag(string path, string toPath)
+    {
+        GameObject from = Find(path), to = Find(toPath);
+        if (from == null || to == null) return;
+        from.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+        from.SendMessage("OnDrag", (Vector2)(to.transform.position - from.transform.position), SendMessageOptions.DontRequireReceiver);
+        from.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+    }
+
     // Typing sets an input's value, then submits it.
     static void TypeInto(string path, string text)
     {
@@ -149,7 +172,7 @@ public static class Program
     }
 
     // The screen: each active object by its path, with what it shows (texts, sprite names) and
-    // whether its button is enabled; then the OnGUI controls of the last frame.
+    // whether its button is enabled (and a switch's button whether it is chosen); then the OnGUI controls of the last frame.
     static void Show()
     {
         foreach (GameObject go in Scene.AllObjects().Where(g => g.activeInHierarchy))
@@ -158,8 +181,11 @@ public static class Program
             foreach (Component c in go.GetComponents<Component>())
             {
                 if (c is Behaviour b && !b.enabled) continue;
-                line += Shown(c, "text", "\"{0}\"") + Shown(c, "spriteName", " sprite={0}") + Shown(c, "isEnabled", " {0}");
+                line += Shown(c, "text", "\"{0}\"") + Shown(c, "spriteName", " sprite={0}") + Shown(c, "isEnabled", " {0}") + Shown(c, "chosen", " {0}");
             }
+            // An animated sprite of the battle (a troop, a hero, a shot) is shown where it stands.
+            if (go.GetComponent<tk2dSpriteAnimator>() != null)
+                line += string.Format(System.Globalization.CultureInfo.InvariantCulture, " at ({0:F1}, {1:F1})", go.transform.position.x, go.transform.position.y);
             Console.WriteLine(line);
         }
         foreach (GUI.Control control in GUI.Recorded)

@@ -13,6 +13,8 @@ public abstract class SceneTest
     {
         Environment.SetEnvironmentVariable("PLAYERPREFS_DIR", Path.Combine(Path.GetTempPath(), "tests-prefs-" + Guid.NewGuid().ToString("N")));
         Scene.Clear();
+        // Pooled objects (alerts, cells) died with the old scene.
+        GameObjectPool.ReleaseAll();
     }
 
     protected static void Frames(int count, float deltaTime)

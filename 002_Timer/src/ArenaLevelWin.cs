@@ -89,7 +89,7 @@ public class ArenaLevelWin : MonoBehaviour
 
     void OnShowDetail(Notification no)
     {
-        bool isShow = (bool)no.GetInfo(3);
+        bool isShow = (bool)no.GetInfo(4);
 
         if (isShow)
             chestDetail.Show((int)no.GetInfo(0), (int)no.GetInfo(1), (int)no.GetInfo(2), (Vector3)no.GetInfo(3));

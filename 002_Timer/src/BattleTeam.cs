@@ -1,8 +1,8 @@
 /// <summary>
-/// The two sides of a battle.
+/// The two sides of a battle, as the seat (PlayerSyncData.SetPos) of each side's first player.
 /// </summary>
 public enum BattleTeam
 {
-    Left,
-    Right
+    Left = 1,
+    Right = 2
 }

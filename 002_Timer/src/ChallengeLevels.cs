@@ -39,6 +39,7 @@ public class ChallengeLevels : MonoBehaviour
         {
             ChallengeCell c = container.GetObject();
             container.MoveNext();
+            c.name = "challenge" + config.id;
             c.Init(config);
             c.transform.localPosition = new Vector3(0f, posy, 0f);
             posy -= 130f;

@@ -3,12 +3,10 @@ using UnityEngine;
 
 /// <summary>
 /// Keeps each private chat on the device (PlayerPrefs, as JSON), by player and friend, so the
-/// history is there again after a restart. Only the last MAX_RECORD messages are kept.
+/// history is there again after a restart.
 /// </summary>
 public class ChatRecorder : Singleton<ChatRecorder>
 {
-    private const int MAX_RECORD = 50;
-
     private static string Key(int selfId, int friendId)
     {
         return string.Format("chat_record_{0}_{1}", selfId, friendId);
@@ -23,12 +21,25 @@ public class ChatRecorder : Singleton<ChatRecorder>
         return string.IsNullOrEmpty(json) ? null : json.DeserializeObject<List<ChatInfo>>();
     }
 
-    public void AddChatRecord(int selfId, int friendId, ChatInfo info)
+    /// <summary>
+    /// A chat with friendId, sent or received: added to the player's private chats and stored. A
+    /// friend's message stays unread (hasMsg) unless his chat is the one on screen.
+    /// </summary>
+    public void AddChatRecord(int friendId, ChatInfo chat)
     {
-        List<ChatInfo> record = GetChatRecord(selfId, friendId) ?? new List<ChatInfo>();
-        record.Add(info);
-        if (record.Count > MAX_RECORD)
-            record.RemoveRange(0, record.Count - MAX_RECORD);
-        PlayerPrefs.SetString(Key(selfId, friendId), record.ObjectToJson());
+        PlayerData data = Singleton<PlayerData>.Instance;
+        List<ChatInfo> chats;
+        if (!data.privateChat.TryGetValue(friendId, out chats))
+            data.privateChat[friendId] = chats = new List<ChatInfo>();
+        chats.Add(chat);
+        PlayerPrefs.SetString(Key(data.id, friendId), chats.ObjectToJson());
+        PlayerPrefs.Save();
+
+        ServerPlayer friend = data.GetFriendInfo(friendId);
+        if (friend != null && chat.p != data.id)
+            friend.hasMsg = true;
+        FriendList list = FriendList.instance;
+        if (list != null && list.IsOpen() && list.selectPlayer == friendId)
+            list.chatBox.Initial(friendId);
     }
 }

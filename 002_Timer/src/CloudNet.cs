@@ -126,6 +126,11 @@ public class CloudNet : MonoBehaviour
         }
     }
     private static Coroutine ServerPathProcessing;
+    // The request's coroutine ends with its CloudNet, so a new one may ask the launcher again.
+    void OnDestroy()
+    {
+        ServerPathProcessing = null;
+    }
     static IEnumerator ServerPathCoroutine()
     {
         Loading.Show();
@@ -256,6 +261,8 @@ public class CloudNet : MonoBehaviour
 
                 BraneVioConfig.ParseJson(response);
                 GameServerListWin.LoadGameServer();
+                // The payment bridge reaches the IAP server named here, for this game's id.
+                if (PurchaseBridge.instance != null) PurchaseBridge.Init(instance.iapServer, instance.gameServer, BuildSettings.instance.BraneVioID);
 
                 result = true;
                 // Stamped only after a good response, so freshness always reflects a success.

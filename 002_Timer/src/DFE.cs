@@ -1453,8 +1453,8 @@ public class DFE : MonoBehaviour
         _gameRunning = false;
 
         // Online room players also wait for the server result flag, then consume it for the next
-        // match.
-        if (RoomData.isOnlineGame && RoomData.isRoomPlayer)
+        // match; a playback of their own battle gets none.
+        if (RoomData.isOnlineGame && RoomData.isRoomPlayer && !GamePlayback.IsPlayback())
         {
             while (!RoomClient.instance.hasResult)
             {

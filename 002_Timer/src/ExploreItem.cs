@@ -30,7 +30,7 @@ public class ExploreItem : MonoBehaviour
     {
         SoundManager.PlaySFX("Sounds/sfx/decide");
         // Initial must run before a click, because config is read here.
-        WebSocketClient.instance.Explore(config.id, 1001, delegate(bool b)
+        WebSocketClient.instance.Explore(config.id, Singleton<PlayerData>.Instance.currentHero, delegate(bool b)
         {
             if (b)
             {

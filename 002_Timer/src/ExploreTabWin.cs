@@ -8,7 +8,7 @@ using UnityEngine;
 public class ExploreTabWin : TabSubviewBase
 {
     public UITexture big_icon;
-    public EquipPos[] equipPosList = new EquipPos[0];
+    public EquipPos[] equipPosList;
     public EquipmentBag equipment_bag;
     public ExploreItem explore_item;
     public UILabel lbl_essence;

@@ -82,6 +82,7 @@ public class FreeBonusWin : TabPageBase {
 	}
 
 	void OnEnable () {
+		Singleton<NotificationCenter>.Instance.AddListener(NotificationID.SHOW_HINT_WORDS, OnNotification);
 		UILabel lbl_wechat = tab_group.spr_tab_array[3].GetComponentInChildren<UILabel>();
 		if (lbl_wechat != null)
 		{	
@@ -90,6 +91,7 @@ public class FreeBonusWin : TabPageBase {
 	}
 
 	void OnDisable () {
+		Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.SHOW_HINT_WORDS, OnNotification);
 	}
 
 	void OnNotification(Notification no) {

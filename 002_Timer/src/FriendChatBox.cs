@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The chat history with the selected friend: own and friend's bubbles top to bottom, with a time
-/// line before a message that comes five minutes or more after the one before it.
+/// line before a message that comes five minutes or more after the one before it. What is typed
+/// into the friends panel's chat input goes to the friend shown.
 /// </summary>
 public class FriendChatBox : MonoBehaviour
 {
@@ -19,16 +20,31 @@ public class FriendChatBox : MonoBehaviour
     ListContainer<FriendChatMessage> self_container;
     ListContainer<FriendChatMessage> other_container;
     ListContainer<FriendTextMessage> time_container;
+    int friendId;
 
     void Awake()
     {
         self_container = new ListContainer<FriendChatMessage>(self_message, true, null, true);
         other_container = new ListContainer<FriendChatMessage>(other_message, true, null, true);
         time_container = new ListContainer<FriendTextMessage>(time_message, true, null, true);
+        FriendList list = GetComponentInParent<FriendList>();
+        if (list != null)
+            EventDelegate.Add(list.chat_input.onSubmit, Send);
+    }
+
+    // The chat comes back from the server (ON_FRIEND_CHAT) and is shown then.
+    void Send()
+    {
+        UIInput input = UIInput.current;
+        string msg = input.value.Trim();
+        input.value = string.Empty;
+        if (msg.Length > 0 && Singleton<PlayerData>.Instance.GetFriendInfo(friendId) != null)
+            WebSocketClient.instance.FriendChat(friendId, msg, null);
     }
 
     public void Initial(int playerID)
     {
+        friendId = playerID;
         self_container.Reset();
         other_container.Reset();
         time_container.Reset();

@@ -84,9 +84,8 @@ public class Grid {
     }
 
     /// <summary>
-    /// The first row of that type whose threshold is met grants the right. GetVIPRightsValue
-    /// returns the value of that same first match, so for rising tiers the table order decides
-    /// which value applies.
+    /// Any row of that type whose threshold is met grants the right. GetVIPRightsValue returns
+    /// the value of the highest threshold met, whatever the row order.
     /// </summary>
     public static bool HasVIPRights(int charge, string type) {
         if (vipConfig == null) {
@@ -104,12 +103,13 @@ public class Grid {
         if (vipConfig == null) {
             OnConfigUpdated("vipconfig");
         }
+        VIPConfig best = null;
         foreach (VIPConfig item in vipConfig) {
-            if (item.type == type && charge >= item.charge) {
-                return item.value;
+            if (item.type == type && charge >= item.charge && (best == null || item.charge > best.charge)) {
+                best = item;
             }
         }
-        return null;
+        return best == null ? null : best.value;
     }
 
     public static bool hasResultPageForceAds {
@@ -678,7 +678,7 @@ public class Grid {
 
         if(gameConfigDic.ContainsKey(key)){
             float value = 0;
-            if(float.TryParse(gameConfigDic[key], out value)){
+            if(float.TryParse(gameConfigDic[key], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value)){
                 return value;
             }
         }
@@ -708,7 +708,7 @@ public class Grid {
             else if( type == typeof(float))
             {
                 float value = 0;
-                if (float.TryParse (s, out value)) {
+                if (float.TryParse (s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value)) {
                     return (T)(object)(value);
                 }
             }

@@ -44,6 +44,7 @@ public class HUD : MonoBehaviour
         WebSocketClient.instance.onConnect += OnConnect;
         WebSocketClient.instance.onConnectClosed += OnConnectClosed;
         WebSocketClient.instance.onConnectFailed += code => OnConnectClosed();
+        WebSocketClient.instance.onMatchingInfo += OnMatchingInfo;
         DFE.instance.onLeaveGame += OnLeaveGame;
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.GAME_LOADING, OnGameLoading);
 
@@ -162,6 +163,15 @@ public class HUD : MonoBehaviour
         BattleAndReadyWin win = MyPage.RootPopUp("BattleAndReadyWin").GetComponent<BattleAndReadyWin>();
         win.SetMode(BattleAndReadyWin.Mode.READY, num == 2);
         Singleton<NotificationCenter>.Instance.Notify(NotificationID.ENLIST);
+    }
+
+    /// <summary>A private room the player is in changed: its page shows it.</summary>
+    void OnMatchingInfo()
+    {
+        if (MyPage.root.currentPage.name != "RoomPage")
+        {
+            MyPage.RootSwitchTo("RoomPage");
+        }
     }
 
     void OnGameLoading(Notification no)

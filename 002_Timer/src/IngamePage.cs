@@ -1457,7 +1457,7 @@ public class IngamePage : MonoBehaviour
         // banner.
         if (!DFE.instance.IsSingleMode() && !RoomData.isRoomPlayer && WebSocketClient.instance.IsConnected && !DFE.instance.embattleActivity)
         {
-            gameWinResult.GetComponentInChildren<UILabel>().text = Localization.Get("result-finish");
+            gameWinResult.GetComponentInChildren<UILabel>(true).text = Localization.Get("result-finish");
             isWin = true;
         }
         else
@@ -1465,11 +1465,11 @@ public class IngamePage : MonoBehaviour
             isWin = DFE.instance.isWin;
             if (isWin)
             {
-                gameWinResult.GetComponentInChildren<UILabel>().text = Localization.Get("result-win"); 
+                gameWinResult.GetComponentInChildren<UILabel>(true).text = Localization.Get("result-win"); 
             }
             else
             {
-                gameLoseResult.GetComponentInChildren<UILabel>().text = Localization.Get("result-lose");
+                gameLoseResult.GetComponentInChildren<UILabel>(true).text = Localization.Get("result-lose");
             }
         }
 

@@ -5,6 +5,6 @@ using UnityEngine;
 /// </summary>
 public class InterfaceBinder : MonoBehaviour
 {
-    public UILabel[] labels = new UILabel[0];
-    public UISprite[] sprites = new UISprite[0];
+    public UILabel[] labels;
+    public UISprite[] sprites;
 }

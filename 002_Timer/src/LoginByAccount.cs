@@ -401,7 +401,8 @@ public class LoginByAccount : MonoBehaviour {
 	/// </summary>
 	IEnumerator SmsTimer() {
 		time = SMS_TIME_MAX;
-		var label = this.requestSmsCode_btn.GetComponentInChildren<UILabel>();
+		// The register steps start this while the button is still hidden, so hidden labels count.
+		var label = this.requestSmsCode_btn.GetComponentInChildren<UILabel>(true);
 		string strRequest = Localization.Get("request-verified-code");
 		while (time > 0) {
 			label.text = strRequest + "(" + time + ")";

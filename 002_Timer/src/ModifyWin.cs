@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Modal prompt with a value typed twice (e.g. a new password and its repeat); the caller gets the
-/// window on submit, reads content_txt and content2_txt, and closes it.
+/// Modal prompt with two values (for the password: the old one, then the new one); the caller gets
+/// the window on submit, reads content_txt and content2_txt, and closes it.
 /// </summary>
 public class ModifyWin : MonoBehaviour
 {

@@ -16,8 +16,8 @@ public class MyUIInput : UIInput
 	}
 
 	/// <summary>
-	/// Runs on every edit. It strips characters the label's font cannot draw, keeping colour tags
-	/// and the chars passed to SetExcept, then masks sensitive words.
+	/// Runs on every edit. Markup and characters the label's font cannot draw become '*' (the chars
+	/// passed to SetExcept are kept), then sensitive words are masked.
 	/// </summary>
 	private void OnChange()
 	{

@@ -1215,7 +1215,7 @@ public class PlayerData : Singleton<PlayerData>
         ObscuredInt.SetNewCryptoKey(UnityEngine.Random.Range(int.MinValue, int.MaxValue));
       }
 
-      TroopArrayPage.glyphs_changed = true;
+      TroopArrayTab.glyphs_changed = true;
       Singleton<NotificationCenter>.Instance.Notify(NotificationID.GLYPHS_CHANGE);
     }
 
@@ -1227,7 +1227,7 @@ public class PlayerData : Singleton<PlayerData>
     if (data.ContainsKey("glyphsPage"))
     {
       glyphsPage = Convert.ToInt32(data["glyphsPage"]);
-      TroopArrayPage.glyphs_changed = true;
+      TroopArrayTab.glyphs_changed = true;
       Singleton<NotificationCenter>.Instance.Notify(NotificationID.GLYPHS_CHANGE);
     }
 

@@ -32,14 +32,107 @@ public class RoomClient : MonoBehaviour
     // Set when the server has sent the room's result; DFE clears it once it has shown it.
     public bool hasResult;
 
+    // The room master reports the heroes' hp this often (seconds), and each death at once.
+    const float SYNC_INTERVAL = 0.5f;
+    float syncTime;
+
     void Awake()
     {
         instance = this;
     }
 
+    // The online battle: the room spawns the troops and keeps each player's money; the master's
+    // game decides the fights and reports deaths and heroes' hp, which the room hands on to the
+    // others; the player's troop choice goes to the room.
+    void Start()
+    {
+        RoomData.onGameDeltaInfo += OnGameDeltaInfo;
+        RoomData.onGameTime += OnGameTime;
+        DFE.instance.onTroopDie += OnTroopDie;
+        Singleton<NotificationCenter>.Instance.AddListener(NotificationID.CHOOSE_TROOP, OnChooseTroop);
+    }
+
+    void OnDestroy()
+    {
+        RoomData.onGameDeltaInfo -= OnGameDeltaInfo;
+        RoomData.onGameTime -= OnGameTime;
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.CHOOSE_TROOP, OnChooseTroop);
+    }
+
+    void OnGameTime(float roundTime)
+    {
+        DFE.instance.CorrectGameTime(roundTime);
+    }
+
+    void OnTroopDie(int netId)
+    {
+        if (IsSyncing(true))
+            Sync(new[] { netId });
+    }
+
+    void OnChooseTroop(Notification no)
+    {
+        if (IsSyncing(false))
+            WebSocketClient.instance.Post(SocketCmd.TROOP_SELECT, new { troop = (int)no.GetInfo(0) });
+    }
+
+    void Update()
+    {
+        if (!IsSyncing(true))
+            return;
+        syncTime -= Time.unscaledDeltaTime;
+        if (syncTime <= 0f)
+            Sync(new int[0]);
+    }
+
+    // An online battle this player plays in (as the master when master is set).
+    static bool IsSyncing(bool master)
+    {
+        return DFE.instance.gameRunning && RoomData.isOnlineGame && RoomData.isRoomPlayer && !GamePlayback.IsPlayback()
+            && (!master || RoomData.isRoomMaster);
+    }
+
+    void Sync(int[] dead)
+    {
+        syncTime = SYNC_INTERVAL;
+        var hp = new System.Collections.Generic.Dictionary<string, int>();
+        foreach (var pair in DFE.instance.playerSyncDataDic)
+        {
+            if (pair.Value.boss != null)
+                hp[pair.Key.ToString()] = Mathf.RoundToInt(pair.Value.hp * 10000f);
+        }
+        WebSocketClient.instance.Post(SocketCmd.ROOM_SYNC, new { dead, hp });
+    }
+
+    // New troops enter on every side's game; the deaths that the master reported (or the room
+    // decided: a hero given up, the time limit) happen on the games where the troop still lives.
+    void OnGameDeltaInfo(dfList<ServerTroop>[] lists, System.Collections.Generic.Dictionary<int, ServerRoomGamer> gamers)
+    {
+        for (int i = 0; i < lists[0].Count; i++)
+        {
+            ServerTroop t = lists[0][i];
+            PlayerSyncData player = DFE.instance.GetPlayerSyncDataByPos(t.seat + 1);
+            if (player == null)
+                continue;
+            Troop troop = DFE.instance.CreateUnit(player, t.uid, t.troopId, EnetityInfo.IsHero(t.troopId) ? player.heroLv : 1);
+            if (troop != null && t.manual)
+            {
+                troop.x = t.x;
+                troop.y = t.y;
+            }
+        }
+        for (int i = 0; i < lists[1].Count; i++)
+        {
+            int uid = lists[1][i].uid;
+            Troop troop = DFE.instance.teamA.Find(x => x.netId == uid) ?? DFE.instance.teamB.Find(x => x.netId == uid);
+            if (troop != null && troop.isAlive)
+                troop.die(-1);
+        }
+    }
+
     /// <summary>
     /// Enters the room: its state (null when RoomData already holds it, as in a playback) goes to
-    /// the data first, then the game starts.
+    /// the data first, then the game starts and JOIN_ROOM is told (a tutorial waits for it).
     /// </summary>
     public void OnJoinRoom(MsgData data)
     {
@@ -49,6 +142,7 @@ public class RoomClient : MonoBehaviour
             onJoinRoom();
         if (onJoinRoomSecPart != null)
             onJoinRoomSecPart();
+        Singleton<NotificationCenter>.Instance.Notify(NotificationID.JOIN_ROOM);
     }
 
     public void Receive(SocketMsg msg)

@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Shop page.
 /// </summary>
-public class ShopPage : MonoBehaviour
+public class ShopPage : TabSubviewBase
 {
 	private static ShopPage _instance;
 	static public ShopPage instance
@@ -100,6 +100,12 @@ public class ShopPage : MonoBehaviour
 		MyPage.RootSwitchBack ();
 	}
 	
+	// The shop tab of ShopWin shows the list each time it is chosen.
+	public override void Refresh()
+	{
+		Show();
+	}
+
 	/// <summary>
 	/// Show this instance.
 	/// </summary>

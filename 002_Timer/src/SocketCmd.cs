@@ -1,7 +1,8 @@
 /// <summary>
 /// The game socket's commands (SocketMsg.cmd). A request carries a cid and its reply comes back
 /// under the same cmd and cid; a push (ON_*) comes with no cid. New values go at the end of their
-/// group, so that the numbers already in use keep their meaning.
+/// group, so that the numbers already in use keep their meaning. A command sent without a cid (the
+/// room's, the pushes) must not have 0xFF as its low byte, which SocketMsg reads as the cid's tag.
 /// </summary>
 public enum SocketCmd : ushort
 {
@@ -118,6 +119,7 @@ public enum SocketCmd : ushort
     MENTOR_AWAY,
     MENTOR_KICK,
     MENTOR_TASK,
+    FRIEND_CHAT,
 
     // activities, check-in, tasks, share
     CHECK_IN = 700,
@@ -138,6 +140,8 @@ public enum SocketCmd : ushort
     LIKE,
     CHANGE_MASTER,
     HERO_SKILL_TRIGGER,
+    TROOP_SELECT,
+    ROOM_SYNC,
 
     // server pushes to WebSocketClient
     ON_UPDATE_DATA = 1000,
@@ -155,6 +159,9 @@ public enum SocketCmd : ushort
     ON_GVG_FIGHT_OVER,
     ON_REWARD_LIST,
     ON_SEASON_OVER,
+    ON_NOTICE,
+    ON_FRIEND_CHAT,
+    ON_PLAYBACK,
 
     // server pushes to RoomClient
     ON_JOIN_ROOM = 1100,

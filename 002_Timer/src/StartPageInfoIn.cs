@@ -10,13 +10,16 @@ public class StartPageInfoIn
     public string entrance;
     public bool isGuest;
     public bool needVersionUpgrade;
-    public bool needServerSelector;
+    // Read when used, so that an info made before the launcher answered follows the list loaded since.
+    public bool needServerSelector
+    {
+        get { return GameServerListWin.ServerList != null && GameServerListWin.ServerList.Count > 1; }
+    }
 
     public StartPageInfoIn(bool isLogged, string nickname, string entrance)
     {
         this.isLogged = isLogged;
         this.nickname = nickname;
         this.entrance = entrance;
-        needServerSelector = GameServerListWin.ServerList != null && GameServerListWin.ServerList.Count > 1;
     }
 }

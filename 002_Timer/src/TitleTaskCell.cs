@@ -36,6 +36,7 @@ public class TitleTaskCell : MonoBehaviour
     public void Initial(TitleConfig conf)
     {
         config = conf;
+        id = conf.id;
 
         btnActive = false;
         btnEnable = false;

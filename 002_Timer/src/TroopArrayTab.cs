@@ -265,6 +265,8 @@ public  class TroopArrayTab : TabSubviewBase {
         }
         else
         {
+            // A hero trial that has expired is dropped by the server, as expired trial troops are.
+            isOpen = Singleton<PlayerData>.Instance.trialHero != null;
             spr_hero_icon.spriteName = string.Format("troop_{0}", Singleton<PlayerData>.Instance.currentHero);
             HeroInfo curHero = Singleton<PlayerData>.Instance.heroList[Singleton<PlayerData>.Instance.currentHero];
             heroIcon.SetTroopID(curHero.id, true);

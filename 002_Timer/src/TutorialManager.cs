@@ -37,6 +37,8 @@ public class TutorialManager : MonoBehaviour
         new TutorialBattleArray(),
         new TutorialBuyTroop(),
         new TutorialSelectServer(),
+        new TutorialBattle(1001, (int)DFE.RoomType.Tutorial_1),
+        new TutorialBattle(1002, (int)DFE.RoomType.Tutorial_2),
     };
 
     ITutorial current;

@@ -273,7 +273,23 @@ public class WebSocketClient : MonoBehaviour
                 Raise(onRewardList);
                 break;
             case SocketCmd.ON_SEASON_OVER:
+                // The lobby claims the season's bonus (SeasonBonus) when it sees this.
+                Singleton<ServerData>.Instance.isSeasonOver = true;
                 Raise(onSeasonOver);
+                break;
+            case SocketCmd.ON_NOTICE:
+                // {type: a NoticeWin.NoticeType name, id: the sender, name, ...}, all strings.
+                var notice = msg.Deserialize<Dictionary<string, string>>();
+                NoticeWin.Show((NoticeWin.NoticeType)Enum.Parse(typeof(NoticeWin.NoticeType), notice["type"]), notice);
+                break;
+            case SocketCmd.ON_FRIEND_CHAT:
+                // {friend: who the chat is with, chat: ChatInfo}, sent to both sides.
+                var friendChat = msg.Deserialize<Dictionary<string, object>>();
+                Singleton<ChatRecorder>.Instance.AddChatRecord(Convert.ToInt32(friendChat["friend"]), DataParser.ToObject<ChatInfo>(friendChat["chat"]));
+                break;
+            case SocketCmd.ON_PLAYBACK:
+                // {id, record}: the frames of a record asked with Playback, before its reply.
+                GamePlayback.instance.recordData = msg.Deserialize<Dictionary<string, object>>();
                 break;
             default:
                 RoomClient.instance.Receive(msg);
@@ -370,6 +386,8 @@ public class WebSocketClient : MonoBehaviour
 
     public void Watch(string room, int id, Func<bool, bool> callback)
     {
+        // The room that follows is watched looking at this player (DFE.liveMode).
+        Singleton<RoomData>.Instance.look_target_id = id;
         Send(SocketCmd.WATCH, new { room, id }, callback);
     }
 
@@ -386,9 +404,18 @@ public class WebSocketClient : MonoBehaviour
     //--------------------------------------------------------------------------
     // matches, rooms, chests, results
 
+    /// <summary>
+    /// Asks for a match; once taken, the match window shows the wait (HUD.OnEnlist, 4 players for
+    /// 2v2, else 2).
+    /// </summary>
     public void Enlist(GameMode mode, Func<bool, bool> callback = null)
     {
-        Send(SocketCmd.ENLIST, new { mode }, callback);
+        Send(SocketCmd.ENLIST, new { mode }, ok =>
+        {
+            if (ok)
+                HUD.instance.OnEnlist(mode == GameMode.MODE_2V2 ? 4 : 2);
+            return callback != null && callback(ok);
+        });
     }
 
     public void Unlist(Func<bool, bool> callback)
@@ -683,6 +710,11 @@ public class WebSocketClient : MonoBehaviour
     public void FriendRemove(int id, Func<bool, bool> callback)
     {
         Send(SocketCmd.FRIEND_REMOVE, new { id }, callback);
+    }
+
+    public void FriendChat(int id, string msg, Func<bool, bool> callback)
+    {
+        Send(SocketCmd.FRIEND_CHAT, new { id, msg }, callback);
     }
 
     public void GuildCreate(string name, Func<bool, bool> callback)

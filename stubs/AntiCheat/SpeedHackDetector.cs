@@ -43,13 +43,15 @@ namespace CodeStage.AntiCheat.Detectors
         {
             SpeedHackDetector detector = Instance;
             detector.detectionCallback = callback;
-            detector.Restart();
+            detector.wallClock.Reset();
             detector.enabled = true;
         }
 
+        // Measuring starts at the next frame, in step with the game clock: an enable in the middle
+        // of a long frame must not count the rest of that frame as game time run ahead.
         void OnEnable()
         {
-            Restart();
+            wallClock.Reset();
         }
 
         void Restart()
@@ -61,6 +63,11 @@ namespace CodeStage.AntiCheat.Detectors
         void Update()
         {
             if (detectionCallback == null) return;
+            if (!wallClock.IsRunning)
+            {
+                Restart();
+                return;
+            }
             double wall = wallClock.Elapsed.TotalSeconds;
             if (wall < interval) return;
             double game = Time.unscaledTime - gameTimeAtStart;

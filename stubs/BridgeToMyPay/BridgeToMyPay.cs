@@ -1,5 +1,6 @@
 // Stand-in for the MyPay payment SDK bridge: no billing service exists here, so every purchase answers "not paid".
 using System;
+using System.Linq;
 
 public static class BridgeToMyPay
 {
@@ -11,9 +12,29 @@ public static class BridgeToMyPay
     // Set only by a test, through AnswerNextPurchasePaid; used up by the next purchase.
     static bool nextPaid;
 
+    // The store's products, as the SDK hands them to the game's PurchaseBridge.ProductAdd:
+    // charge id, product id, title key, price in yuan, crystal, icon, description key, extra crystal, shown.
+    static readonly object[][] catalogue =
+    {
+        new object[] { 1, "crystal_60", "charge-crystal", 6f, 60, "charge_crystals1", "charge-desc", 0, true },
+        new object[] { 2, "crystal_300", "charge-crystal", 30f, 300, "charge_crystals2", "charge-desc", 30, true },
+        new object[] { 3, "crystal_680", "charge-crystal", 68f, 680, "charge_crystals3", "charge-desc", 100, true },
+    };
+
+    /// <summary>
+    /// Readies the bridge and, as the SDK's glue does once its store answers, gives the game's
+    /// PurchaseBridge (found by name, as the SDK reaches it) the products and marks it initialised.
+    /// </summary>
     public static void Init()
     {
         initialized = true;
+        Type bridge = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("PurchaseBridge")).FirstOrDefault(t => t != null);
+        if (bridge == null)
+            return;
+        bridge.GetMethod("ProductClear").Invoke(null, null);
+        foreach (object[] product in catalogue)
+            bridge.GetMethod("ProductAdd").Invoke(null, product);
+        bridge.GetProperty("isInit").SetValue(null, true);
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+// Part of the stand-in for the game's servers (stubs/GameServer): see README.md.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -121,14 +122,19 @@ static class Accounts
         }
     }
 
-    static Account ByEmail(string email)
+    public static Account ByEmail(string email)
     {
         return all.Find(a => a.email == email);
     }
 
-    static Account ByPhone(string phone)
+    public static Account ByPhone(string phone)
     {
         return all.Find(a => a.phone == phone);
+    }
+
+    public static Account Of(long id)
+    {
+        return all.Find(a => a.id == id);
     }
 
     // An account is named by its email or its phone.
@@ -169,9 +175,16 @@ static class Accounts
 
     static void CheckCode(string address, string code)
     {
-        string sent;
-        if (!codes.TryGetValue(address, out sent) || sent != code)
+        if (!TakeCode(address, code))
             throw new Refused("verified-code-error");
-        codes.Remove(address);
+    }
+
+    /// <summary>
+    /// Whether code is the one last sent to address; a code that passes is used up.
+    /// </summary>
+    public static bool TakeCode(string address, string code)
+    {
+        string sent;
+        return address != null && codes.TryGetValue(address, out sent) && sent == code && codes.Remove(address);
     }
 }

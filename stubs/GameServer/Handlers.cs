@@ -1,5 +1,7 @@
+// Part of the stand-in for the game's servers (stubs/GameServer): see README.md.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -39,13 +41,15 @@ static partial class Handlers
     static partial void AddSocial();
     static partial void AddProfile();
     static partial void AddActivities();
+    // Brings a player's state up to date before a login sends it (Handlers.Activities.cs: the day's tasks).
+    static partial void BeforeLogin(Player player);
 
     /// <summary>
     /// {account, session, device, createUser, version, channel}: an account's login needs the
     /// session the account server gave; a guest is known by its device, and a new guest player is
     /// made only with createUser. A refused login is closed with ERROR_ACCOUNT_VERIFY_FAILED; an
     /// accepted one closes the player's older connection (ERROR_KICK_BY_LOGIN) and pushes the
-    /// config tables, the server time and the whole player.
+    /// config tables, the server time with the startup notices (--notice) and the whole player.
     /// </summary>
     static string Login(Session s, JObject args)
     {
@@ -74,11 +78,12 @@ static partial class Handlers
             player.session.Close(MyWebSocket.MyCloseStatusCode.ERROR_KICK_BY_LOGIN);
         player.session = s;
         s.player = player;
+        BeforeLogin(player);
 
         var update = new JObject
         {
             ["configData"] = Config.tables,
-            ["serverData"] = new JObject { ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() },
+            ["serverData"] = new JObject { ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["notice"] = new JArray(Program.notices) },
             ["playerData"] = player.data,
         };
         if (account != null)
@@ -97,8 +102,7 @@ static partial class Handlers
     }
 
     /// <summary>
-    /// {name}: the first name is free (needRename); a later one needs a rename card, which the
-    /// plain player does not hold.
+    /// {name}: the first name is free (needRename); a later one uses up a rename card.
     /// </summary>
     static string SetName(Session s, JObject args)
     {
@@ -107,7 +111,9 @@ static partial class Handlers
             return "type-des";
         if (Players.Find(p => p != s.player && (string)p.data["nickname"] == name) != null)
             return "name-exist";
-        if (!(bool)s.player.data["needRename"])
+        // A later name takes a rename card (item 1) from the package.
+        JObject card = Inventory.Package(s).OfType<JObject>().FirstOrDefault(e => (int)e["item"] == 1);
+        if (!(bool)s.player.data["needRename"] && (card == null || !Inventory.TakeItem(s, card, 1)))
             return "not-have-name-card";
         s.UpdatePlayer("needRename", false);
         s.UpdatePlayer("nickname", name);

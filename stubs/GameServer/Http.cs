@@ -1,3 +1,4 @@
+// Part of the stand-in for the game's servers (stubs/GameServer): see README.md.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Part of the stand-in for the game's servers (stubs/GameServer): see README.md.
 using System;
 using System.Net;
 using Newtonsoft.Json;
@@ -42,6 +43,28 @@ static class Launcher
                 ["maintain"] = false,
             },
         };
+        if (Program.secondServer)
+            gameServers.Add(new JObject
+            {
+                ["id"] = "127.0.0.2:" + Program.port,
+                ["host"] = "127.0.0.2",
+                ["tag"] = "Local 2",
+                ["index"] = 3,
+                ["city"] = "Localhost",
+                ["flag"] = "US",
+                ["maintain"] = false,
+            });
+        if (Program.downServer)
+            gameServers.Add(new JObject
+            {
+                ["id"] = "127.0.0.1:" + (Program.port + 1),
+                ["host"] = "127.0.0.1",
+                ["tag"] = "Down",
+                ["index"] = 2,
+                ["city"] = "Localhost",
+                ["flag"] = "US",
+                ["maintain"] = true,
+            });
         var body = new JObject
         {
             ["Command"] = "0",
@@ -56,6 +79,10 @@ static class Launcher
             ["serverdate"] = DateTime.UtcNow.ToString("yyyy-MM-dd"),
             ["gameservers"] = gameServers.ToString(Formatting.None),
         };
+        if (Program.realname != null)
+            body["realname"] = Program.realname;
+        foreach (var pair in Program.remote)
+            body[pair.Key] = pair.Value;
         Http.Answer(context, 200, body.ToString(Formatting.None), "application/json");
     }
 }

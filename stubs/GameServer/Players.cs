@@ -1,3 +1,4 @@
+// Part of the stand-in for the game's servers (stubs/GameServer): see README.md.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +24,11 @@ static class Players
     static readonly List<Player> all = new List<Player>();
     static int nextId = 1;
 
+    public static IEnumerable<Player> All
+    {
+        get { return all; }
+    }
+
     public static Player Find(Predicate<Player> match)
     {
         return all.Find(match);
@@ -37,9 +43,12 @@ static class Players
             account = account,
             data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "newplayer.json"))),
         };
+        if (Program.playerStart != null)
+            player.data.Merge(JObject.Parse(Program.playerStart), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
         player.data["id"] = player.id;
         player.data["nickname"] = "Player" + player.id;
         player.data["createAt"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        player.data["shareLink"] = "http://" + Program.Host + "/share?id=" + player.id;
         all.Add(player);
         return player;
     }

@@ -67,12 +67,25 @@ namespace UnityEngine
             if (type == null) type = file == null ? typeof(GameObject) : file.EndsWith(".png") ? typeof(Texture2D) : typeof(TextAsset);
             if (type == typeof(GameObject) || type == typeof(Object)) return Prefabs.Build(path);
             if (type == typeof(TextAsset)) return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
-            if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return Settings(ScriptableObject.CreateInstance(type), file);
             if (typeof(Component).IsAssignableFrom(type)) return Prefabs.Build(path).GetComponent(type);
             // Art that is not here: a blank placeholder of the asked type.
             Object blank = type == typeof(Texture2D) || type == typeof(Texture) ? new Texture2D(1, 1) : (Object)Activator.CreateInstance(type, true);
             blank.name = Path.GetFileName(path);
             return blank;
+        }
+
+        /// <summary>A settings asset: its fields from the file's "Field: value" lines (as a .asset lists them).</summary>
+        static Object Settings(ScriptableObject asset, string file)
+        {
+            if (file == null) return asset;
+            foreach (string line in File.ReadAllLines(file))
+            {
+                int colon = line.IndexOf(':');
+                FieldInfo f = colon < 0 ? null : asset.GetType().GetField(line.Substring(0, colon).Trim());
+                if (f != null) f.SetValue(asset, Convert.ChangeType(line.Substring(colon + 1).Trim(), f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            return asset;
         }
 
         /// <summary>Loads at once: the request is already done.</summary>
@@ -90,13 +103,16 @@ namespace UnityEngine
     /// <summary>
     /// The prefab rule: a prefab is described by the lines of Resources/prefabs.txt that name it
     /// ("Name: Type Type" for its root, "Name/child/...: Type" for a child; an entry
-    /// "Type.Method(argument)" is a click handler, see PrefabCall); a prefab with no line
+    /// "Type.Method(argument)" is a click handler, see PrefabCall; "!inactive" starts the object
+    /// hidden; "=name" gives it a second name that fields are wired by); a prefab with no line
     /// carries the MonoBehaviour named like it, if there is one; anything else is an empty object.
     /// Each serialized Component or GameObject field left null is then wired as a prefab would be.
     /// </summary>
     static class Prefabs
     {
         static List<KeyValuePair<string, string[]>> lines;
+        // "=name" entries of the prefab being built: a second name that fields are wired by.
+        static readonly Dictionary<Transform, string> aliases = new Dictionary<Transform, string>();
 
         static List<KeyValuePair<string, string[]>> Lines()
         {
@@ -140,6 +156,35 @@ namespace UnityEngine
                 }
                 foreach (string typeName in line.Value)
                 {
+                    if (typeName == "!inactive")
+                    {
+                        target.SetActiveSilently(false);
+                        continue;
+                    }
+                    if (typeName.StartsWith("="))
+                    {
+                        aliases[target.transform] = typeName.Substring(1);
+                        continue;
+                    }
+                    int eq = typeName.IndexOf('=');
+                    if (eq > 0)
+                    {
+                        // "field=value" (after the components) sets a serialized field, an enum by its name,
+                        // a GameObject "." to the object itself; "localPosition=x|y|z" places the object.
+                        string value = typeName.Substring(eq + 1);
+                        if (typeName.StartsWith("localPosition="))
+                        {
+                            float[] xyz = value.Split('|').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                            target.transform.localPosition = new Vector3(xyz[0], xyz[1], xyz[2]);
+                        }
+                        foreach (Component c in target.GetComponents<Component>())
+                        {
+                            FieldInfo f = c.GetType().GetField(typeName.Substring(0, eq), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                            if (f != null) f.SetValue(c, f.FieldType == typeof(GameObject) && value == "." ? target
+                                : f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                        }
+                        continue;
+                    }
                     if (typeName.Contains("("))
                     {
                         ((PrefabCall)target.AttachSilently(typeof(PrefabCall))).call = typeName;
@@ -151,6 +196,7 @@ namespace UnityEngine
                 }
             }
             foreach (Component c in root.GetComponentsInChildren<Component>(true)) Wire(c);
+            aliases.Clear();
             return root;
         }
 
@@ -215,7 +261,7 @@ namespace UnityEngine
             while (queue.Count > 0)
             {
                 Transform next = queue.Dequeue();
-                if (next.name == name) return next;
+                if (next.name == name || aliases.TryGetValue(next, out string alias) && alias == name) return next;
                 foreach (Transform child in next.Children()) queue.Enqueue(child);
             }
             return null;
@@ -245,7 +291,8 @@ namespace UnityEngine
 
     /// <summary>
     /// A prefab button's handler, given in prefabs.txt as "Type.Method(argument)": a click calls
-    /// the static method (a property's setter is set_Name), or the method of the scene's object of
+    /// the static method (a property's setter is set_Name), or the method of the nearest object up
+    /// the button's parents carrying the type, else of the scene's object of
     /// that type, with the argument (one at most; parameters left out take their default values).
     /// </summary>
     sealed class PrefabCall : MonoBehaviour
@@ -254,14 +301,39 @@ namespace UnityEngine
 
         void OnClick()
         {
+            MethodInfo method = Method(out object[] args);
+            method.Invoke(method.IsStatic ? null : Owner(method.DeclaringType) ?? FindObjectOfType(method.DeclaringType), args);
+        }
+
+        // The button's own object or nearest ancestor carrying the type (a cell's button calls its cell).
+        Object Owner(Type type)
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+                if (t.GetComponent(type) is Component c) return c;
+            return null;
+        }
+
+        /// <summary>A setter's button (a switch) shows "chosen" while its property holds the button's value.</summary>
+        public string chosen
+        {
+            get
+            {
+                MethodInfo method = Method(out object[] args);
+                PropertyInfo p = method.IsSpecialName && method.Name.StartsWith("set_") ? method.DeclaringType.GetProperty(method.Name.Substring(4)) : null;
+                return p != null && method.IsStatic && Equals(p.GetValue(null), args[0]) ? "chosen" : null;
+            }
+        }
+
+        MethodInfo Method(out object[] args)
+        {
             int dot = call.IndexOf('.'), open = call.IndexOf('(');
             string typeName = call.Substring(0, dot);
             Type type = Prefabs.FindType(typeName) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
             MethodInfo method = type.GetMethod(call.Substring(dot + 1, open - dot - 1));
             string argument = call.Substring(open + 1, call.Length - open - 2);
-            object[] args = method.GetParameters().Select((p, i) => i == 0 && argument.Length > 0
+            args = method.GetParameters().Select((p, i) => i == 0 && argument.Length > 0
                 ? Convert.ChangeType(argument, p.ParameterType, System.Globalization.CultureInfo.InvariantCulture) : p.DefaultValue).ToArray();
-            method.Invoke(method.IsStatic ? null : FindObjectOfType(type), args);
+            return method;
         }
     }
 

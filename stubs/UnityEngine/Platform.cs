@@ -69,7 +69,9 @@ namespace UnityEngine
         public static event Action quitting;
 
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        // The system's language as the environment's LANG gives it: Chinese (zh...), else English.
+        public static SystemLanguage systemLanguage { get; set; } =
+            (Environment.GetEnvironmentVariable("LANG") ?? string.Empty).StartsWith("zh") ? SystemLanguage.ChineseSimplified : SystemLanguage.English;
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
         public static bool isMobilePlatform { get { return false; } }
@@ -95,12 +97,13 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        /// <summary>Stable for this machine and user, as a device's id is.</summary>
+        /// <summary>Stable for this machine, user and storage (PlayerPrefs folder), as a device's id
+        /// is: two Players with folders of their own are two devices.</summary>
         public static string deviceUniqueIdentifier
         {
             get
             {
-                byte[] hash = System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
+                byte[] hash = System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName + "/" + PlayerPrefs.Folder));
                 return Convert.ToHexString(hash).ToLowerInvariant();
             }
         }

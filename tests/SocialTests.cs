@@ -1,0 +1,538 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Friends, notices, clans, the guild war and mentors (issue 14) through the scene that Player
+/// builds, against the stand-in server: the scene's player is one person; another is a Bot, a
+/// second client on the game socket.
+/// </summary>
+public class SocialTests : SceneTest, IDisposable
+{
+    const int Port = 8214;
+    ServerProcess server;
+    readonly List<Bot> bots = new List<Bot>();
+
+    public void Dispose()
+    {
+        foreach (Bot bot in bots)
+            bot.Dispose();
+        if (server != null)
+            server.Dispose();
+        // The friends panel's cooldowns are kept across scenes.
+        foreach (var cooldown in new[] { FriendList.s_invite_cd, FriendList.s_invite_team_cd, FriendList.s_add_friend_cd, FriendList.s_send_room_num_cd })
+            cooldown.Clear();
+        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(GuildData), typeof(TutorialManager) })
+            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
+    /// <summary>Another person: a client of the game socket that logs in as a new guest named so.</summary>
+    sealed class Bot : IDisposable
+    {
+        readonly ClientWebSocket socket = new ClientWebSocket();
+        readonly List<SocketMsg> received = new List<SocketMsg>();
+        ushort cid;
+        public int id;
+
+        public Bot(string url, string name)
+        {
+            socket.ConnectAsync(new Uri(url.Replace("http", "ws") + "game"), CancellationToken.None).Wait();
+            new Thread(Read) { IsBackground = true }.Start();
+            Assert.Null(Call(SocketCmd.LOGIN, new { device = "bot-" + name, createUser = true, version = "1.0.0", channel = "" }));
+            id = (int)Pushed("playerData", d => d["id"] != null)["id"];
+            Assert.Null(Call(SocketCmd.SET_NAME, new { name }));
+        }
+
+        void Read()
+        {
+            var buffer = new byte[1 << 16];
+            try
+            {
+                while (true)
+                {
+                    var frame = new List<byte>();
+                    WebSocketReceiveResult r;
+                    do
+                    {
+                        r = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
+                        frame.AddRange(buffer.Take(r.Count));
+                    } while (!r.EndOfMessage);
+                    if (r.MessageType == WebSocketMessageType.Close)
+                        return;
+                    lock (received)
+                        received.Add(SocketMsg.Unpack(frame.ToArray()));
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>Sends a request; its error key, or null when it succeeded.</summary>
+        public string Call(SocketCmd cmd, object args)
+        {
+            ushort mine = ++cid;
+            socket.SendAsync(new ArraySegment<byte>(new SocketMsg(cmd, args, mine).Serialize()), WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
+            JObject reply = null;
+            Assert.True(Wait(() => (reply = Find(m => m.cid == mine)) != null));
+            return (bool)reply["ok"] ? null : (string)reply["error"];
+        }
+
+        JObject Find(Func<SocketMsg, bool> match)
+        {
+            lock (received)
+            {
+                SocketMsg msg = received.LastOrDefault(match);
+                return msg == null ? null : msg.Deserialize<JObject>();
+            }
+        }
+
+        /// <summary>The newest push of that cmd.</summary>
+        public JObject Got(SocketCmd cmd)
+        {
+            return Find(m => m.cid == 0 && m.cmd == cmd);
+        }
+
+        /// <summary>Waits for an update whose MsgData key (playerData, guildData, ...) matches.</summary>
+        public JObject Pushed(string key, Func<JObject, bool> match)
+        {
+            JObject found = null;
+            Assert.True(Wait(() =>
+            {
+                lock (received)
+                    found = received.Where(m => m.cid == 0 && m.cmd == SocketCmd.ON_UPDATE_DATA)
+                        .Select(m => m.Deserialize<JObject>()[key] as JObject).LastOrDefault(d => d != null && match(d));
+                return found != null;
+            }));
+            return found;
+        }
+
+        public void Dispose()
+        {
+            socket.Dispose();
+        }
+    }
+
+    static bool Wait(Func<bool> done)
+    {
+        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
+            if (clock.Elapsed.TotalSeconds > 15)
+                return false;
+        return true;
+    }
+
+    // Frames on the wall clock (the servers answer meanwhile) until done, at most 15 s.
+    static void Until(Func<bool> done)
+    {
+        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
+            EngineLoop.Frame(0.03f);
+        }
+    }
+
+    // The (last) active object of that name, or at a path ending so.
+    static GameObject Shown(string path)
+    {
+        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
+    }
+
+    static string PathOf(GameObject go)
+    {
+        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+    }
+
+    static void Click(string path)
+    {
+        Shown(path).SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        EngineLoop.Frame(0.03f);
+    }
+
+    static void Type(string path, string text)
+    {
+        UIInput input = Shown(path).GetComponent<UIInput>();
+        input.value = text;
+        input.Submit();
+    }
+
+    static string Text(string path)
+    {
+        GameObject go = Shown(path);
+        return go == null ? null : go.GetComponent<UILabel>().text;
+    }
+
+    // The newest alert's text, or null.
+    static string Alerted()
+    {
+        Alert alert = Scene.AllObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Alert>()).LastOrDefault(a => a != null);
+        return alert == null ? null : alert.info_txt.text;
+    }
+
+    /// <summary>
+    /// The server (with these switches) and the scene's player: a guest in the lobby named Annie.
+    /// </summary>
+    void Start(params string[] serverArgs)
+    {
+        server = ServerProcess.Start(Port, serverArgs);
+        Program.BuildScene(server.Url);
+        Until(() => Shown("selectorView/default/btn_login") != null);
+        Click("selectorView/default/btn_login");
+        Click("btn_guest");
+        Until(() => WebSocketClient.instance.IsConnected && Shown("PurchaseWin/input_txt") != null);
+        Type("PurchaseWin/input_txt", "Annie");
+        Click("PurchaseWin/btn_ok");
+        Until(() => Singleton<PlayerData>.Instance.nickname == "Annie");
+    }
+
+    Bot NewBot(string name)
+    {
+        var bot = new Bot(server.Url, name);
+        bots.Add(bot);
+        return bot;
+    }
+
+    // Annie and the bot become friends: she asks by name, it accepts.
+    Bot Friend(string name)
+    {
+        Bot bot = NewBot(name);
+        Click("LobbyPage/friend_btn");
+        Click("friend_list_panel/add_btn");
+        Click("AddFriendWin/btn_name");
+        Type("AddFriendWin/input_txt", name);
+        Click("AddFriendWin/btn_submit");
+        bot.Pushed("playerData", d => d["friendRequest"]?[Singleton<PlayerData>.Instance.id.ToString()] != null);
+        Assert.Null(bot.Call(SocketCmd.FRIEND_ACCEPT, new { id = Singleton<PlayerData>.Instance.id }));
+        Until(() => Singleton<PlayerData>.Instance.GetFriendInfo(bot.id) != null);
+        return bot;
+    }
+
+    static int Me
+    {
+        get { return Singleton<PlayerData>.Instance.id; }
+    }
+
+    // Waits for a notice of that title, answers it (btn_ok or btn_close), and lets it slide away.
+    static void Answer(string title, string button)
+    {
+        Until(() => Text("NoticeWin/title_txt") == title);
+        Click("NoticeWin/" + button);
+        Frames(20, 0.03f);
+    }
+
+    static void Ok()
+    {
+        Click("Alert/btn_ok");
+    }
+
+    [Fact]
+    public void FriendsAskByNameAcceptChatAndRemove()
+    {
+        Start();
+        Bot bob = Friend("Bobby");
+        Until(() => Text("NoticeWin/title_txt") == "notice-addfriend-succeed");
+        Until(() => Text("friendItem/state_txt") == "friend-online");
+
+        Click("friendItem/btn_cell");
+        Type("chat_input", "hello Bobby");
+        JObject chat = null;
+        Assert.True(Wait(() => (chat = bob.Got(SocketCmd.ON_FRIEND_CHAT)) != null));
+        Assert.Equal("hello Bobby", (string)chat["chat"]["m"]);
+        Assert.Null(bob.Call(SocketCmd.FRIEND_CHAT, new { id = Me, msg = "hi Annie" }));
+        Until(() => Text("other_message(Clone)/chat_txt") == "hi Annie");
+        Assert.Equal("hello Bobby", Text("self_message(Clone)/chat_txt"));
+        // The history is kept on the device.
+        Assert.Equal(2, Singleton<ChatRecorder>.Instance.GetChatRecord(Me, bob.id).Count);
+
+        Click("btnDelete");
+        Ok();
+        bob.Pushed("playerData", d => (int?)d["friend-"] == Me);
+        Until(() => Singleton<PlayerData>.Instance.friendsInfo.Count == 0);
+    }
+
+    [Fact]
+    public void NoticesOfRequestsAndInvitationsAreAcceptedOrDeclined()
+    {
+        Start("--player", "{\"exp\":100}", "--ai-wait", "1");
+        Bot bob = NewBot("Bobby");
+        // A request declined: Bobby is told, and may not ask again for a while.
+        Assert.Null(bob.Call(SocketCmd.FRIEND_REQUEST, new { target = Me.ToString(), type = "id" }));
+        Answer("notice-addfriend", "btn_close");
+        Assert.True(Wait(() => (string)bob.Got(SocketCmd.ON_NOTICE)?["type"] == "notice_friend_declined"));
+        Assert.Equal("friend-request-declined", bob.Call(SocketCmd.FRIEND_REQUEST, new { target = "Annie", type = "name" }));
+        // Annie asks; accepted, they are friends.
+        Click("LobbyPage/friend_btn");
+        Click("friend_list_panel/add_btn");
+        Type("AddFriendWin/input_txt", bob.id.ToString());
+        Click("AddFriendWin/btn_submit");
+        bob.Pushed("playerData", d => d["friendRequest"]?[Me.ToString()] != null);
+        Assert.Null(bob.Call(SocketCmd.FRIEND_ACCEPT, new { id = Me }));
+        Answer("notice-addfriend-succeed", "btn_close");
+
+        // A team invitation from the list, declined by Bobby; its button waits out the cooldown.
+        Until(() => Shown("friendItem/btn_team") != null);
+        Click("friendItem/btn_team");
+        Assert.False(Shown("friendItem/btn_team").GetComponent<UIButton>().isEnabled);
+        Assert.True(Wait(() => (string)bob.Got(SocketCmd.ON_NOTICE)?["type"] == "notice_team_request"));
+        Assert.Null(bob.Call(SocketCmd.TEAM_DECLINE, new { id = Me }));
+        Answer("notice-team-declined", "btn_close");
+
+        // Bobby's private room: his invitation, accepted, seats Annie in it.
+        Assert.Null(bob.Call(SocketCmd.CREATE_PRIVATE_MATCH, new { mode = 0 }));
+        string room = (string)bob.Pushed("matchingData", d => d["name"] != null)["name"];
+        Assert.Null(bob.Call(SocketCmd.MATCH_INVITE, new { id = Me, room }));
+        Answer("notice-game", "btn_ok");
+        Until(() => Singleton<MatchingData>.Instance.name == room);
+    }
+
+    [Fact]
+    public void AFriendPlayingIsWatched()
+    {
+        Start("--ai-wait", "1");
+        Bot bob = Friend("Bobby");
+        Assert.Null(bob.Call(SocketCmd.ENLIST, new { mode = 1 }));
+        Until(() => Shown("friendItem/btn_watch") != null && Text("friendItem/state_txt") == "friend-playing");
+        Click("friendItem/btn_watch");
+        Until(() => Shown("IngamePage") != null);
+        Assert.Contains("Annie watches", server.Output);
+    }
+
+    [Fact]
+    public void ATeamInvitationAcceptedPlaysTheTwoOnOneSide()
+    {
+        Start();
+        Bot bob = Friend("Bobby");
+        Assert.Null(bob.Call(SocketCmd.TEAM_REQUEST, new { id = Me }));
+        Answer("notice-teamrequest", "btn_ok");
+        Until(() => Shown("IngamePage") != null);
+        Assert.NotNull(bob.Got(SocketCmd.ON_JOIN_ROOM));
+        // Seats 0 and 2 are the left side.
+        List<ServerRoomPlayer> seats = Singleton<RoomData>.Instance.players;
+        Assert.Equal(seats.FindIndex(p => p.id == Me) % 2, seats.FindIndex(p => p.id == bob.id) % 2);
+    }
+
+    [Fact]
+    public void FriendRequestMistakesShowTheirMessage()
+    {
+        Start("--player", "{\"friendsLimit\":1}");
+        Click("LobbyPage/friend_btn");
+        Click("friend_list_panel/add_btn");
+        Type("AddFriendWin/input_txt", "999");
+        Click("AddFriendWin/btn_submit");
+        Until(() => Alerted() == "player-not-exist");
+        Ok();
+        // The same one again within the cooldown is not sent.
+        Click("friend_list_panel/add_btn");
+        Type("AddFriendWin/input_txt", "999");
+        Click("AddFriendWin/btn_submit");
+        Assert.Equal("friend-invite-too-fast", Alerted());
+        Ok();
+        Click("AddFriendWin/btn_close");
+        // At the friends limit a request offers more room instead.
+        Friend("Bobby");
+        Click("friend_list_panel/add_btn");
+        Type("AddFriendWin/input_txt", "Carol");
+        Click("AddFriendWin/btn_submit");
+        Assert.Equal("friend-needmore", Alerted());
+    }
+
+    // Annie, in the lobby, founds the clan of that name through the shop's purchase window.
+    void Found(string name)
+    {
+        Click("LobbyPage/clan_btn");
+        Click("ClanListPage/btn_create");
+        Shown("PurchaseWin/input_txt").GetComponent<UIInput>().value = name;
+        Click("PurchaseWin/btn_ok");
+    }
+
+    const string Rich = "{\"exp\":100,\"crystal\":1000}";
+
+    [Fact]
+    public void AClanIsFoundedSetUpSkilledAskedForChipsAndLeft()
+    {
+        Start("--player", Rich, "--guild-signet", "1000");
+        Found("Lions");
+        Until(() => Singleton<GuildData>.Instance.InGuild && Singleton<PlayerData>.Instance.guildId > 0);
+        Assert.Equal(800, Singleton<PlayerData>.Instance.crystal);
+        Click("ClanListPage/btn_close");
+        Click("LobbyPage/clan_btn");
+        Until(() => Text("source_cell/lbl_name") == "Annie");
+        Assert.Equal("guild-permission-1", Text("source_cell/lbl_permission"));
+
+        Click("spr_tab_array/settings");
+        Shown("settings/notice_input").GetComponent<UIInput>().value = "Welcome";
+        Click("spr_tab_array/skills");
+        Until(() => Singleton<GuildData>.Instance.notice == "Welcome");
+        Click("skills/scroll/skillCell/unlock_btn");
+        Ok();
+        Until(() => Singleton<GuildData>.Instance.skillList.Exists(k => k.id == 1 && k.lv == 1));
+        Click("spr_tab_array/settings");
+        Click("settings/upgrade_btn");
+        Ok();
+        Until(() => Singleton<GuildData>.Instance.level == 2);
+        Click("settings/set_name_btn");
+        Shown("PurchaseWin/input_txt").GetComponent<UIInput>().value = "Tigers";
+        Click("PurchaseWin/btn_ok");
+        Until(() => Text("settings/name_txt") == "Tigers");
+        Assert.Equal(1000 - 50 - 100 - 200, Singleton<GuildData>.Instance.signet);
+
+        // Asking for chips: once, then not again within the clan level's cooldown.
+        Click("ClanPage/btn_ask_chips");
+        Click("select_chip/root/confrim_btn");
+        Until(() => Shown("select_chip/root") == null);
+        Click("ClanPage/btn_ask_chips");
+        Click("select_chip/root/confrim_btn");
+        Until(() => Alerted() == "donate-cooldown");
+        Ok();
+
+        Click("spr_tab_array/members");
+        Click("members/leave_clan_btn");
+        Ok();
+        Until(() => !Singleton<GuildData>.Instance.InGuild);
+    }
+
+    [Fact]
+    public void ClanMistakesAndRanksShowTheirMessage()
+    {
+        Start("--player", Rich);
+        Assert.Null(NewBot("Bobby").Call(SocketCmd.GUILD_CREATE, new { name = "Lions" }));
+        Found("");
+        Until(() => Alerted() == "clan-name-empty");
+        Ok();
+        // The name is cut to its limit as it is typed.
+        UIInput input = Shown("PurchaseWin/input_txt").GetComponent<UIInput>();
+        input.value = "TheLongestClanName";
+        Assert.Equal(GlobalConfig.CLAN_NAME_LEN_LIMIT, input.value.Length);
+        input.value = "Lions";
+        Click("PurchaseWin/btn_ok");
+        Until(() => Alerted() == "name-exist");
+        Ok();
+        Assert.False(Singleton<GuildData>.Instance.InGuild);
+
+        // A plain member may not rename, level up or set the join limit.
+        Singleton<GuildData>.Instance.Update(new Dictionary<string, object>
+        {
+            ["id"] = 7, ["name"] = "Lions",
+            ["members"] = new JArray(new JObject { ["id"] = Me, ["nickname"] = "Annie", ["permission"] = 3 }),
+        });
+        Click("ClanListPage/btn_close");
+        Click("LobbyPage/clan_btn");
+        Click("spr_tab_array/settings");
+        Assert.False(Shown("settings/set_name_btn").GetComponent<UIButton>().isEnabled);
+        Assert.False(Shown("settings/upgrade_btn").GetComponent<UIButton>().isEnabled);
+        Assert.Null(Shown("settings/slider"));
+    }
+
+    [Fact]
+    public void ALevelOnePlayerIsToldWhenClansOpen()
+    {
+        Start();
+        Click("LobbyPage/clan_btn");
+        Assert.Equal("feature-limit-level\n\nclan-feature-hint", Alerted());
+    }
+
+    [Fact]
+    public void TheGuildWarEnlistsFightsAManorAndRanksTheWinner()
+    {
+        Start("--player", Rich);
+        Bot bob = NewBot("Bobby");
+        Assert.Null(bob.Call(SocketCmd.GUILD_CREATE, new { name = "Tigers" }));
+        Assert.Null(bob.Call(SocketCmd.GUILD_SET_BATTLE_SLOT, new { id = bob.id, slot = 0 }));
+        Found("Lions");
+        Until(() => Singleton<GuildData>.Instance.InGuild);
+        Click("ClanListPage/btn_close");
+        Click("LobbyPage/clan_btn");
+
+        // Annie defends her clan's first manor.
+        Click("ClanPage/btn_war");
+        Click("GVGMatchWin/btn_selfField");
+        Click("manor_cell/btn_change");
+        Click("enlist_cell/btn_select");
+        Until(() => Text("manor_cell/lbl_name") == "Annie");
+        Assert.Equal("manor-exist", bob.Call(SocketCmd.GUILD_SET_BATTLE_SLOT, new { id = bob.id, slot = 1 }));
+        Click("GVGEnlistWin/btn_exit");
+
+        // Tigers are offered; the attack shows Bobby's manor.
+        Click("ClanPage/btn_war");
+        Until(() => Text("original_cell/lbl_name") == "Tigers");
+        Click("original_cell/btn_fight");
+        Until(() => Text("GVGFightWin/original_cell/lbl_name") == "Bobby");
+        Assert.Equal("notice-gvg-start", Text("NoticeWin/title_txt"));
+        // The manor won, as IngamePage reports a won guild war battle.
+        WebSocketClient.instance.GuildFightResult(0, string.Empty, ok => ok);
+        Until(() => Text("GVGFightWin/lbl_result") == "result-win");
+        Until(() => Text("NoticeWin/title_txt") == "notice-gvg-over");
+
+        Click("GVGFightWin/btn_exit");
+        Click("ClanPage/btn_war_ranking");
+        Until(() => Text("originals_cell/playerName") == "Lions");
+        Assert.Equal("1", Text("originals_cell/score"));
+    }
+
+    // Annie opens the mentor window from the friends panel.
+    static void OpenMentors()
+    {
+        Click("friend_list_panel/btn_mentor");
+    }
+
+    [Fact]
+    public void AnApprenticeAsksIsAcceptedFinishesATaskAndLeaves()
+    {
+        Start("--player", "{\"exp\":100}");
+        Bot bob = Friend("Bobby");
+        Click("friendItem/btn_cell");
+        Click("btnMentor");
+        Until(() => Alerted() == "apprentice-request-send");
+        Ok();
+        Assert.True(Wait(() => bob.Got(SocketCmd.ON_NOTICE) != null && (string)bob.Got(SocketCmd.ON_NOTICE)["type"] == "notice_apprentice_invite"));
+        Assert.Null(bob.Call(SocketCmd.MENTOR_APPRENTICE_ACCEPT, new { id = Me }));
+        Answer("notice-mentor-accept", "btn_close");
+        Assert.Null(Shown("btnMentor"));
+
+        OpenMentors();
+        Assert.Equal("apprentice-task1", Text("TaskNode/task_title_txt"));
+        Assert.True(Shown("task_complete_btn").GetComponent<UIButton>().isEnabled);
+        int gold = Singleton<PlayerData>.Instance.gold;
+        Click("task_complete_btn");
+        Until(() => Text("TaskNode/task_title_txt") == "apprentice-task2");
+        Assert.Equal(gold + 100, Singleton<PlayerData>.Instance.gold);
+        Until(() => Shown("RewardWin") != null);
+        Click("RewardWin/exit_btn");
+
+        Click("spr_tab_array/master");
+        Assert.Equal("Bobby", Text("master/scrollview/mentorApprenticeItem/name_txt"));
+        Click("away_btn");
+        Until(() => Shown("MentorRootWin/introduceView") != null);
+        // Asking again so soon after leaving is refused.
+        Click("MentorRootWin/btn_close");
+        Click("friendItem/btn_cell");
+        Click("btnMentor");
+        Assert.Equal("mentor-away-punish", Alerted());
+    }
+
+    [Fact]
+    public void AMentorKicksAnApprenticeAndMayNotTakeOneAgainSoon()
+    {
+        Start("--player", "{\"exp\":100}");
+        Bot bob = Friend("Bobby");
+        Assert.Null(bob.Call(SocketCmd.MENTOR_APPRENTICE, new { id = Me }));
+        Answer("mentor-apprentice", "btn_ok");
+        Until(() => Singleton<PlayerData>.Instance.mentorShip != null && Singleton<PlayerData>.Instance.mentorShip.apprentices.Count == 1);
+        OpenMentors();
+        Click("spr_tab_array/apprentices");
+        Assert.Equal("Bobby", Text("apprentices/scrollview/mentorApprenticeItem/name_txt"));
+        Click("kick_btn");
+        Until(() => Shown("MentorRootWin/introduceView") != null);
+        Click("MentorRootWin/btn_close");
+
+        Assert.Null(bob.Call(SocketCmd.MENTOR_APPRENTICE, new { id = Me }));
+        Answer("mentor-apprentice", "btn_ok");
+        Assert.Equal("mentor-kick-punish", Alerted());
+    }
+}
