@@ -217,7 +217,7 @@ public class LobbyTests : OnlineTest
         // Unlocked by its time: a click opens it for nothing; its gold and crystals (chest value 100, ±20%) arrive.
         Assert.Equal("open", Text("chests/chest1/lbl_state"));
         Click("chests/chest1");
-        Until(() => Shown("chests/chest1").GetComponent<UISprite>().spriteName == "chest_empty");
+        Until(() => Shown("chests/chest1").GetComponent<UISprite>().spriteName == "chest_empty" && player.crystal != 15);
         Assert.InRange(player.gold, 80, 120);
         Assert.InRange(player.crystal, 15 + 16, 15 + 24);
 
@@ -234,7 +234,7 @@ public class LobbyTests : OnlineTest
         Click("chests/chest2");
         Assert.Equal("other-chest-unlocking", Text("chest_win/content_txt"));
         Click("chest_win/ok_btn");
-        Until(() => player.chestList[1] == null);
+        Until(() => player.chestList[1] == null && player.crystal != crystal);
         Assert.InRange(player.crystal, crystal - 10 + 32, crystal - 10 + 48);
     }
 
