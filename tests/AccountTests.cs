@@ -23,8 +23,6 @@ public class AccountTests : SceneTest, IDisposable
             server.Dispose();
         Application.systemLanguage = SystemLanguage.English;
         GameServerListWin.ServerList = null;
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(TutorialManager) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     // The main scene asking the stand-in server (started with these switches) as its launcher.

@@ -20,23 +20,11 @@ public class ActivityTests : SceneTest, IDisposable
     readonly int Port = tests++ % 2 == 0 ? 8216 : 8226;
     ServerProcess server;
 
-    public ActivityTests()
-    {
-        ResetSingletons();
-    }
-
     public void Dispose()
     {
         if (server != null)
             server.Dispose();
-        ResetSingletons();
         Application.systemLanguage = SystemLanguage.English;
-    }
-
-    static void ResetSingletons()
-    {
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(NotificationCenter), typeof(MatchingData), typeof(RoomData), typeof(TutorialConfig), typeof(WishConfig) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     static PlayerData Me { get { return Singleton<PlayerData>.Instance; } }

@@ -34,13 +34,12 @@ public class BattleTests : SceneTest, IDisposable
         ResetStatics();
     }
 
-    // What outlives a scene: the launcher request, the cheat flag, the data singletons.
+    // What outlives a scene: the launcher request, the cheat flag, the tables Grid read.
     static void ResetStatics()
     {
         typeof(CloudNet).GetField("ServerPathProcessing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         typeof(SpeedHackDectecting).GetField("_isCheat", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(RoomData) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(Singleton<ConfigManager>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Grid.OnConfigUpdated("gameconfig");
         HeroSkillController.ReleaseSkillData();
     }

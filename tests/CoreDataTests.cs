@@ -22,8 +22,7 @@ public class CoreDataTests : SceneTest, IDisposable
 
     public void Dispose()
     {
-        foreach (Type t in new[] { typeof(ConfigManager), typeof(PlayerData), typeof(ServerData), typeof(GuildData), typeof(MatchingData), typeof(RoomData) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(Singleton<ConfigManager>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         foreach (string table in Tables)
             Grid.OnConfigUpdated(table);
     }

@@ -23,8 +23,6 @@ public abstract class OnlineTest : SceneTest, IDisposable
     {
         if (server != null)
             server.Dispose();
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(TutorialManager), typeof(RoomData), typeof(MatchingData), typeof(NotificationCenter) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         foreach (Type t in new[] { typeof(LobbyPage), typeof(RoomPage), typeof(BattleAndReadyWin), typeof(RewardWin) })
             t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }

@@ -24,8 +24,6 @@ public class NetworkTests : SceneTest, IDisposable
     {
         if (server != null)
             server.Dispose();
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     // The stand-in server with these switches, and the main scene asking it as its launcher.

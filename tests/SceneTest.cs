@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,6 +16,10 @@ public abstract class SceneTest
         Scene.Clear();
         // Pooled objects (alerts, cells) died with the old scene.
         GameObjectPool.ReleaseAll();
+        // So did the program's plain singletons (player data, notifications, ...), as in a new run.
+        foreach (Type t in typeof(Singleton<>).Assembly.GetTypes())
+            if (t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters)
+                typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     protected static void Frames(int count, float deltaTime)

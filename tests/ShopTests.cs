@@ -16,23 +16,10 @@ public class ShopTests : SceneTest, IDisposable
     const int Port = 8212;
     ServerProcess server;
 
-    public ShopTests()
-    {
-        ResetSingletons();
-    }
-
     public void Dispose()
     {
         if (server != null)
             server.Dispose();
-        ResetSingletons();
-    }
-
-    // The player's data, and the listeners that pages of an earlier scene left behind.
-    static void ResetSingletons()
-    {
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(TutorialManager), typeof(ItemConfig), typeof(NotificationCenter) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     static PlayerData Me { get { return Singleton<PlayerData>.Instance; } }

@@ -29,8 +29,6 @@ public class SocialTests : SceneTest, IDisposable
         // The friends panel's cooldowns are kept across scenes.
         foreach (var cooldown in new[] { FriendList.s_invite_cd, FriendList.s_invite_team_cd, FriendList.s_add_friend_cd, FriendList.s_send_room_num_cd })
             cooldown.Clear();
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(GuildData), typeof(TutorialManager) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     /// <summary>Another person: a client of the game socket that logs in as a new guest named so.</summary>

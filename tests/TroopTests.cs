@@ -235,7 +235,8 @@ public class TroopTests : SceneTest, IDisposable
         Assert.Equal("troop_1002", Shown("spr_hero_icon").GetComponent<UISprite>().spriteName);
         Assert.Equal("trial-used", Refused(r => WebSocketClient.instance.Trial(1002, r)));
 
-        Thread.Sleep(2100);
+        // Expired by the client's clock, which follows the server's to the whole second.
+        Until(() => !Me.hasTrailHero());
         Click("TROOP");
         Until(() => Me.trialHero == null);
         Assert.Equal("troop_1001", Shown("spr_hero_icon").GetComponent<UISprite>().spriteName);
