@@ -375,8 +375,8 @@ public class AccountTests : SceneTest, IDisposable
         Click("BindAccountWin/btn");
         Assert.Equal("email-bound", Alerted());
         BindStep("dan.new@example.com", "secret1");
-        Until(() => Singleton<AccountData>.Instance.email == "dan.new@example.com");
-        Assert.Null(Shown("BindAccountWin"));
+        // The new email comes in the update before the reply, which closes the window.
+        Until(() => Singleton<AccountData>.Instance.email == "dan.new@example.com" && Shown("BindAccountWin") == null);
     }
 
     [Fact]
