@@ -42,41 +42,9 @@ public class AccountTests : SceneTest, IDisposable
         Start();
     }
 
-    // Frames on the wall clock (the servers answer meanwhile) until done, at most 15 s.
-    static void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
-            EngineLoop.Frame(0.03f);
-        }
-    }
-
-    // The (last) active object of that name, or at a path ending so.
-    static GameObject Shown(string path)
-    {
-        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
-    }
-
-    static string PathOf(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
-    }
-
-    static void Click(string name)
-    {
-        Shown(name).SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-        EngineLoop.Frame(0.03f);
-    }
-
     static void Type(string name, string text)
     {
         Shown(name).GetComponent<UIInput>().value = text;
-    }
-
-    static string Text(string name)
-    {
-        return Shown(name).GetComponent<UILabel>().text;
     }
 
     static Alert NewestAlert()

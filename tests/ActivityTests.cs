@@ -56,29 +56,6 @@ public class ActivityTests : SceneTest, IDisposable
         }
     }
 
-    static string PathOf(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
-    }
-
-    static GameObject Shown(string path)
-    {
-        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
-    }
-
-    static string Text(string path)
-    {
-        return Shown(path).GetComponent<UILabel>().text;
-    }
-
-    static void Click(string path)
-    {
-        GameObject go = Shown(path);
-        Assert.True(go != null, "no " + path);
-        go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-        Frames(1, 0.05f);
-    }
-
     // A button of the lobby's activity bar, and the window it opens (the activities' after the raffle's fetch).
     static void OpenCell(ActivityCell.TopButtonType type)
     {

@@ -48,15 +48,6 @@ public class BattleTests : SceneTest, IDisposable
     static PlayerSyncData Me { get { return Dfe.GetPlayerSyncData(0); } }
     static PlayerSyncData Ai { get { return Dfe.GetPlayerSyncData(int.MaxValue); } }
 
-    static void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
-            EngineLoop.Frame(0.03f);
-        }
-    }
-
     // The battle in frames of dt until done, at most `seconds` of game time.
     static void Play(Func<bool> done, float seconds, float dt = 0.2f)
     {
@@ -65,11 +56,6 @@ public class BattleTests : SceneTest, IDisposable
             Assert.True(t < seconds, "not done in " + seconds + " s");
             EngineLoop.Frame(dt);
         }
-    }
-
-    static string PathOf(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
     }
 
     // The nth (from 1) active object at a path ending so.
@@ -86,7 +72,7 @@ public class BattleTests : SceneTest, IDisposable
         EngineLoop.Frame(0.03f);
     }
 
-    static string Text(string path)
+    new static string Text(string path)
     {
         return Shown(path).GetComponent<UILabel>().text;
     }

@@ -40,38 +40,6 @@ public abstract class OnlineTest : SceneTest, IDisposable
         Until(() => WebSocketClient.instance.IsConnected && MyPage.root.currentPage.name == "LobbyPage");
     }
 
-    // Frames on the wall clock (the server answers meanwhile) until done, at most 15 s.
-    protected static void Until(Func<bool> done, float dt = 0.03f)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
-            EngineLoop.Frame(dt);
-        }
-    }
-
-    // The (last) active object of that name, or at a path ending so.
-    protected static GameObject Shown(string path)
-    {
-        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
-    }
-
-    static string PathOf(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
-    }
-
-    protected static void Click(string path)
-    {
-        Shown(path).SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-        EngineLoop.Frame(0.03f);
-    }
-
-    protected static string Text(string path)
-    {
-        return Shown(path).GetComponent<UILabel>().text;
-    }
-
     protected static string Alerted()
     {
         Alert alert = Scene.AllObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Alert>()).LastOrDefault(a => a != null);

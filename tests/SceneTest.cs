@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -25,5 +28,40 @@ public abstract class SceneTest
     protected static void Frames(int count, float deltaTime)
     {
         for (int i = 0; i < count; i++) EngineLoop.Frame(deltaTime);
+    }
+
+    // Frames on the wall clock (a server answers meanwhile) until done, at most 15 s.
+    protected static void Until(Func<bool> done, float dt = 0.03f)
+    {
+        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
+            EngineLoop.Frame(dt);
+        }
+    }
+
+    // The (last) active object of that name, or at a path ending so.
+    protected static GameObject Shown(string path)
+    {
+        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
+    }
+
+    protected static string PathOf(GameObject go)
+    {
+        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+    }
+
+    // What the UI camera sends on a touch, then a frame.
+    protected static void Click(string path)
+    {
+        GameObject go = Shown(path);
+        Assert.True(go != null, "no " + path);
+        go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        EngineLoop.Frame(0.03f);
+    }
+
+    protected static string Text(string path)
+    {
+        return Shown(path).GetComponent<UILabel>().text;
     }
 }

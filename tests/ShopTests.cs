@@ -38,38 +38,11 @@ public class ShopTests : SceneTest, IDisposable
         Until(() => Me.nickname == "hello" && Shown("PurchaseWin") == null);
     }
 
-    // Frames on the wall clock (the server answers meanwhile) until done, at most 15 s.
-    static void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
-            EngineLoop.Frame(0.03f);
-        }
-    }
-
     // Frames for a moment of wall clock: what is on its way arrives.
     static void Settle()
     {
         var clock = Stopwatch.StartNew();
         Until(() => clock.ElapsedMilliseconds > 200);
-    }
-
-    static string PathOf(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
-    }
-
-    // The (last) active object at a path ending so.
-    static GameObject Shown(string path)
-    {
-        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
-    }
-
-    // What a touch does: OnClick to the object.
-    static void Click(string path)
-    {
-        Click(Shown(path));
     }
 
     static void Click(Component cell)
@@ -101,11 +74,6 @@ public class ShopTests : SceneTest, IDisposable
     {
         GameObject alert = Shown("Alert/info_txt");
         return alert == null ? null : alert.GetComponent<UILabel>().text;
-    }
-
-    static string Text(string path)
-    {
-        return Shown(path).GetComponent<UILabel>().text;
     }
 
     static int Held(int item)

@@ -126,33 +126,6 @@ public class SocialTests : SceneTest, IDisposable
         return true;
     }
 
-    // Frames on the wall clock (the servers answer meanwhile) until done, at most 15 s.
-    static void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
-            EngineLoop.Frame(0.03f);
-        }
-    }
-
-    // The (last) active object of that name, or at a path ending so.
-    static GameObject Shown(string path)
-    {
-        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
-    }
-
-    static string PathOf(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
-    }
-
-    static void Click(string path)
-    {
-        Shown(path).SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-        EngineLoop.Frame(0.03f);
-    }
-
     static void Type(string path, string text)
     {
         UIInput input = Shown(path).GetComponent<UIInput>();
@@ -160,7 +133,7 @@ public class SocialTests : SceneTest, IDisposable
         input.Submit();
     }
 
-    static string Text(string path)
+    new static string Text(string path)
     {
         GameObject go = Shown(path);
         return go == null ? null : go.GetComponent<UILabel>().text;

@@ -28,30 +28,20 @@ public class TitleTests : SceneTest, IDisposable
         Localization.language = "English";
     }
 
-    // Frames on the wall clock (the launcher and the socket are real) until done.
-    static void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
-            EngineLoop.Frame(0.03f);
-        }
-    }
-
     // The active object of that name, or at that path under the HUD.
-    static GameObject Shown(string name)
+    new static GameObject Shown(string name)
     {
         if (name.Contains("/")) return HUD.instance.transform.Find(name).gameObject;
         return Scene.AllObjects().SingleOrDefault(go => go.activeInHierarchy && go.name == name);
     }
 
-    static void Click(string name)
+    new static void Click(string name)
     {
         Shown(name).SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
         EngineLoop.Frame(0.03f);
     }
 
-    static string Text(string name)
+    new static string Text(string name)
     {
         return Shown(name).GetComponent<UILabel>().text;
     }

@@ -47,38 +47,6 @@ public class TroopTests : SceneTest, IDisposable
         return "{\"gold\":5000,\"crystal\":500,\"exp\":100" + (json.Length > 0 ? "," : "") + json + "}";
     }
 
-    static void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 15, "timed out");
-            EngineLoop.Frame(0.03f);
-        }
-    }
-
-    static string PathOf(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
-    }
-
-    static GameObject Shown(string path)
-    {
-        return Scene.AllObjects().LastOrDefault(go => go.activeInHierarchy && ("/" + PathOf(go)).EndsWith("/" + path));
-    }
-
-    static void Click(string path)
-    {
-        GameObject go = Shown(path);
-        Assert.True(go != null, path);
-        go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-        Frames(1, 0.03f);
-    }
-
-    static string Text(string path)
-    {
-        return Shown(path).GetComponent<UILabel>().text;
-    }
-
     // A request sent as the page would, refused: the error the server gives, as the alert shows it.
     static string Refused(Action<Func<bool, bool>> send)
     {

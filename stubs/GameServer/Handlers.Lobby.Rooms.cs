@@ -187,6 +187,25 @@ static partial class Handlers
         return list;
     }
 
+    // The room's state as a player who enters it gets it (RoomData).
+    static JObject RoomJson(Room room)
+    {
+        return new JObject
+        {
+            ["name"] = room.name,
+            ["created"] = room.created,
+            ["state"] = 2,
+            ["type"] = room.type,
+            ["mode"] = room.mode,
+            ["bet"] = room.bet,
+            ["arena"] = room.arena,
+            ["terrain"] = room.terrain,
+            ["master"] = room.master,
+            ["maxIncome"] = room.maxIncome,
+            ["players"] = SeatsJson(room),
+        };
+    }
+
     static void Push(Room room, SocketCmd cmd, JObject data)
     {
         foreach (Seat seat in room.Humans)
@@ -295,21 +314,7 @@ static partial class Handlers
             seat.hero = Pack(room, i, (int)seat.info["hero"]["id"]);
             room.born.Add(seat.hero);
         }
-        var data = new JObject
-        {
-            ["name"] = room.name,
-            ["created"] = room.created,
-            ["state"] = 2,
-            ["type"] = room.type,
-            ["mode"] = room.mode,
-            ["bet"] = room.bet,
-            ["arena"] = room.arena,
-            ["terrain"] = room.terrain,
-            ["master"] = room.master,
-            ["maxIncome"] = room.maxIncome,
-            ["players"] = SeatsJson(room),
-        };
-        Push(room, SocketCmd.ON_JOIN_ROOM, new JObject { ["roomData"] = data });
+        Push(room, SocketCmd.ON_JOIN_ROOM, new JObject { ["roomData"] = RoomJson(room) });
         Console.WriteLine("[room] {0} starts: {1}", room.name, string.Join(" v ", room.seats.Where(x => x != null).Select(x => (string)x.info["name"])));
     }
 

@@ -409,25 +409,6 @@ static partial class Handlers
         return null;
     }
 
-    // The room's state as a player who enters it gets it (RoomData).
-    static JObject RoomJson(Room room)
-    {
-        return new JObject
-        {
-            ["name"] = room.name,
-            ["created"] = room.created,
-            ["state"] = 2,
-            ["type"] = room.type,
-            ["mode"] = room.mode,
-            ["bet"] = room.bet,
-            ["arena"] = room.arena,
-            ["terrain"] = room.terrain,
-            ["master"] = room.master,
-            ["maxIncome"] = room.maxIncome,
-            ["players"] = SeatsJson(room),
-        };
-    }
-
     static void Unwatch(Player p)
     {
         foreach (Room room in rooms)
