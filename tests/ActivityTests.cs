@@ -35,10 +35,7 @@ public class ActivityTests : SceneTest, IDisposable
     void Lobby(params string[] args)
     {
         server = last = ServerProcess.Start(Port, args);
-        Program.BuildScene(server.Url);
-        Until(() => CloudNet.instance.hasServerPath);
-        HUD.instance.DoConnect(true);
-        Until(() => Shown("PurchaseWin/input_txt") != null);
+        AtNamePrompt(server.Url);
         Shown("PurchaseWin/input_txt").GetComponent<UIInput>().value = "hello";
         Click("PurchaseWin/btn_ok");
         Until(() => Me.nickname == "hello" && Shown("PurchaseWin") == null);
@@ -354,10 +351,7 @@ public class ActivityTests : SceneTest, IDisposable
             other.SendAsync(new ArraySegment<byte>(login), WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
             Until(() => server.Output.Contains("player 1 logged in"));
         }
-        Program.BuildScene(server.Url);
-        Until(() => CloudNet.instance.hasServerPath);
-        HUD.instance.DoConnect(true);
-        Until(() => Shown("PurchaseWin/input_txt") != null);
+        AtNamePrompt(server.Url);
         Shown("PurchaseWin/input_txt").GetComponent<UIInput>().value = "world";
         Click("PurchaseWin/btn_ok");
         Until(() => TutorialID == TutorialNewbieForce2v2.TUTORIALID);

@@ -34,10 +34,9 @@ public class BattleTests : SceneTest, IDisposable
         ResetStatics();
     }
 
-    // What outlives a scene: the launcher request, the cheat flag, the tables Grid read.
+    // What outlives a scene: the cheat flag, the tables Grid read.
     static void ResetStatics()
     {
-        typeof(CloudNet).GetField("ServerPathProcessing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         typeof(SpeedHackDectecting).GetField("_isCheat", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         typeof(Singleton<ConfigManager>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Grid.OnConfigUpdated("gameconfig");

@@ -60,6 +60,16 @@ public abstract class SceneTest
         EngineLoop.Frame(0.03f);
     }
 
+    // A new guest against the stand-in server at url: the scene built, the launcher answered, the
+    // socket connected, and the lobby asking for the first name.
+    protected static void AtNamePrompt(string url)
+    {
+        Program.BuildScene(url);
+        Until(() => CloudNet.instance.hasServerPath);
+        HUD.instance.DoConnect(true);
+        Until(() => Shown("PurchaseWin/input_txt") != null);
+    }
+
     protected static string Text(string path)
     {
         return Shown(path).GetComponent<UILabel>().text;

@@ -28,10 +28,7 @@ public class ShopTests : SceneTest, IDisposable
     void Named()
     {
         server = ServerProcess.Start(Port);
-        Program.BuildScene(server.Url);
-        Until(() => CloudNet.instance.hasServerPath);
-        HUD.instance.DoConnect(true);
-        Until(() => Shown("PurchaseWin/input_txt") != null);
+        AtNamePrompt(server.Url);
         // The lobby asks for the name each time it comes to the front while it is missing.
         Settle();
         Type("hello");
@@ -215,10 +212,7 @@ public class ShopTests : SceneTest, IDisposable
     public void ThePurchaseWindowRefusesAnEmptyOrSensitiveNameAndWhatCannotBeAfforded()
     {
         server = ServerProcess.Start(Port);
-        Program.BuildScene(server.Url);
-        Until(() => CloudNet.instance.hasServerPath);
-        HUD.instance.DoConnect(true);
-        Until(() => Shown("PurchaseWin/input_txt") != null);
+        AtNamePrompt(server.Url);
         // The lobby asks for the name each time it comes to the front while it is missing.
         Settle();
         Type("  ");

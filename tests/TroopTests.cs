@@ -20,9 +20,6 @@ public class TroopTests : SceneTest, IDisposable
     {
         if (server != null)
             server.Dispose();
-        typeof(CloudNet).GetField("ServerPathProcessing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        foreach (Type t in new[] { typeof(PlayerData), typeof(AccountData), typeof(ServerData), typeof(ConfigManager), typeof(TutorialManager), typeof(ItemConfig), typeof(HaloConfig), typeof(EquipmentConfig) })
-            typeof(Singleton<>).MakeGenericType(t).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     static PlayerData Me { get { return Singleton<PlayerData>.Instance; } }
@@ -31,10 +28,7 @@ public class TroopTests : SceneTest, IDisposable
     void OnTroopPage(params string[] args)
     {
         server = ServerProcess.Start(Port, args);
-        Program.BuildScene(server.Url);
-        Until(() => CloudNet.instance.hasServerPath);
-        HUD.instance.DoConnect(true);
-        Until(() => Shown("PurchaseWin/input_txt") != null);
+        AtNamePrompt(server.Url);
         Shown("PurchaseWin/input_txt").GetComponent<UIInput>().value = "tester";
         Click("PurchaseWin/btn_ok");
         Until(() => Me.nickname == "tester");
