@@ -31,12 +31,17 @@ public class WishBoard : MonoBehaviour
         lbl_title.text = Localization.Get("wishing-well");
         SubWishTask st = wish.curSubtask;
         lbl_task.text = st == null ? string.Empty : Localization.Format("wish-task-" + st.task, st.value);
+        lbl_state.text = StateText(wish);
+    }
+
+    // The wish's state as its button says it: days of cooldown left, check in, or unfinished.
+    public static string StateText(WishModel wish)
+    {
         if (wish.inCooldown)
-            lbl_state.text = Localization.Format("day-left", wish.cooldown.Days);
-        else if (wish.isCurFinish)
-            lbl_state.text = Localization.Get("btn-checkin");
-        else
-            lbl_state.text = Localization.Get("btn-unfinished");
+            return Localization.Format("day-left", wish.cooldown.Days);
+        if (wish.isCurFinish)
+            return Localization.Get("btn-checkin");
+        return Localization.Get("btn-unfinished");
     }
 
     void OnClickBoard(GameObject go)

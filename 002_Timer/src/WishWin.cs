@@ -22,12 +22,7 @@ public class WishWin : TabSubviewBase
             steps.Add(i == wish.task ? string.Format("[FFE8C1]{0}[-]", step) : step);
         }
         lbl_steps.text = string.Join("\n", steps.ToArray());
-        if (wish.inCooldown)
-            lbl_state.text = Localization.Format("day-left", wish.cooldown.Days);
-        else if (wish.isCurFinish)
-            lbl_state.text = Localization.Get("btn-checkin");
-        else
-            lbl_state.text = Localization.Get("btn-unfinished");
+        lbl_state.text = WishBoard.StateText(wish);
         rewardCom.SetReward(wish.bonus == null ? null : string.Join("#", wish.bonus.ToArray()));
     }
 }
