@@ -1,6 +1,6 @@
 // The start: plays the engine's part. It builds the main scene, runs frames on the wall clock and
 // reads typed commands, one a line: click PATH, type PATH TEXT, drag PATH TOPATH, press/release PATH,
-// wait SECONDS, show, quit.
+// tap X Y, wait SECONDS, show, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -100,6 +100,10 @@ public static class Program
             case "drag":
                 Drag(parts[1], parts.Length > 2 ? parts[2] : parts[1]);
                 break;
+            case "tap":
+                // A touch on the field at a world point, which no widget takes: the battle camera gets it.
+                Find("GameCamera")?.SendMessage("OnTap", new Vector3(Coordinate(parts[1]), Coordinate(parts.Length > 2 ? parts[2] : "0"), 0f), SendMessageOptions.DontRequireReceiver);
+                break;
             case "press":
             case "release":
                 // A touch held down on PATH (an arena chest shows its drops while held), let go.
@@ -113,6 +117,11 @@ public static class Program
 
     /// <summary>A hierarchy path from a root, or the name of one active object; PATH#N is the Nth
     /// (from 1, in the order show lists them) of several, as the cells of a list.</summary>
+    static float Coordinate(string text)
+    {
+        return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
     static GameObject Find(string path)
     {
         int hash = path.LastIndexOf('#'), nth = 0;

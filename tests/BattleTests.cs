@@ -247,7 +247,7 @@ public class BattleTests : SceneTest, IDisposable
     [Fact]
     public void AnEmbattleLevelIsPreparedStartedAndFoughtLocally()
     {
-        server = ServerProcess.Start(Port);
+        server = ServerProcess.Start(Port, "--player", "{\"exp\":30,\"needRename\":false}");
         Program.BuildScene(server.Url);
         SpeedHackDetector.Instance.tolerance = float.MaxValue;
         Until(() => Shown("btn_login") != null);
@@ -255,8 +255,9 @@ public class BattleTests : SceneTest, IDisposable
         Click("btn_guest");
         Until(() => WebSocketClient.instance.IsConnected && MyPage.root.currentPage.name == "LobbyPage");
 
-        // Stage 1 as its cell opens it (EmbattleStageCell.OnClickEnter): three levels, the first open.
-        MyPage.RootPopUp("EmbattleEnterWin").GetComponent<EmbattleWin>().RefershLevel(1);
+        // Stage 1: three levels, the first open.
+        Click("LobbyPage/embattle_btn");
+        Click("EmbattleStageWin/1/btn_enter");
         Assert.Equal("(g)100  ", Text("levelCell/lbl_reward"));
         Click("levelCell/btn_enter");
         Assert.Equal(DFE.GameMode.Embattle_Prepare, Dfe.gameMode);
@@ -271,18 +272,34 @@ public class BattleTests : SceneTest, IDisposable
         Click("start_game_btn");
         Assert.Equal(DFE.GameMode.Embattle_Prepare, Dfe.gameMode);
 
-        // Troops placed before the hero (the tap on the field that places them is not in the source).
-        for (int i = 0; i < 4; i++)
-            Dfe.CreateUnit(me, 1 + i, 5).SetInitPosition(-6f, 0.3f * i);
+        // Wolves (120, 2 population) tapped into the range: a fourth is not covered by the 40 left,
+        // and a tap outside the range places nothing.
+        Click("tempBtn(Clone)", 3);
+        Tap(-6f, 0.2f);
+        Tap(-6f, 0.8f);
+        Tap(-5.5f, 0.5f);
+        Tap(-5f, 1.2f);
+        Click("tempBtn");
+        Tap(-3f, 0.5f);
+        Assert.Equal(new[] { 40, 4 }, new[] { me.money, me.population });
+        Assert.Equal(new[] { -6f, -6f, -5.5f }, Dfe.teamA.Where(t => !t.isBoss).Select(t => t._x));
+        // The rubber takes back the one tapped, and its price.
+        Click("remove_troop_spr");
+        Tap(-5.45f, 0.55f);
+        Assert.Equal(new[] { 160, 6 }, new[] { me.money, me.population });
+        Click("tempBtn(Clone)", 3);
+        Assert.False(EmbattleHelper.RemoveTroopMode);
+        Tap(-5.5f, 0.5f);
+
         Click("start_game_btn");
         Assert.Equal(DFE.GameMode.Embattle_Mode, Dfe.gameMode);
-        Assert.True(Dfe.gameRunning);
-        Play(() => Dfe.teamB.Exists(t => !t.isBoss && t.hp < t.maxHp), 20f, 0.1f);
-
-        // The enemy hero's fall wins the level.
-        Kill(Dfe.teamB.Find(t => t.isBoss));
-        Play(() => Shown("gameWinResult") != null, 5f);
+        Play(() => Result() != null, 300f, 0.1f);
         Assert.True(Dfe.isLeftWin);
+
+        // The win claims the level's reward and opens the next level.
+        Click("gameWinResult");
+        Until(() => Singleton<PlayerData>.Instance.gold == 100);
+        Assert.True(Singleton<PlayerData>.Instance.IsLevelRewarded(101));
     }
 
     [Fact]

@@ -70,6 +70,13 @@ public abstract class SceneTest
         Until(() => Shown("PurchaseWin/input_txt") != null);
     }
 
+    // A touch on the field at a world point, as the Player's tap sends it to the battle camera.
+    protected static void Tap(float x, float y)
+    {
+        GameCamera.instance.SendMessage("OnTap", new Vector3(x, y, 0f));
+        EngineLoop.Frame(0.03f);
+    }
+
     protected static string Text(string path)
     {
         return Shown(path).GetComponent<UILabel>().text;

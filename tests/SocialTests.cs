@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.WebSockets;
 using System.Reflection;
 using System.Threading;
+using CodeStage.AntiCheat.Detectors;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -408,42 +409,110 @@ public class SocialTests : SceneTest, IDisposable
         Assert.Equal("feature-limit-level\n\nclan-feature-hint", Alerted());
     }
 
-    [Fact]
-    public void TheGuildWarEnlistsFightsAManorAndRanksTheWinner()
+    // Bobby's clan Tigers, defended by his hero and two Militia (a lineup as the formation room saves
+    // it), is attacked by Annie's clan Lions: on the prepare screen of the attack she taps Elf Archers
+    // into the range and starts, the battle is fought on her device, and its result is clicked.
+    Bot AttackTigers()
     {
         Start("--player", Rich);
         Bot bob = NewBot("Bobby");
         Assert.Null(bob.Call(SocketCmd.GUILD_CREATE, new { name = "Tigers" }));
         Assert.Null(bob.Call(SocketCmd.GUILD_SET_BATTLE_SLOT, new { id = bob.id, slot = 0 }));
+        string lineup = MyUtils.CompressStringToBase64String("1001,1,1,1,0,2,-6,0.4,-6,1");
+        Assert.Null(bob.Call(SocketCmd.GUILD_SET_FORMATION, new { hero = 1001, glyphsPage = 0, formation = lineup }));
         Found("Lions");
         Until(() => Singleton<GuildData>.Instance.InGuild);
         Click("ClanListPage/btn_close");
         Click("LobbyPage/clan_btn");
-
-        // Annie defends her clan's first manor.
-        Click("ClanPage/btn_war");
-        Click("GVGMatchWin/btn_selfField");
-        Click("manor_cell/btn_change");
-        Click("enlist_cell/btn_select");
-        Until(() => Text("manor_cell/lbl_name") == "Annie");
-        Assert.Equal("manor-exist", bob.Call(SocketCmd.GUILD_SET_BATTLE_SLOT, new { id = bob.id, slot = 1 }));
-        Click("GVGEnlistWin/btn_exit");
-
-        // Tigers are offered; the attack shows Bobby's manor.
         Click("ClanPage/btn_war");
         Until(() => Text("original_cell/lbl_name") == "Tigers");
         Click("original_cell/btn_fight");
         Until(() => Text("GVGFightWin/original_cell/lbl_name") == "Bobby");
         Assert.Equal("notice-gvg-start", Text("NoticeWin/title_txt"));
-        // The manor won, as IngamePage reports a won guild war battle.
-        WebSocketClient.instance.GuildFightResult(0, string.Empty, ok => ok);
-        Until(() => Text("GVGFightWin/lbl_result") == "result-win");
-        Until(() => Text("NoticeWin/title_txt") == "notice-gvg-over");
 
-        Click("GVGFightWin/btn_exit");
+        Click("GVGFightWin/original_cell/btn_attack");
+        Assert.Equal(new[] { 0, 0, 1001 }, DFE.instance.teamB.Select(t => (int)t.troopId).OrderBy(id => id));
+        Click("tempBtn(Clone)");
+        for (int i = 0; i < 8; i++)
+            Tap(-6.5f + i % 4 * 0.5f, 0.2f + i / 4 * 0.8f);
+        // The battle's frames run ahead of the wall clock, which the speed-hack detector is told to bear.
+        SpeedHackDetector.Instance.tolerance = float.MaxValue;
+        Click("start_game_btn");
+        for (int i = 0; i < 3000 && Shown("gameWinResult") == null; i++)
+            EngineLoop.Frame(0.1f);
+        Click("gameWinResult");
+        return bob;
+    }
+
+    [Fact]
+    public void TheGuildWarEnlistsFightsAManorAndRanksTheWinner()
+    {
+        Bot bob = AttackTigers();
+        Assert.Equal("manor-exist", bob.Call(SocketCmd.GUILD_SET_BATTLE_SLOT, new { id = bob.id, slot = 1 }));
+        // The won battle took the manor (IngamePage's GuildFightResult), and so the war.
+        Until(() => Shown("ResultPage") != null && Text("NoticeWin/title_txt") == "notice-gvg-over");
+        Click("ResultPage/btn_continue");
+        Until(() => MyPage.root.currentPage.name == "LobbyPage");
+        Click("LobbyPage/clan_btn");
         Click("ClanPage/btn_war_ranking");
         Until(() => Text("originals_cell/playerName") == "Lions");
         Assert.Equal("1", Text("originals_cell/score"));
+    }
+
+    [Fact]
+    public void ADefenderSavesTheFormationThatAttackersMeet()
+    {
+        Start("--player", Rich);
+        Found("Lions");
+        Until(() => Singleton<GuildData>.Instance.InGuild);
+        Click("ClanListPage/btn_close");
+        Click("LobbyPage/clan_btn");
+        Click("ClanPage/btn_war");
+        Click("GVGMatchWin/btn_selfField");
+        Assert.Null(Shown("manor_cell/btn_formation"));
+        Click("manor_cell/btn_change");
+        Click("enlist_cell/btn_select");
+        Until(() => Text("manor_cell/lbl_name") == "Annie");
+
+        // Her manor's formation room: two Militia tapped in, then saved.
+        Click("manor_cell/btn_formation");
+        Assert.Equal(DFE.RoomType.GVG_Formation, DFE.instance.roomType);
+        Assert.Equal("save", Text("start_game_lbl"));
+        Click("tempBtn");
+        Tap(-6f, 0.4f);
+        Tap(-6f, 1f);
+        Click("start_game_btn");
+        Until(() => MyPage.root.currentPage.name == "LobbyPage");
+
+        // Tigers attack Lions: Annie's manor holds her hero and the lineup she saved.
+        Bot bob = NewBot("Bobby");
+        Assert.Null(bob.Call(SocketCmd.GUILD_CREATE, new { name = "Tigers" }));
+        Assert.Null(bob.Call(SocketCmd.GUILD_MATCH_LIST, new { refresh = true }));
+        Assert.Null(bob.Call(SocketCmd.GUILD_FIGHT_START, new { guild = Singleton<GuildData>.Instance.id }));
+        JToken manor = bob.Pushed("guildData", d => d["battle"] != null)["battle"]["manorList"][0];
+        Assert.Equal(Me, (int)manor["playerID"]);
+        Assert.Equal("1001,1,1,1,0,2,-6,0.4,-6,1", MyUtils.DecompressStringFromBase64String((string)manor["formation"]));
+    }
+
+    [Fact]
+    public void AGuildWarBattlesRecordIsListedAndReplayedToItsEnd()
+    {
+        AttackTigers();
+        Until(() => Shown("ResultPage") != null);
+        Click("ResultPage/btn_continue");
+        Until(() => MyPage.root.currentPage.name == "LobbyPage");
+        Click("LobbyPage/flag");
+        Click("spr_tab_array/record");
+        Until(() => Shown("record_scrollview/recordCell1v1") != null);
+        Assert.Equal("Bobby", Text("recordCell1v1/lbl_names/name2"));
+        Click("record_scrollview/recordCell1v1");
+        Until(() => GamePlayback.IsPlayback());
+        Assert.Equal(DFE.GameMode.Embattle_Mode, DFE.instance.gameMode);
+        Assert.Equal(9, DFE.instance.teamA.Count);
+        for (int i = 0; i < 3000 && Shown("gameWinResult") == null; i++)
+            EngineLoop.Frame(0.1f);
+        Click("gameWinResult");
+        Assert.False(GamePlayback.IsPlayback());
     }
 
     // Annie opens the mentor window from the friends panel.

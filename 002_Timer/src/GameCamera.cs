@@ -156,6 +156,15 @@ public class GameCamera : MonoBehaviour
     }
 
     /// <summary>
+    /// A tap on the field at a world point (a touch that no widget takes): it edits the formation
+    /// while one is prepared.
+    /// </summary>
+    void OnTap(Vector3 worldPoint)
+    {
+        EmbattleHelper.Tap(worldPoint);
+    }
+
+    /// <summary>
     /// A position of the UI world (a widget's transform.position) in the UI root's space, moved by
     /// offset.
     /// </summary>

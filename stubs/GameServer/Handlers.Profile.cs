@@ -496,6 +496,34 @@ static partial class Handlers
             PushPlayer(p, new JObject { ["recordUpdate"] = true });
     }
 
+    /// <summary>
+    /// An embattle battle's record as the client uploads it with its result: EmbattleRecorder's JSON,
+    /// deflated, in base64. It is kept for both sides as a record of type 100 (an embattle record),
+    /// which GamePlayback replays from its "data".
+    /// </summary>
+    static void SaveEmbattleRecord(Player winner, Player loser, JToken loserHero, string upload)
+    {
+        string data;
+        using (var inflate = new DeflateStream(new MemoryStream(Convert.FromBase64String(upload)), CompressionMode.Decompress))
+            data = new StreamReader(inflate, Encoding.UTF8).ReadToEnd();
+        JObject defender = HumanSeat(loser).info;
+        defender["hero"] = loserHero.DeepClone();
+        var summary = new JObject
+        {
+            ["type"] = 100,
+            ["players"] = new JArray(HumanSeat(winner).info, defender),
+            ["result"] = new JArray(new JObject { ["id"] = winner.id, ["isWin"] = true }, new JObject { ["id"] = loser.id, ["isWin"] = false }),
+            ["createAt"] = Now(),
+            ["data"] = data,
+        };
+        var record = new BattleRecord { id = records.Count + 1, summary = summary, frames = upload };
+        record.owners.Add(winner);
+        record.owners.Add(loser);
+        records.Add(record);
+        foreach (Player p in record.owners)
+            PushPlayer(p, new JObject { ["recordUpdate"] = true });
+    }
+
     // zlib (a 2-byte header, deflate, an Adler-32 trailer) in base64, as GamePlayback.Decompress reads it.
     static string Compress(string text)
     {

@@ -113,7 +113,7 @@ static partial class Handlers
         return null;
     }
 
-    /// <summary>{index, record}: the player took that manor; the last one taken wins the battle.</summary>
+    /// <summary>{index, record}: the player took that manor (the battle's record is kept); the last one taken wins the battle.</summary>
     static string GuildFightResult(Session s, JObject args)
     {
         Guild g = GuildOf(s.player);
@@ -123,6 +123,8 @@ static partial class Handlers
         if (index < 0 || index >= g.battle.manorList.Count)
             return "manor-not-exist";
         g.battle.manorList[index]["captured"] = true;
+        if (!string.IsNullOrEmpty((string)args["record"]))
+            SaveEmbattleRecord(s.player, PlayerById((int)g.battle.manorList[index]["playerID"]), g.battle.manorList[index]["heroInfo"], (string)args["record"]);
         UpdateGuild(g, new JObject { ["battle"] = BattleJson(g.battle) });
         if (g.battle.manorList.All(m => (bool)m["captured"]))
         {
