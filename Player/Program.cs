@@ -161,6 +161,13 @@ public static class Program
         if (go == null) return;
         foreach (Component c in go.GetComponents<Component>())
         {
+            // A slider takes its value, from 0 to 1, as a drag of its thumb would set it.
+            PropertyInfo number = c.GetType().GetProperty("value", typeof(float));
+            if (number != null)
+            {
+                number.SetValue(c, float.Parse(text, System.Globalization.CultureInfo.InvariantCulture));
+                return;
+            }
             PropertyInfo value = c.GetType().GetProperty("value", typeof(string));
             MethodInfo submit = c.GetType().GetMethod("Submit", System.Type.EmptyTypes);
             if (value == null || submit == null) continue;

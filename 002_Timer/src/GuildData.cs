@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// The player's guild, kept up to date from the guild part of server updates (MsgData.guildData).
 /// Keys the update reads: id, name, level, signet, notice, joinLimit, ranking, isBattle, members
 /// (all of them), addMember, updateMember, deleteMember (an id), skills, manors (player ids),
-/// matchList, battle, battleEnd, message, donated.
+/// matchList, battle, battleEnd, messages (all of them), message (one new or changed), donated.
 /// </summary>
 public class GuildData : Singleton<GuildData>
 {
@@ -22,6 +22,7 @@ public class GuildData : Singleton<GuildData>
     public List<GuildSkill> skillList = new List<GuildSkill>();
     // Members chosen to defend the manors, by player id.
     public List<int> manorList = new List<int>();
+    public List<GuildMessage> messageList = new List<GuildMessage>();
     // Opponents offered for a guild battle; null until the server sends them.
     public List<BattleGuildInfo> matchList;
     public GuildBattleData crtBattleData;
@@ -91,6 +92,7 @@ public class GuildData : Singleton<GuildData>
         playerList.Clear();
         skillList.Clear();
         manorList.Clear();
+        messageList.Clear();
         matchList = null;
         crtBattleData = null;
         _donated.Clear();
@@ -170,9 +172,16 @@ public class GuildData : Singleton<GuildData>
             Singleton<NotificationCenter>.Instance.Notify(NotificationID.GVG_END);
         }
 
+        if (data.ContainsKey("messages"))
+        {
+            messageList = DataParser.ToObject<List<GuildMessage>>(data["messages"]);
+            Singleton<NotificationCenter>.Instance.Notify(NotificationID.GUILD_MESSAGE_CHANGE);
+        }
         if (data.ContainsKey("message"))
         {
             GuildMessage message = DataParser.ToObject<GuildMessage>(data["message"]);
+            messageList.RemoveAll(m => m.id == message.id);
+            messageList.Add(message);
             Singleton<NotificationCenter>.Instance.Notify(NotificationID.GUILD_MESSAGE_CHANGE, message);
         }
         // Each donation holds the donor's "id" and "name", the "card" (an entity id) and "num".

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 
 /// <summary>
-/// A guild message; type (tp) 23 is a gift packet that num members can claim once each. The
-/// sender is pn with hero ph at level hlv and skill level slv.
+/// A guild message; type (tp) 0 is a chat (msg), 1 an ask for chips of the hero chip, 23 a gift
+/// packet that num members can claim once each. The sender is pn with hero ph at level hlv and
+/// skill level slv.
 /// </summary>
 [Serializable]
 public class GuildMessage
@@ -27,6 +28,8 @@ public class GuildMessage
     public int hlv;
     public int slv;
     public string pn;
+    public string msg;
+    public int chip;
     // Reward of one claim, as "key|amount#key|amount".
     public string bonus;
     public int num;

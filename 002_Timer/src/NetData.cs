@@ -328,6 +328,7 @@ public class RankingGuild
 	public int level;
 	public int num;
 	public int score;
+	public int joinLimit;
 }
 
 [Serializable]

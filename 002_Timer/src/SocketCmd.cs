@@ -120,6 +120,9 @@ public enum SocketCmd : ushort
     MENTOR_KICK,
     MENTOR_TASK,
     FRIEND_CHAT,
+    GUILD_JOIN,
+    GUILD_DONATE,
+    GUILD_REDPACKET,
 
     // activities, check-in, tasks, share
     CHECK_IN = 700,

@@ -722,6 +722,11 @@ public class WebSocketClient : MonoBehaviour
         Send(SocketCmd.GUILD_CREATE, new { name }, callback);
     }
 
+    public void GuildJoin(int id, Func<bool, bool> callback)
+    {
+        Send(SocketCmd.GUILD_JOIN, new { id }, callback);
+    }
+
     public void GuildLeave()
     {
         Send(SocketCmd.GUILD_LEAVE, null, null);
@@ -765,6 +770,16 @@ public class WebSocketClient : MonoBehaviour
     public void GuildDonateRequest(int chip, Func<bool, bool> callback)
     {
         Send(SocketCmd.GUILD_DONATE_REQUEST, new { chip }, callback);
+    }
+
+    public void GuildDonate(int id, int num, Func<bool, bool> callback)
+    {
+        Send(SocketCmd.GUILD_DONATE, new { id, num }, callback);
+    }
+
+    public void GuildRedpacket(int id, Func<bool, bool> callback)
+    {
+        Send(SocketCmd.GUILD_REDPACKET, new { id }, callback);
     }
 
     public void GuildRefreshData(List<string> keys, Func<bool, bool> callback)

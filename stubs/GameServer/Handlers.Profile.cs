@@ -200,6 +200,7 @@ static partial class Handlers
             ["level"] = g.level,
             ["num"] = g.members.Count,
             ["score"] = score(g),
+            ["joinLimit"] = g.joinLimit,
         }));
     }
 

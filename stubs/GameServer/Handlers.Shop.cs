@@ -146,7 +146,7 @@ static partial class Handlers
 
     /// <summary>
     /// {id}: sends a red packet to the player's clan: it gets a code and its value's num shares,
-    /// each worth 10 crystal. Only a clan member can send one, and only once.
+    /// each worth 10 crystal, taken from the clan's messages. Only a clan member can send one, and only once.
     /// </summary>
     static string RedPacket(Session s, JObject args)
     {
@@ -166,6 +166,7 @@ static partial class Handlers
         entry["red_num"] = shares;
         entry["bonus"] = "c|10";
         Inventory.PushItems(s, entry);
+        PostGuildMessage(GuildOf(s.player), s.player, 23, new JObject { ["bonus"] = entry["bonus"], ["num"] = shares });
         return null;
     }
 

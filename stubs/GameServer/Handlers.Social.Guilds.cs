@@ -10,6 +10,9 @@ class Guild
     public int id, level = 1, signet, joinLimit, score;
     public string name, notice = string.Empty;
     public readonly List<JObject> members = new List<JObject>();
+    // The member whose team battle invites the others (0 none), and the clan's messages.
+    public int matchHost;
+    public readonly List<JObject> messages = new List<JObject>();
     public readonly JObject skills = new JObject();
     // The guild war: the defenders of its manors by slot (0 empty), their formations, the
     // opponents offered, and the battle it is fighting.
@@ -83,13 +86,15 @@ static partial class Handlers
                 return "not-in-clan";
             if (msg.Length == 0 || msg.Length > chatLengthLimit)
                 return "chat-too-long";
-            Console.WriteLine("[clan {0}] {1}: {2}", GuildOf(s.player).name, Nickname(s.player), msg);
+            PostGuildMessage(GuildOf(s.player), s.player, 0, new JObject { ["msg"] = msg });
             return null;
         };
         AddGuildWar();
+        AddClans();
     }
 
     static partial void AddGuildWar();
+    static partial void AddClans();
 
     static string Done(Action action)
     {
@@ -125,10 +130,11 @@ static partial class Handlers
             ["notice"] = g.notice,
             ["joinLimit"] = g.joinLimit,
             ["ranking"] = Ranking(g),
-            ["isBattle"] = g.battle != null,
+            ["isBattle"] = g.battle != null || g.matchHost != 0,
             ["members"] = Members(g),
             ["skills"] = Skills(g),
             ["manors"] = new JArray(g.manors),
+            ["messages"] = new JArray(g.messages.Select(m => m.DeepClone())),
         };
     }
 
@@ -261,6 +267,8 @@ static partial class Handlers
                 g.manors[i] = 0;
         guildSynced.Remove(s.player);
         SetGuildId(s.player, 0);
+        if (g.matchHost == s.player.id)
+            g.matchHost = 0;
         if (g.members.Count == 0)
         {
             guilds.Remove(g);
@@ -323,7 +331,7 @@ static partial class Handlers
         if (donateRequestAt.TryGetValue(s.player.id, out last) && DateTime.UtcNow < last.AddHours(hours))
             return "donate-cooldown";
         donateRequestAt[s.player.id] = DateTime.UtcNow;
-        Console.WriteLine("[clan {0}] {1} asks for chips of {2}", g.name, Nickname(s.player), args["chip"]);
+        PostGuildMessage(g, s.player, 1, new JObject { ["chip"] = args["chip"] });
         return null;
     }
 }

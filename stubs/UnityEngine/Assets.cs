@@ -329,7 +329,7 @@ namespace UnityEngine
             int dot = call.IndexOf('.'), open = call.IndexOf('(');
             string typeName = call.Substring(0, dot);
             Type type = Prefabs.FindType(typeName) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
-            MethodInfo method = type.GetMethod(call.Substring(dot + 1, open - dot - 1));
+            MethodInfo method = type.GetMethod(call.Substring(dot + 1, open - dot - 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
             string argument = call.Substring(open + 1, call.Length - open - 2);
             args = method.GetParameters().Select((p, i) => i == 0 && argument.Length > 0
                 ? Convert.ChangeType(argument, p.ParameterType, System.Globalization.CultureInfo.InvariantCulture) : p.DefaultValue).ToArray();
