@@ -14,7 +14,7 @@ using Xunit;
 /// builds, against the stand-in server: the scene's player is one person; another is a Bot, a
 /// second client on the game socket.
 /// </summary>
-public class SocialTests : SceneTest, IDisposable
+public partial class SocialTests : SceneTest, IDisposable
 {
     const int Port = 8214;
     ServerProcess server;
