@@ -247,6 +247,29 @@ public class ActivityTests : SceneTest, IDisposable
     }
 
     [Fact]
+    public void TheBlackMarketSellsItsOffersForTheirPriceThroughThePurchaseWindow()
+    {
+        Lobby("--black-market", "--player", "{\"crystal\":20}");
+        ActivityCell cell = UnityEngine.Object.FindObjectsOfType<ActivityCell>().First(c => c.gameObject.activeInHierarchy && c.GetButtonType() == ActivityCell.TopButtonType.TopBlackMarket);
+        Assert.Equal("black-market", cell.name_txt.text);
+        cell.icon_btn.SendMessage("OnClick");
+        Assert.Equal("(c)10", Text("BlackMarket/grid/item/price_txt"));
+        Assert.Equal("item-gold-bag-desc", Text("BlackMarket/grid/item/itemDes_txt"));
+        Click("BlackMarket/grid/item");
+        Assert.Equal("item-gold-bag", Text("PurchaseWin/title_txt"));
+        Click("PurchaseWin/btn_ok");
+        Until(() => Shown("PurchaseWin") == null && Me.GetItemNum((ItemID)41) == 4);
+        Assert.Equal(10, Me.crystal);
+        // The chest crasher's 100 gold, with none held: the shop's refusal, and nothing is asked.
+        Assert.Equal("(g)100", Text("BlackMarket/grid/item(Clone)/price_txt"));
+        Click("BlackMarket/grid/item(Clone)");
+        Click("PurchaseWin/btn_ok");
+        Assert.Equal("not-enough-gold", Text("Alert/info_txt"));
+        Assert.Equal(1, Me.GetItemNum((ItemID)12));
+        Assert.DoesNotContain("PURCHASE refused", server.Output);
+    }
+
+    [Fact]
     public void TheHolidayLoginBonusIsOncePerDayAndTheTopUpMilestoneOnceReached()
     {
         Lobby("--player", "{\"activity\":{\"8\":{\"charge\":{\"value\":6,\"get\":[]}}}}");

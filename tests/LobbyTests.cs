@@ -174,6 +174,30 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
+    public void SystemRewardsArePaidAtLoginAndShownEachOnce()
+    {
+        Lobby(Port, "{}", "--reward", "{\"name\":\"compensation\",\"desc\":\"server-maintained\",\"value\":\"g|100#c|5\"}",
+            "--reward", "{\"name\":\"season-reward\",\"desc\":\"season-over\",\"value\":\"item41|2\"}");
+        PlayerData player = Singleton<PlayerData>.Instance;
+        Until(() => Shown("OfflineRewardWin") != null && player.crystal == 5 && player.GetItemNum((ItemID)41) == 4);
+        Assert.Equal(100, player.gold);
+        Assert.Equal("compensation", Text("OfflineRewardWin/lbl_name"));
+        Assert.Equal("server-maintained", Text("OfflineRewardWin/lbl_desc"));
+        Assert.Equal("c", Shown("OfflineRewardWin/icons/icon2/spr_icon").GetComponent<UISprite>().spriteName);
+        Assert.Equal("5", Text("OfflineRewardWin/icons/icon2/lbl_amount"));
+        Click("OfflineRewardWin/btn_close");
+        Assert.Equal("season-reward", Text("OfflineRewardWin/lbl_name"));
+        Assert.Equal("icon_goldbag", Shown("OfflineRewardWin/icons/icon1/spr_icon").GetComponent<UISprite>().spriteName);
+        Assert.Null(Shown("OfflineRewardWin/icons/icon2/spr_icon"));
+        Click("OfflineRewardWin/btn_close");
+        Assert.Null(Shown("OfflineRewardWin"));
+        // Back in the lobby later, none comes again.
+        Click("LobbyPage/shop_btn");
+        MyPage.RootPopDown();
+        Assert.Equal("LobbyPage", Top);
+    }
+
+    [Fact]
     public void AChestUnlocksAndOpensByTimeOrAtOnceForCrystalsAndItsRewardReachesTheResources()
     {
         long past = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5;

@@ -32,6 +32,7 @@ static partial class Handlers
         AddSocial();
         AddProfile();
         AddActivities();
+        AddBlackMarket();
     }
 
     static partial void AddAccounts();
@@ -41,6 +42,7 @@ static partial class Handlers
     static partial void AddSocial();
     static partial void AddProfile();
     static partial void AddActivities();
+    static partial void AddBlackMarket();
     // Brings a player's state up to date before a login sends it (Handlers.Activities.cs: the day's tasks).
     static partial void BeforeLogin(Player player);
 
@@ -49,7 +51,8 @@ static partial class Handlers
     /// session the account server gave; a guest is known by its device, and a new guest player is
     /// made only with createUser. A refused login is closed with ERROR_ACCOUNT_VERIFY_FAILED; an
     /// accepted one closes the player's older connection (ERROR_KICK_BY_LOGIN) and pushes the
-    /// config tables, the server time with the startup notices (--notice) and the whole player.
+    /// config tables, the server time with the startup notices (--notice) and the whole player, then
+    /// pays the system rewards that it listed.
     /// </summary>
     static string Login(Session s, JObject args)
     {
@@ -97,6 +100,7 @@ static partial class Handlers
             };
         }
         s.Update(update);
+        PaySystemRewards(s);
         Console.WriteLine("[socket] player {0} logged in", player.id);
         return null;
     }

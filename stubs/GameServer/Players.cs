@@ -49,6 +49,8 @@ static class Players
         player.data["nickname"] = "Player" + player.id;
         player.data["createAt"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         player.data["shareLink"] = "http://" + Program.Host + "/share?id=" + player.id;
+        Handlers.GiveSystemRewards(player);
+        Handlers.OpenBlackMarket(player);
         all.Add(player);
         return player;
     }

@@ -6,7 +6,9 @@
 // more), the startup notices that a login gets; --down-server, a second listed server, in maintenance;
 // --second-server, another listed server, open, that is this one on 127.0.0.2; --player JSON, keys
 // that new players start with; --trial-seconds N, the length of a hero trial; --remote KEY=VALUE
-// (again for more), a key of the remote config that the launcher answers (ali_code, share, ...).
+// (again for more), a key of the remote config that the launcher answers (ali_code, share, ...);
+// --reward JSON (again for more), a system reward {name, desc, value} that each new player gets;
+// --black-market, a new player's black market opens.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -18,8 +20,10 @@ static class Program
     public static Version requiredVersion;
     public static string realname;
     public static readonly List<string> notices = new List<string>();
+    public static readonly List<string> rewards = new List<string>();
     public static bool downServer;
     public static bool secondServer;
+    public static bool blackMarket;
     // --player JSON: keys that each new player starts with over newplayer.json (a richer player for
     // a test or a demo); --trial-seconds N: how long a hero trial lasts instead of its item's minutes.
     public static string playerStart;
@@ -37,6 +41,7 @@ static class Program
     {
         downServer = Array.IndexOf(args, "--down-server") >= 0;
         secondServer = Array.IndexOf(args, "--second-server") >= 0;
+        blackMarket = Array.IndexOf(args, "--black-market") >= 0;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--port")
@@ -47,6 +52,8 @@ static class Program
                 realname = args[++i];
             else if (args[i] == "--notice")
                 notices.Add(args[++i]);
+            else if (args[i] == "--reward")
+                rewards.Add(args[++i]);
             else if (args[i] == "--player")
                 playerStart = args[++i];
             else if (args[i] == "--trial-seconds")
