@@ -47,6 +47,9 @@ class Room
     // Issue 15: the frames relayed (for the battle's record), and who watches it live.
     public readonly JArray frames = new JArray();
     public readonly List<Player> watchers = new List<Player>();
+    // Issue 24: what the next frames carry besides the troops (Handlers.NextFrame), and the stakes paid.
+    public readonly List<JProperty> next = new List<JProperty>();
+    public int pot;
 
     public IEnumerable<Seat> Humans { get { return seats.Where(s => s != null && s.player != null); } }
 }
@@ -94,7 +97,13 @@ static partial class Handlers
         table[SocketCmd.JOIN_PRIVATE_MATCH] = JoinPrivateMatch;
         table[SocketCmd.LEAVE_PRIVATE_MATCH] = LeavePrivateMatch;
         table[SocketCmd.PRIVATE_CHOOSE_SIDE] = PrivateChooseSide;
-        table[SocketCmd.UPDATE_MATCHING_READY] = (s, a) => Master(s, false, r => { SeatOf(r, s.player).ready = (bool)a["ready"]; return null; });
+        table[SocketCmd.UPDATE_MATCHING_READY] = (s, a) => Master(s, false, r =>
+        {
+            if ((bool)a["ready"] && !CanPay(r, s.player))
+                return "bet-not-enough";
+            SeatOf(r, s.player).ready = (bool)a["ready"];
+            return null;
+        });
         table[SocketCmd.UPDATE_MATCHING_STATE] = UpdateMatchingState;
         table[SocketCmd.UPDATE_MATCHING_PUBLIC] = (s, a) => Master(s, true, r => { r.pub = (bool)a["pub"]; return null; });
         table[SocketCmd.UPDATE_MATCHING_MAX_INCOME] = (s, a) => Master(s, true, r => { r.maxIncome = (bool)a["maxIncome"]; return null; });
@@ -103,6 +112,7 @@ static partial class Handlers
         table[SocketCmd.UPDATE_MATCHING_AI_ADD] = (s, a) => Master(s, true, r => AddAI(r, Array.IndexOf(r.seats, null)));
         table[SocketCmd.CHALLENGE] = Challenge;
         table[SocketCmd.CHALLENGE_ACCEPT] = ChallengeAccept;
+        AddBattle();
         ticker = new Timer(_ => { lock (Program.sync) Tick(); }, null, TICK_MS, TICK_MS);
     }
 
@@ -383,6 +393,7 @@ static partial class Handlers
         room.dead.Clear();
         room.chats.Clear();
         room.skills.Clear();
+        NextFrame(room, frame);
         room.frames.Add(frame);
         Push(room, SocketCmd.ON_ROOM_FRAME, new JObject { ["roomData"] = frame });
         if (room.playing && battleLimit > 0 && room.gameTime >= battleLimit * 1000)
@@ -463,6 +474,7 @@ static partial class Handlers
     static void Finish(Room room, int winner)
     {
         room.playing = false;
+        PayStakes(room, winner);
         Frame(room);
         var arena = Rows("arenaconfig").Find(r => r["id"] == room.arena.ToString());
         for (int i = 0; i < room.seats.Length; i++)
@@ -499,6 +511,7 @@ static partial class Handlers
             seat.player.session?.Push(SocketCmd.ON_ROOM_RESULT, null);
         }
         SaveRecord(room, winner);
+        Update(room, new JObject { ["playerData"] = new JObject { ["playingRoom"] = null } });
         Console.WriteLine("[room] {0} over: side {1} wins", room.name, winner);
     }
 
@@ -649,7 +662,9 @@ static partial class Handlers
             return "already-in-match";
         if (Level((int)s.player.data["exp"]) < GameConfig("private_match_level_limit", 5))
             return "feature-limit-level";
-        var room = new Room { name = NewRoomName(), type = 6, mode = (int)args["mode"], master = s.player.id };
+        var room = new Room { name = NewRoomName(), type = 6, mode = (int)args["mode"], master = s.player.id, bet = privateBet };
+        if (!CanPay(room, s.player))
+            return "bet-not-enough";
         room.seats[0] = HumanSeat(s.player);
         rooms.Add(room);
         SendMatching(room);
@@ -678,6 +693,8 @@ static partial class Handlers
             return "room-full";
         if (ArenaOf(s.player) < room.arena)
             return "arena-not-enough";
+        if (!CanPay(room, s.player))
+            return "bet-not-enough";
         room.seats[index] = HumanSeat(s.player);
         Push(room, SocketCmd.ON_ROOM_CHAT, new JObject { ["id"] = s.player.id, ["name"] = s.player.data["nickname"], ["msg"] = "room-join" });
         SendMatching(room);
@@ -744,6 +761,8 @@ static partial class Handlers
             return "not-room-master";
         if (!IsReady(room))
             return "room-not-ready";
+        if (room.Humans.Any(h => !CanPay(room, h.player)))
+            return "bet-not-enough";
         if (state == 1 && room.state == 0)
         {
             room.state = 1;
@@ -760,6 +779,7 @@ static partial class Handlers
                 room.seats[side] = players[0];
                 room.seats[side + 2] = players.Length > 1 ? players[1] : null;
             }
+            TakeStakes(room);
             StartBattle(room);
             return null;
         }

@@ -385,6 +385,14 @@ static partial class Handlers
             return "already-in-match";
         Unwatch(s.player);
         room.watchers.Add(s.player);
+        CatchUp(s, room);
+        Console.WriteLine("[live] {0} watches {1}", s.player.data["nickname"], room.name);
+        return null;
+    }
+
+    // The room's state, then a frame with the troops alive, for one who enters its battle.
+    static void CatchUp(Session s, Room room)
+    {
         var born = new List<uint>();
         var dead = new HashSet<uint>();
         foreach (JObject frame in room.frames)
@@ -405,8 +413,6 @@ static partial class Handlers
                 ["troops"] = new JArray(new JArray(born.Where(t => !dead.Contains(t))), new JArray()),
             },
         });
-        Console.WriteLine("[live] {0} watches {1}", s.player.data["nickname"], room.name);
-        return null;
     }
 
     static void Unwatch(Player p)

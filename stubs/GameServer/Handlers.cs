@@ -79,6 +79,7 @@ static partial class Handlers
         player.session = s;
         s.player = player;
         BeforeLogin(player);
+        player.data["playingRoom"] = PlayingRoom(player);
 
         var update = new JObject
         {
