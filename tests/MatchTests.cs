@@ -168,4 +168,101 @@ public class MatchTests : OnlineTest
         Until(() => done);
         Assert.Equal(100, Player.gold);
     }
+
+    // The battle's button of the troop (IngamePage's tempBtn and its clones).
+    static Transform TroopButton(int troop)
+    {
+        return Scene.AllObjects().Select(g => g.GetComponent<IngameTroopBtn>()).First(b => b != null && b.gameObject.activeInHierarchy && b.ID == troop).transform;
+    }
+
+    [Fact]
+    public void TroopSkillsAreRelayedToBothGamesAndASkillCoolingDownGetsItsTime()
+    {
+        Lobby(Port, "{\"troopSelected\":[0,1,2,3,4,38]}", "--ai-wait", "60");
+        Click("LobbyPage/free_btn");
+        Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
+        using (var other = new Device(Url, "second-device"))
+        {
+            Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
+            Until(() => MyPage.root.currentPage.name == "IngamePage" && TroopButton(38).Find("btn_skill").gameObject.activeSelf);
+            Assert.False(TroopButton(0).Find("btn_skill").gameObject.activeSelf);
+
+            // Thunder's timed skill turns active once the room relays it, to the other game too.
+            TroopButton(2).Find("btn_skill").SendMessage("OnClick");
+            Until(() => TroopButton(2).Find("progress").gameObject.activeSelf);
+            other.Wait(SocketCmd.ON_ROOM_FRAME, m => (int?)m["roomData"]["tsTrigger"]?["id"] == Player.id && (int)m["roomData"]["tsTrigger"]["tid"] == 2);
+
+            // Troop 38's switch shows its second sprite; the other's switch is on in this game.
+            TroopButton(38).Find("btn_skill").SendMessage("OnClick");
+            Until(() => TroopButton(38).Find("troop_spr").GetComponent<UISprite>().spriteName == "troop_38_1");
+            other.Send(SocketCmd.TROOP_SKILL_SWITCH, new { troop = 38, active = true });
+            Until(() => DFE.instance.GetPlayerSyncData(other.id).tsSwitch.IsActive(38));
+
+            // Switched again within its switch_cd, it stays on and gets the time it can be used again.
+            other.Send(SocketCmd.TROOP_SKILL_SWITCH, new { troop = 38, active = false });
+            var frame = (JObject)other.Wait(SocketCmd.ON_ROOM_FRAME, m => m["roomData"]["tsAdjust"] != null)["roomData"];
+            Assert.InRange((int)frame["tsAdjust"]["enable"] - (int)frame["gameTime"], 1, 8000);
+            Assert.Null(frame["tsChange"]);
+            Assert.True(DFE.instance.GetPlayerSyncData(other.id).tsSwitch.IsActive(38));
+        }
+    }
+
+    [Fact]
+    public void APlayerWhoQuitsItsBattleRejoinsItAtTheNextStartAndPlaysOnToTheResult()
+    {
+        Lobby(Port, "{}", "--ai-wait", "60");
+        Click("LobbyPage/free_btn");
+        Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
+        using (var other = new Device(Url, "second-device"))
+        {
+            Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
+            Until(() => MyPage.root.currentPage.name == "IngamePage");
+            string name = RoomData.instance.name;
+
+            // The game quits and starts again on this device: the battle is still on.
+            EngineLoop.Quit();
+            NewRun();
+            Program.BuildScene(Url);
+            Until(() => Shown("loggedView/btn_start_game") != null);
+            Click("loggedView/btn_start_game");
+            Until(() => MyPage.root.currentPage.name == "IngamePage");
+            Assert.Equal(name, RoomData.instance.name);
+            Until(() => DFE.instance.GetPlayerSyncData(other.id)?.boss != null);
+
+            // The other game became the room's master; its report ends the battle here too.
+            other.Send(SocketCmd.ROOM_SYNC, new { dead = new int[0], hp = new JObject { [Player.id.ToString()] = 0 } });
+            Until(() => Shown("lose/gameLoseResult") != null);
+            Assert.True(string.IsNullOrEmpty(Player.playingRoom));
+            Assert.Equal("room-not-exist", other.Ask(SocketCmd.JOIN_ROOM, new { room = name }));
+        }
+    }
+
+    [Fact]
+    public void AStakedPrivateRoomTakesEachStakePaysTheWinnersAndRefusesOneWhoCannotPay()
+    {
+        Lobby(Port, "{\"exp\":30,\"crystal\":10}", "--private-bet", "1");
+        Click("LobbyPage/private_btn");
+        Until(() => Shown("BattlePrivate/btn_create_normal") != null);
+        Click("BattlePrivate/btn_create_normal");
+        Until(() => MyPage.root.currentPage.name == "RoomPage");
+        MatchingData room = MatchingData.instance;
+        Assert.Equal(1, room.bet);
+        using (var other = new Device(Url, "second-device"))
+        {
+            Assert.Null(other.Ask(SocketCmd.JOIN_PRIVATE_MATCH, new { room = room.name }));
+            Assert.Null(other.Ask(SocketCmd.UPDATE_MATCHING_READY, new { ready = true }));
+            Until(() => room.isReady && Shown("RoomPage/start_btn").GetComponent<UIButton>().isEnabled);
+            Click("RoomPage/start_btn");
+            Until(() => MyPage.root.currentPage.name == "IngamePage", 0.1f);
+            Until(() => Player.crystal == 0);
+
+            // This game is the master: the other's hero falls, and this side takes both stakes.
+            PlayerSyncData enemy = DFE.instance.GetPlayerSyncData(other.id);
+            Until(() => enemy.boss != null);
+            enemy.boss.die(-1);
+            Until(() => Player.crystal == 20);
+            Assert.Null(other.Ask(SocketCmd.ROOM_LEAVE, null));
+            Assert.Equal("bet-not-enough", other.Ask(SocketCmd.CREATE_PRIVATE_MATCH, new { mode = 0 }));
+        }
+    }
 }

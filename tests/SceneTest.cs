@@ -16,6 +16,12 @@ public abstract class SceneTest
     protected SceneTest()
     {
         Environment.SetEnvironmentVariable("PLAYERPREFS_DIR", Path.Combine(Path.GetTempPath(), "tests-prefs-" + Guid.NewGuid().ToString("N")));
+        NewRun();
+    }
+
+    // An empty scene and no program state, as a new run of the program on this device has them.
+    protected static void NewRun()
+    {
         Scene.Clear();
         // Pooled objects (alerts, cells) died with the old scene.
         GameObjectPool.ReleaseAll();

@@ -475,6 +475,7 @@ static partial class Handlers
     {
         room.playing = false;
         PayStakes(room, winner);
+        Update(room, new JObject { ["playerData"] = new JObject { ["playingRoom"] = null } });
         Frame(room);
         var arena = Rows("arenaconfig").Find(r => r["id"] == room.arena.ToString());
         for (int i = 0; i < room.seats.Length; i++)
@@ -511,7 +512,6 @@ static partial class Handlers
             seat.player.session?.Push(SocketCmd.ON_ROOM_RESULT, null);
         }
         SaveRecord(room, winner);
-        Update(room, new JObject { ["playerData"] = new JObject { ["playingRoom"] = null } });
         Console.WriteLine("[room] {0} over: side {1} wins", room.name, winner);
     }
 
