@@ -219,8 +219,10 @@ public class MatchTests : OnlineTest
             Until(() => MyPage.root.currentPage.name == "IngamePage");
             string name = RoomData.instance.name;
 
-            // The game quits and starts again on this device: the battle is still on.
+            // The game quits (the other becomes the room's master) and starts again on this
+            // device: the battle is still on.
             EngineLoop.Quit();
+            other.Wait(SocketCmd.ON_ROOM_FRAME, m => (int?)m["roomData"]["master"] == other.id);
             NewRun();
             Program.BuildScene(Url);
             Until(() => Shown("loggedView/btn_start_game") != null);
@@ -229,7 +231,7 @@ public class MatchTests : OnlineTest
             Assert.Equal(name, RoomData.instance.name);
             Until(() => DFE.instance.GetPlayerSyncData(other.id)?.boss != null);
 
-            // The other game became the room's master; its report ends the battle here too.
+            // The other game, the room's master since this one quit, ends the battle here too.
             other.Send(SocketCmd.ROOM_SYNC, new { dead = new int[0], hp = new JObject { [Player.id.ToString()] = 0 } });
             Until(() => Shown("lose/gameLoseResult") != null);
             Assert.True(string.IsNullOrEmpty(Player.playingRoom));
