@@ -15,9 +15,7 @@ static partial class Handlers
 {
     static readonly int privateBet = (int)Switch("--private-bet", 0f);
 
-    static partial void AddBattle();
-
-    static partial void AddBattle()
+    static void AddBattle()
     {
         table[SocketCmd.TROOP_SKILL_TRIGGER] = (s, a) => TroopSkill(s, (int)a["troop"], null);
         table[SocketCmd.TROOP_SKILL_SWITCH] = (s, a) => TroopSkill(s, (int)a["troop"], (bool)a["active"]);
