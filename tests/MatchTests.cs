@@ -48,6 +48,9 @@ public class MatchTests : OnlineTest
             Until(() => MyPage.root.currentPage.name == "LobbyPage");
             Assert.Equal(20, Player.gold);
             Assert.Equal(1, Player.win);
+            Assert.Equal(new[] { 1, 0, 1, 30 }, new[] { Player.win1v1, Player.lose1v1, Player.maxAllWin, Player.maxScore });
+            // The daily win task counts it: one win of one needed, not yet taken.
+            Assert.Equal(new[] { 1, 0 }, Player.dailyTask.data["3"]);
             Assert.NotNull(Player.chestList[2]);
         }
     }

@@ -139,7 +139,7 @@ static partial class Handlers
                 ["index"] = Tables.Int(prize, "id"),
             },
         });
-        Progress(s, "checkin", 1);
+        Progress(s.player, "checkin", 1);
         s.Push(SocketCmd.ON_CHECK_IN, new JObject { ["index"] = Tables.Int(prize, "id"), ["checkInReward"] = reward });
         return null;
     }
@@ -194,16 +194,16 @@ static partial class Handlers
     }
 
     /// <summary>Adds to the progress [count, finished] of today's daily tasks of a type.</summary>
-    static void Progress(Session s, string type, int add)
+    static void Progress(Player p, string type, int add)
     {
-        JObject data = (JObject)DailyTasks(s.player.data)["data"];
+        JObject data = (JObject)DailyTasks(p.data)["data"];
         foreach (var task in Tables.Rows("dailytaskconfig").Where(r => r["type"] == type))
         {
             var entry = data[task["id"]] as JArray ?? new JArray(0, 0);
             entry[0] = (int)entry[0] + add;
             data[task["id"]] = entry;
         }
-        s.UpdatePlayer("dailyTask", s.player.data["dailyTask"]);
+        p.session?.UpdatePlayer("dailyTask", p.data["dailyTask"]);
     }
 
     /// <summary>

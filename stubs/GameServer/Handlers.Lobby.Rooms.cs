@@ -457,14 +457,16 @@ static partial class Handlers
 
     /// <summary>
     /// The battle's end: a win gives 10 exp, the arena's gold, 30 score and a chest (in an empty
-    /// slot of four); a loss 5 exp and takes 10 score. Each player's result goes with its state, then
-    /// onRoomResult.
+    /// slot of four); a loss 5 exp and takes 10 score. The statistics of the room's size (1v1 or
+    /// 2v2), the win streak and the best score follow, and the daily battle (and win) tasks. Each
+    /// player's result goes with its state, then onRoomResult.
     /// </summary>
     static void Finish(Room room, int winner)
     {
         room.playing = false;
         Frame(room);
         var arena = Rows("arenaconfig").Find(r => r["id"] == room.arena.ToString());
+        string size = room.seats.Count(x => x != null) > 2 ? "2v2" : "1v1";
         for (int i = 0; i < room.seats.Length; i++)
         {
             Seat seat = room.seats[i];
@@ -477,6 +479,12 @@ static partial class Handlers
             d["exp"] = (int)d["exp"] + exp;
             d["gold"] = (int)d["gold"] + gold;
             d["score"] = (int)d["score"] + score;
+            d[(win ? "win" : "lose") + size] = (int)d[(win ? "win" : "lose") + size] + 1;
+            d["curAllWin"] = win ? (int)d["curAllWin"] + 1 : 0;
+            d["maxAllWin"] = Math.Max((int)d["maxAllWin"], (int)d["curAllWin"]);
+            d["maxScore"] = Math.Max((int)d["maxScore"], (int)d["score"]);
+            foreach (string task in win ? new[] { "battle", "win" } : new[] { "battle" })
+                Progress(seat.player, task, 1);
             var chests = (JArray)(d["chestList"] ?? (d["chestList"] = new JArray()));
             int slot = chests.ToList().FindIndex(c => c.Type == JTokenType.Null);
             var chest = new JObject { ["level"] = random.Next(1, 4), ["arena"] = room.arena, ["unlock"] = null };
@@ -485,7 +493,7 @@ static partial class Handlers
             else if (win && chests.Count < 4)
                 chests.Add(chest);
             var playerData = new JObject();
-            foreach (string key in new[] { "win", "lose", "exp", "gold", "score", "chestList" })
+            foreach (string key in new[] { "win", "lose", "win" + size, "lose" + size, "curAllWin", "maxAllWin", "maxScore", "exp", "gold", "score", "chestList" })
                 playerData[key] = d[key].DeepClone();
             seat.player.session?.Update(new JObject
             {
