@@ -25,9 +25,9 @@ public class ShopTests : SceneTest, IDisposable
     static PlayerData Me { get { return Singleton<PlayerData>.Instance; } }
 
     // Logged in as a new guest and named, in the lobby.
-    void Named()
+    void Named(params string[] args)
     {
-        server = ServerProcess.Start(Port);
+        server = ServerProcess.Start(Port, args);
         AtNamePrompt(server.Url);
         // The lobby asks for the name each time it comes to the front while it is missing.
         Settle();
@@ -318,6 +318,18 @@ public class ShopTests : SceneTest, IDisposable
         Click("Alert/btn_ok");
         Until(() => Me.gold == 600);
         Assert.Equal(0, Held(41));
+    }
+
+    [Fact]
+    public void DecomposingALevelTwoPiecePaysTheEssenceShown()
+    {
+        Named("--player", "{\"package\":[{\"id\":\"s2\",\"item\":201,\"num\":1,\"level\":2,\"expire\":0,\"equipped\":0}]}");
+        Click("package_btn");
+        Click("PackagePage/btn_decompose");
+        Assert.Equal("(s)63", Text("equip_decompose_list/scrollView/grid/cell(Clone)/essence_txt"));
+        Click("equip_decompose_list/confirm_btn");
+        Until(() => Held(31) > 0);
+        Assert.Equal(63, Held(31));
     }
 
     [Fact]

@@ -171,7 +171,8 @@ static partial class Handlers
 
     /// <summary>
     /// {ids}: breaks the player's unequipped equipment into essence (item 31): its essence times
-    /// equip_compose_factor to the power of its level, times equip_decompose_factor, truncated.
+    /// equip_compose_factor to the power of its level, times equip_decompose_factor, truncated; in
+    /// float, as the client shows it (10 x 9 x 0.7 is 63).
     /// </summary>
     static string EquipDecompose(Session s, JObject args)
     {
@@ -186,12 +187,12 @@ static partial class Handlers
         }
         if (entries.Count == 0)
             return "item-not-found";
-        double compose = Tables.GameConfig("equip_compose_factor", 3), decompose = Tables.GameConfig("equip_decompose_factor", 0.7);
+        float compose = (float)Tables.GameConfig("equip_compose_factor", 3), decompose = (float)Tables.GameConfig("equip_decompose_factor", 0.7);
         int essence = 0;
         foreach (JObject entry in entries)
         {
             Dictionary<string, string> equipment = Tables.Row("equipmentconfig", (int)entry["item"]);
-            essence += (int)(Tables.Int(equipment, "essence") * Math.Pow(compose, (int?)entry["level"] ?? 1) * decompose);
+            essence += (int)(Tables.Int(equipment, "essence") * (float)Math.Pow(compose, (int?)entry["level"] ?? 1) * decompose);
             Inventory.TakeItem(s, entry, (int)entry["num"]);
         }
         Inventory.GiveItem(s, 31, essence);
