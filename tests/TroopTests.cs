@@ -147,6 +147,7 @@ public class TroopTests : SceneTest, IDisposable
         Click("Alert/btn_ok");
         Until(() => Me.heroList[1001].level == 2);
         Assert.Equal(4900, Me.gold);
+        Assert.Equal("4000[49B449]+120[-]", Text("tab_hero/properties/hp/lbl_value"));
         Assert.Equal("(g)200\nupgrade", Text("tab_hero/btn_upgrade/upgrade_txt"));
 
         // No chips held: the 10 chips of skill level 1 cost 10 x herochip_crystal_rate (6) crystal.
@@ -231,6 +232,7 @@ public class TroopTests : SceneTest, IDisposable
         Until(() => Me.package.Single(i => i.item == 201).level == 2);
         Assert.Equal(410, Held(31));
         Click(Equip + "equipment_bag/btn_exit");
+        Assert.Equal("410", Text(Equip + "lbl_essence"));
 
         Click(Equip + "equipPosList/ring");
         Click("PurchaseWin/btn_ok");

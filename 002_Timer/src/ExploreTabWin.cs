@@ -27,11 +27,13 @@ public class ExploreTabWin : TabSubviewBase
     void OnEnable()
     {
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.EQUIP_LOAD, OnEquipLoad);
+        Singleton<NotificationCenter>.Instance.AddListener(NotificationID.ESSENCE_CHANGED, OnEssenceChanged);
     }
 
     void OnDisable()
     {
         Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.EQUIP_LOAD, OnEquipLoad);
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.ESSENCE_CHANGED, OnEssenceChanged);
     }
 
     public override void Refresh()
@@ -51,7 +53,7 @@ public class ExploreTabWin : TabSubviewBase
         }
         container.UnifyRest(MyUtils.MoveAway);
 
-        lbl_essence.text = Singleton<PlayerData>.Instance.essence.ToString();
+        OnEssenceChanged(null);
         lbl_free.text = Singleton<PlayerData>.Instance.HasFreeExplore() ? Localization.Get("free-explore-today") : string.Empty;
     }
 
@@ -73,6 +75,11 @@ public class ExploreTabWin : TabSubviewBase
     void OnEquipLoad(Notification no)
     {
         RefreshEquip();
+    }
+
+    void OnEssenceChanged(Notification no)
+    {
+        lbl_essence.text = Singleton<PlayerData>.Instance.essence.ToString();
     }
 
     void OnClickEquip(string pos)

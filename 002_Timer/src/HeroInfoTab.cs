@@ -12,6 +12,13 @@ public class HeroInfoTab : EntityInfoTab
     public UILabel lbl_level;
     public ActiveSkillCell skill_cell;
 
+    // The stats of the hero's level, as battles build them.
+    protected override EnetityInfo GetBattleEntityInfo(int id)
+    {
+        HeroInfo hero;
+        return Singleton<HeroUpgradeProperty>.Instance.GetHeroEnetityWithLV(id, Singleton<PlayerData>.Instance.heroList.TryGetValue(id, out hero) && hero.level > 0 ? hero.level : 1);
+    }
+
     public override void RefreshInfo(int heroID, int trialId = 0)
     {
         base.RefreshInfo(heroID, trialId);
