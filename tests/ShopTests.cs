@@ -239,6 +239,18 @@ public class ShopTests : SceneTest, IDisposable
     }
 
     [Fact]
+    public void AFriendSlotBoughtRaisesTheShownPriceOfTheNext()
+    {
+        Named("--player", "{\"gold\":5000}");
+        Click("shop_btn");
+        Assert.Equal("(g)1000", Cell<ShopItem>(c => c.productId == 2).price_txt.text);
+        Click(Cell<ShopItem>(c => c.productId == 2));
+        Click("PurchaseWin/btn_ok");
+        Until(() => Me.friendsLimit == 15);
+        Assert.Equal("(g)1500", Cell<ShopItem>(c => c.productId == 2).price_txt.text);
+    }
+
+    [Fact]
     public void TheSpeakerSendsOnlyATrueMessageForItsCrystal()
     {
         Named();

@@ -88,6 +88,7 @@ public class ShopPage : TabSubviewBase
 			container = null;
 		}
 		item = null;
+		Singleton<PlayerData>.Instance.onFriendsInfo -= Show;
 	}
 	void OnExit()
 	{
@@ -100,9 +101,12 @@ public class ShopPage : TabSubviewBase
 		MyPage.RootSwitchBack ();
 	}
 	
-	// The shop tab of ShopWin shows the list each time it is chosen.
+	// The shop tab of ShopWin shows the list each time it is chosen, and again while shown when
+	// the friends' slots change (their price follows them).
 	public override void Refresh()
 	{
+		Singleton<PlayerData>.Instance.onFriendsInfo -= Show;
+		Singleton<PlayerData>.Instance.onFriendsInfo += Show;
 		Show();
 	}
 
