@@ -337,9 +337,10 @@ public class SocialTests : SceneTest, IDisposable
         Assert.Equal("guild-permission-1", Text("source_cell/lbl_permission"));
 
         Click("spr_tab_array/settings");
-        Shown("settings/notice_input").GetComponent<UIInput>().value = "Welcome";
+        // The notice input stars markup and sensitive words.
+        Shown("settings/notice_input").GetComponent<UIInput>().value = "Welcome [b]all[/b] BadWord";
         Click("spr_tab_array/skills");
-        Until(() => Singleton<GuildData>.Instance.notice == "Welcome");
+        Until(() => Singleton<GuildData>.Instance.notice == "Welcome *all* *******");
         Click("skills/scroll/skillCell/unlock_btn");
         Ok();
         Until(() => Singleton<GuildData>.Instance.skillList.Exists(k => k.id == 1 && k.lv == 1));
@@ -365,7 +366,7 @@ public class SocialTests : SceneTest, IDisposable
         Click("spr_tab_array/members");
         Click("members/leave_clan_btn");
         Ok();
-        Until(() => !Singleton<GuildData>.Instance.InGuild);
+        Until(() => !Singleton<GuildData>.Instance.InGuild && Shown("ClanPage") == null);
     }
 
     [Fact]

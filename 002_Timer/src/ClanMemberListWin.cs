@@ -73,6 +73,7 @@ public class ClanMemberListWin : TabSubviewBase {
 		Singleton<NotificationCenter>.Instance.RemoveListener( NotificationID.GUILD_ADD_MEMBER, OnAddMember );
 		Singleton<NotificationCenter>.Instance.RemoveListener( NotificationID.GUILD_DELETE_MEMBER, OnDeleteMember );
 		Singleton<NotificationCenter>.Instance.RemoveListener( NotificationID.GUILD_UPDATE_MEMBER, OnUpdateMember );
+		Singleton<NotificationCenter>.Instance.RemoveListener( NotificationID.GUILD_LEAVE, OnLeave );
 		scroll_panel.alpha = 0.01f;
 	}
 
@@ -80,6 +81,12 @@ public class ClanMemberListWin : TabSubviewBase {
 		Singleton<NotificationCenter>.Instance.AddListener( NotificationID.GUILD_ADD_MEMBER, OnAddMember );
 		Singleton<NotificationCenter>.Instance.AddListener( NotificationID.GUILD_DELETE_MEMBER, OnDeleteMember );
 		Singleton<NotificationCenter>.Instance.AddListener( NotificationID.GUILD_UPDATE_MEMBER, OnUpdateMember );
+		Singleton<NotificationCenter>.Instance.AddListener( NotificationID.GUILD_LEAVE, OnLeave );
+	}
+
+	// Out of the clan: its page closes.
+	private void OnLeave( Notification no ) {
+		MyPage.RootSwitchBack();
 	}
 
 	private void OnAddMember( Notification no ) {
