@@ -130,8 +130,9 @@ public static class Program
         return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
     }
 
-    // A click is the OnClick message that the UI camera sends to what was touched; an OnGUI
-    // button is pressed by its text, or by the start of it when one button's text starts so.
+    // A click is the OnClick message that the UI camera sends to what was touched (nothing, when
+    // its button is disabled, as show lists it); an OnGUI button is pressed by its text, or by the
+    // start of it when one button's text starts so.
     static void Click(string path)
     {
         string[] buttons = GUI.Recorded.Where(c => c.kind == "button").Select(c => c.text).ToArray();
@@ -141,7 +142,11 @@ public static class Program
             GUI.Press(buttons.Contains(path) ? path : starting[0]);
             return;
         }
-        Find(path)?.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        GameObject go = Find(path);
+        if (go != null && go.GetComponents<Component>().Any(c => !(c is Behaviour b && !b.enabled) && Shown(c, "isEnabled", "{0}") == " [button disabled]"))
+            Console.WriteLine(path + " is disabled");
+        else
+            go?.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
     }
 
     // A drag presses the object, moves the touch to where the other one is, and lets go.
