@@ -338,9 +338,10 @@ public partial class SocialTests : SceneTest, IDisposable
         Assert.Equal("guild-permission-1", Text("source_cell/lbl_permission"));
 
         Click("spr_tab_array/settings");
-        Shown("settings/notice_input").GetComponent<UIInput>().value = "Welcome";
+        // The notice input stars markup and sensitive words.
+        Shown("settings/notice_input").GetComponent<UIInput>().value = "Welcome [b]all[/b] BadWord";
         Click("spr_tab_array/skills");
-        Until(() => Singleton<GuildData>.Instance.notice == "Welcome");
+        Until(() => Singleton<GuildData>.Instance.notice == "Welcome *all* *******");
         Click("skills/scroll/skillCell/unlock_btn");
         Ok();
         Until(() => Singleton<GuildData>.Instance.skillList.Exists(k => k.id == 1 && k.lv == 1));
@@ -366,7 +367,7 @@ public partial class SocialTests : SceneTest, IDisposable
         Click("spr_tab_array/members");
         Click("members/leave_clan_btn");
         Ok();
-        Until(() => !Singleton<GuildData>.Instance.InGuild);
+        Until(() => !Singleton<GuildData>.Instance.InGuild && Shown("ClanPage") == null);
     }
 
     [Fact]
