@@ -72,13 +72,7 @@ static partial class Handlers
             return "already-in-match";
         g.matchHost = 0;
         UpdateGuild(g, new JObject { ["isBattle"] = false });
-        var room = new Room { name = NewRoomName(), type = 5, master = host.id, arena = ArenaOf(host) };
-        room.seats[0] = HumanSeat(host);
-        room.seats[2] = HumanSeat(s.player);
-        AddAI(room, 1);
-        AddAI(room, 3);
-        rooms.Add(room);
-        StartBattle(room);
+        TeamBattle(host, s.player);
         return null;
     }
 

@@ -255,13 +255,19 @@ static partial class Handlers
             return "friend-offline";
         if (FriendView(p)["state"].Value<int>() != 0 || FriendView(s.player)["state"].Value<int>() != 0)
             return "already-in-match";
-        var room = new Room { name = NewRoomName(), type = 5, master = p.id, arena = ArenaOf(p) };
-        room.seats[0] = HumanSeat(p);
-        room.seats[2] = HumanSeat(s.player);
+        TeamBattle(p, s.player);
+        return null;
+    }
+
+    // A team of two (the host and the one who accepted) against two AI seats.
+    static void TeamBattle(Player host, Player mate)
+    {
+        var room = new Room { name = NewRoomName(), type = 5, master = host.id, arena = ArenaOf(host) };
+        room.seats[0] = HumanSeat(host);
+        room.seats[2] = HumanSeat(mate);
         AddAI(room, 1);
         AddAI(room, 3);
         rooms.Add(room);
         StartBattle(room);
-        return null;
     }
 }
