@@ -171,9 +171,10 @@ public class BattleTests : SceneTest, IDisposable
         Assert.Equal(new[] { "4000/4000", "1600/1600" }, HeroHp());
         Assert.Equal(new[] { 0, 1 }, TroopButtons());
         Assert.Null(Shown("config_btn"));
-        Kill(Ai.boss);
-        Play(() => Shown("gameWinResult") != null, 5f);
-        Click("gameWinResult");
+        // Played on with Militia, it comes to its result: the AI answers each troop, and the
+        // player's hero falls in about 13 minutes.
+        Play(() => Result() != null, 1200f);
+        Click(Result().name);
         Assert.Equal("StartPage", Current);
 
         // The second: room -11 against hero 1002, with three troops; played to its end, even lost,
