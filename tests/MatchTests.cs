@@ -14,15 +14,22 @@ public class MatchTests : OnlineTest
 
     static PlayerData Player { get { return Singleton<PlayerData>.Instance; } }
 
+    // The match button, and another device that enlists too: the two are paired.
+    Device QuickMatch()
+    {
+        Click("LobbyPage/free_btn");
+        Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
+        var other = new Device(Url, "second-device");
+        Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
+        return other;
+    }
+
     [Fact]
     public void AQuickMatchPairsTwoPlayersRelaysTheBattleAndEndsOnTheResultPage()
     {
         Lobby(Port, "{}", "--ai-wait", "60");
-        Click("LobbyPage/free_btn");
-        Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
-        using (var other = new Device(Url, "second-device"))
+        using (Device other = QuickMatch())
         {
-            Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
             Until(() => MyPage.root.currentPage.name == "IngamePage");
             Assert.Equal(new[] { "Player1", "Player2" }, RoomData.instance.players.Where(p => p.id > 0).Select(p => p.name));
             // Both heroes enter from the room's first frame, on both games.
@@ -182,11 +189,8 @@ public class MatchTests : OnlineTest
     public void TroopSkillsAreRelayedToBothGamesAndASkillCoolingDownGetsItsTime()
     {
         Lobby(Port, "{\"troopSelected\":[0,1,2,3,4,38]}", "--ai-wait", "60");
-        Click("LobbyPage/free_btn");
-        Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
-        using (var other = new Device(Url, "second-device"))
+        using (Device other = QuickMatch())
         {
-            Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
             Until(() => MyPage.root.currentPage.name == "IngamePage" && TroopButton(38).Find("btn_skill").gameObject.activeSelf);
             Assert.False(TroopButton(0).Find("btn_skill").gameObject.activeSelf);
 
@@ -214,11 +218,8 @@ public class MatchTests : OnlineTest
     public void APlayerWhoQuitsItsBattleRejoinsItAtTheNextStartAndPlaysOnToTheResult()
     {
         Lobby(Port, "{}", "--ai-wait", "60");
-        Click("LobbyPage/free_btn");
-        Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
-        using (var other = new Device(Url, "second-device"))
+        using (Device other = QuickMatch())
         {
-            Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
             Until(() => MyPage.root.currentPage.name == "IngamePage");
             string name = RoomData.instance.name;
 
