@@ -498,6 +498,12 @@ static partial class Handlers
         }
         var record = new BattleRecord { id = records.Count + 1, summary = summary, frames = Compress(frames.ToString(Newtonsoft.Json.Formatting.None)) };
         record.owners.AddRange(room.Humans.Select(x => x.player));
+        Keep(record);
+    }
+
+    // A new record: its owners' lists of records are then out of date.
+    static void Keep(BattleRecord record)
+    {
         records.Add(record);
         foreach (Player p in record.owners)
             PushPlayer(p, new JObject { ["recordUpdate"] = true });
@@ -526,9 +532,7 @@ static partial class Handlers
         var record = new BattleRecord { id = records.Count + 1, summary = summary, frames = upload };
         record.owners.Add(winner);
         record.owners.Add(loser);
-        records.Add(record);
-        foreach (Player p in record.owners)
-            PushPlayer(p, new JObject { ["recordUpdate"] = true });
+        Keep(record);
     }
 
     // zlib (a 2-byte header, deflate, an Adler-32 trailer) in base64, as GamePlayback.Decompress reads it.
