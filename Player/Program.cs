@@ -152,7 +152,7 @@ public static class Program
             return;
         }
         GameObject go = Find(path);
-        if (go != null && go.GetComponents<Component>().Any(c => !(c is Behaviour b && !b.enabled) && Shown(c, "isEnabled", "{0}") == " [button disabled]"))
+        if (go != null && go.GetComponents<Component>().Any(c => !(c is Behaviour b && !b.enabled) && c.GetType().GetProperty("isEnabled")?.GetValue(c) as bool? == false))
             Console.WriteLine(path + " is disabled");
         else
             go?.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
