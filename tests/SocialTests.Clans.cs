@@ -100,6 +100,17 @@ public partial class SocialTests
         Until(() => Singleton<PlayerData>.Instance.ChipNum(1001) == 0);
         Click("spr_tab_array/members");
         Until(() => Text("source_cell/lbl_chip") == "20");
+
+        // Annie asks in turn; Bobby's 12 chips are listed in her package with their count.
+        Click("ClanPage/btn_ask_chips");
+        Click("select_chip/root/confrim_btn");
+        JObject ask = bob.Pushed("guildData", d => (int?)d["message"]?["pid"] == Me)["message"] as JObject;
+        Assert.Null(bob.Call(SocketCmd.GUILD_DONATE, new { id = (int)ask["id"], num = 12 }));
+        Until(() => Singleton<PlayerData>.Instance.ChipNum(1001) == 12);
+        Click("ClanPage/btn_close");
+        Click("package_btn");
+        Click("tab_chip");
+        Assert.Equal("12", Text("scrollview/icon_cell/lbl_amount"));
     }
 
     [Fact]
