@@ -74,6 +74,22 @@ public partial class SocialTests
         Click("spr_tab_array/members");
         Until(() => MemberNames().Contains("Bobby") && !MemberNames().Contains("Carol"));
 
+        // Nobody accepts: the invitation lapses with Bobby's notice (10 s), and the tab lists Carol again.
+        Until(() => !Singleton<GuildData>.Instance.isBattle);
+        Click("spr_tab_array/settings");
+        Click("spr_tab_array/members");
+        Until(() => MemberNames().Contains("Carol"));
+        // A host who goes offline takes his invitation with him, before it lapses.
+        Bot dave = Member("Dave");
+        Assert.Null(dave.Call(SocketCmd.GUILD_MATCH_START, null));
+        Until(() => Singleton<GuildData>.Instance.isBattle);
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        dave.Dispose();
+        Until(() => !Singleton<GuildData>.Instance.isBattle);
+        Assert.True(clock.Elapsed.TotalSeconds < 5);
+
+        Click("members/btn_battle");
+        Until(() => Singleton<GuildData>.Instance.isBattle);
         Assert.Null(bob.Call(SocketCmd.GUILD_MATCH_ACCEPT, null));
         Until(() => Shown("IngamePage") != null);
         var seats = Singleton<RoomData>.Instance.players;

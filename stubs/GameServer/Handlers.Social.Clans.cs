@@ -13,6 +13,9 @@ using Newtonsoft.Json.Linq;
 static partial class Handlers
 {
     static int nextGuildMessageId = 1;
+    // The invited member's NoticeWin closes itself 10 s after it shows and is recycled 0.3 s later:
+    // until then its btn_ok accepts.
+    const double guildMatchSeconds = 10.3;
 
     static partial void AddClans()
     {
@@ -55,6 +58,7 @@ static partial class Handlers
         if (g.matchHost != 0)
             return "guild-match-exist";
         g.matchHost = s.player.id;
+        g.matchUntil = DateTime.UtcNow.AddSeconds(guildMatchSeconds);
         UpdateGuild(g, new JObject { ["isBattle"] = true });
         foreach (Player p in MembersOf(g).Where(p => p != s.player))
             Notice(p, "notice_guild_match_invite", s.player);
@@ -74,6 +78,15 @@ static partial class Handlers
         UpdateGuild(g, new JObject { ["isBattle"] = false });
         TeamBattle(host, s.player);
         return null;
+    }
+
+    /// <summary>The clan's invitation lapses with the members' notices, or when its host goes offline.</summary>
+    static void GuildMatchLapse(Guild g)
+    {
+        if (g.matchHost == 0 || (DateTime.UtcNow < g.matchUntil && PlayerById(g.matchHost).session != null))
+            return;
+        g.matchHost = 0;
+        UpdateGuild(g, new JObject { ["isBattle"] = g.battle != null });
     }
 
     /// <summary>Keeps a clan message from the player and shows it to the members (message).</summary>

@@ -10,8 +10,9 @@ class Guild
     public int id, level = 1, signet, joinLimit, score;
     public string name, notice = string.Empty;
     public readonly List<JObject> members = new List<JObject>();
-    // The member whose team battle invites the others (0 none), and the clan's messages.
+    // The member whose team battle invites the others (0 none) and until when, and the clan's messages.
     public int matchHost;
+    public DateTime matchUntil;
     public readonly List<JObject> messages = new List<JObject>();
     public readonly JObject skills = new JObject();
     // The guild war: the defenders of its manors by slot (0 empty), their formations, the
@@ -172,6 +173,7 @@ static partial class Handlers
         GuildWarTick();
         foreach (Guild g in guilds)
         {
+            GuildMatchLapse(g);
             foreach (JObject row in g.members)
             {
                 Player p = PlayerById((int)row["id"]);
