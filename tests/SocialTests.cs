@@ -430,6 +430,12 @@ public partial class SocialTests : SceneTest, IDisposable
         Click("original_cell/btn_fight");
         Until(() => Text("GVGFightWin/original_cell/lbl_name") == "Bobby");
         Assert.Equal("notice-gvg-start", Text("NoticeWin/title_txt"));
+        // Started again against the clan it fights (as after a lost attack, which sends nothing), the battle opens again.
+        Click("GVGFightWin/btn_exit");
+        Click("ClanPage/btn_war");
+        Until(() => Text("original_cell/lbl_name") == "Tigers");
+        Click("original_cell/btn_fight");
+        Until(() => Shown("GVGFightWin/original_cell/btn_attack") != null);
 
         Click("GVGFightWin/original_cell/btn_attack");
         Assert.Equal(new[] { 0, 0, 1001 }, DFE.instance.teamB.Select(t => (int)t.troopId).OrderBy(id => id));

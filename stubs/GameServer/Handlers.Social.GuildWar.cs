@@ -78,12 +78,17 @@ static partial class Handlers
         };
     }
 
-    /// <summary>{guild}: the player's clan attacks one of its match list; its members are told (ON_GVG_FIGHT_START).</summary>
+    /// <summary>
+    /// {guild}: the player's clan attacks one of its match list; its members are told (ON_GVG_FIGHT_START).
+    /// Against the clan it is fighting, that battle opens again (a lost attack sends nothing); one battle at a time.
+    /// </summary>
     static string GuildFightStart(Session s, JObject args)
     {
         Guild g = GuildOf(s.player);
         if (g == null)
             return "not-in-clan";
+        if (g.battle != null && g.battle.defender.id == (int)args["guild"])
+            return Done(() => s.Update(new JObject { ["guildData"] = new JObject { ["battle"] = BattleJson(g.battle) } }));
         if (g.battle != null)
             return "gvg-battle-exist";
         Guild target = g.matchList?.Find(o => o.id == (int)args["guild"] && guilds.Contains(o));
