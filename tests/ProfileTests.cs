@@ -155,10 +155,15 @@ public class ProfileTests : OnlineTest
         using (var a = new Device(Url, "device-a"))
         using (var b = new Device(Url, "device-b"))
         {
-            // Player2 wins a battle (30 score); Player3 founds a clan.
+            // Player2 wins a battle (30 score); Player3 founds a clan, and Player2 another once the
+            // clan list has fetched the clans' ranking: the guild tab fetches its own.
             Assert.Null(a.Ask(SocketCmd.ENLIST, new { mode = 1 }));
             a.Wait(SocketCmd.ON_ROOM_RESULT, m => true);
             Assert.Null(b.Ask(SocketCmd.GUILD_CREATE, new { name = "Knights" }));
+            Click("LobbyPage/clan_btn");
+            Until(() => Shown("clan_cell/lbl_name")?.GetComponent<UILabel>().text == "Knights");
+            Click("ClanListPage/btn_close");
+            Assert.Null(a.Ask(SocketCmd.GUILD_CREATE, new { name = "Otters" }));
 
             Click("LobbyPage/leaderboard_btn");
             ShowsRows("Player2 30", "Player1 0", "Player3 0");
@@ -168,7 +173,7 @@ public class ProfileTests : OnlineTest
             Click("spr_tab_array/kings");
             ShowsRows();
             Click("spr_tab_array/guild");
-            ShowsRows("Knights 0");
+            ShowsRows("Otters 30", "Knights 0");
             Click("spr_tab_array/hr");
             ShowsRows("Player1 hr-display", "Player2 hr-display", "Player3 hr-display");
             Assert.Equal("troop_1001", Active<LeaderboardResult>().First().troopIcon.GetComponentsInChildren<UISprite>().First().spriteName);

@@ -20,7 +20,10 @@ public class ClanListWin : TabSubviewBase
 
     public override void Refresh()
     {
+        // The fetch leaves the leaderboard's own timing (lastTimeFetchGuild) as it was.
+        System.DateTime fetched = Singleton<ServerData>.Instance.lastTimeFetchGuild;
         WebSocketClient.instance.RequestRankingList(RankType.Guild, (success) => {
+            Singleton<ServerData>.Instance.lastTimeFetchGuild = fetched;
             if (success) {
                 RefreshList();
             }
