@@ -169,11 +169,14 @@ public class BattleTests : SceneTest, IDisposable
         Click("btn_single_game");
         Assert.Equal(DFE.RoomType.Tutorial_1, Dfe.roomType);
         Assert.Equal(new[] { "4000/4000", "1600/1600" }, HeroHp());
-        Assert.Equal(new[] { 0, 1 }, TroopButtons());
+        Assert.Equal(new[] { 0, 3 }, TroopButtons());
         Assert.Null(Shown("config_btn"));
-        // Played on with Militia, it comes to its result: the AI answers each troop, and the
-        // player's hero falls in about 13 minutes.
-        Play(() => Result() != null, 1200f);
+        // The AI answers Militia with Wolves once its income passes 500; it answers Wolves only
+        // with dearer troops, so a player who keeps sending them wins in a few minutes.
+        Click("tempBtn(Clone)");
+        Assert.Equal(3, Me.selectedId);
+        Play(() => Result() != null, 600f);
+        Assert.Equal("gameWinResult", Result().name);
         Click(Result().name);
         Assert.Equal("StartPage", Current);
 

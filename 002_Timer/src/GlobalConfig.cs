@@ -13,9 +13,10 @@ public static class GlobalConfig
 
     public const int TROOP_SELECTED_NUM = 6;
     public const int DEFAULT_HERO_ID = 1001;
-    // Offline lineups: the default deck and the two tutorial decks.
+    // Offline lineups: the default deck and the two tutorial decks. The first tutorial's AI
+    // (room -10) answers Militia with Wolves, and Wolves only with dearer troops.
     public static readonly int[] DEFAULT_TROOP_SELECTED = { 0, 1, 2, 3, 4, 5 };
-    public static readonly int[] TUTORIAL_TROOP_SELECTED_1 = { 0, 1 };
+    public static readonly int[] TUTORIAL_TROOP_SELECTED_1 = { 0, 3 };
     public static readonly int[] TUTORIAL_TROOP_SELECTED_2 = { 0, 1, 3 };
 
     public const int ROOM_PLAYER_MAX = 4;
