@@ -1,6 +1,6 @@
 // The start: plays the engine's part. It builds the main scene, runs frames on the wall clock and
 // reads typed commands, one a line: click PATH, type PATH TEXT, drag PATH TOPATH, press/release PATH,
-// tap X Y, wait SECONDS, show, quit.
+// tap X Y, wait SECONDS, show, drop, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -109,10 +109,21 @@ public static class Program
                 // A touch held down on PATH (an arena chest shows its drops while held), let go.
                 Find(parts[1])?.SendMessage("OnPress", parts[0] == "press", SendMessageOptions.DontRequireReceiver);
                 break;
+            case "drop":
+                Drop();
+                break;
             default:
                 Console.WriteLine("? " + command);
                 break;
         }
+    }
+
+    /// <summary>The game socket is lost as on a network loss: it is aborted, and no close frame
+    /// passes either way.</summary>
+    public static void Drop()
+    {
+        object socket = typeof(WebSocketClient).GetField("socket", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(WebSocketClient.instance);
+        if (socket != null) ((System.Net.WebSockets.ClientWebSocket)typeof(MyWebSocket).GetField("socket", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(socket)).Abort();
     }
 
     /// <summary>A hierarchy path from a root, or the name of one active object; PATH#N is the Nth

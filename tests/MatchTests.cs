@@ -215,7 +215,7 @@ public class MatchTests : OnlineTest
     }
 
     [Fact]
-    public void APlayerWhoQuitsItsBattleRejoinsItAtTheNextStartAndPlaysOnToTheResult()
+    public void APlayerWhoLosesItsConnectionOrQuitsItsBattleRejoinsItAndPlaysOnToTheResult()
     {
         Lobby(Port, "{}", "--ai-wait", "60");
         using (Device other = QuickMatch())
@@ -223,10 +223,15 @@ public class MatchTests : OnlineTest
             Until(() => MyPage.root.currentPage.name == "IngamePage");
             string name = RoomData.instance.name;
 
-            // The game quits (the other becomes the room's master) and starts again on this
-            // device: the battle is still on.
-            EngineLoop.Quit();
+            // The connection is lost as on a network loss (the other becomes the room's master):
+            // the game logs in again, login gives playingRoom, and JOIN_ROOM clears it.
+            Program.Drop();
             other.Wait(SocketCmd.ON_ROOM_FRAME, m => (int?)m["roomData"]["master"] == other.id);
+            Until(() => WebSocketClient.instance.IsConnected && Player.playingRoom == null);
+            Assert.Equal("IngamePage", MyPage.root.currentPage.name);
+
+            // The game quits and starts again on this device: the battle is still on.
+            EngineLoop.Quit();
             NewRun();
             Program.BuildScene(Url);
             Until(() => Shown("loggedView/btn_start_game") != null);
@@ -235,11 +240,17 @@ public class MatchTests : OnlineTest
             Assert.Equal(name, RoomData.instance.name);
             Until(() => DFE.instance.GetPlayerSyncData(other.id)?.boss != null);
 
-            // The other game, the room's master since this one quit, ends the battle here too.
+            // The other game, the room's master since this one left, ends the battle here too.
             other.Send(SocketCmd.ROOM_SYNC, new { dead = new int[0], hp = new JObject { [Player.id.ToString()] = 0 } });
             Until(() => Shown("lose/gameLoseResult") != null);
             Assert.True(string.IsNullOrEmpty(Player.playingRoom));
             Assert.Equal("room-not-exist", other.Ask(SocketCmd.JOIN_ROOM, new { room = name }));
+
+            // Lost after the battle's end, the game comes back to the lobby, free for a new match.
+            Program.Drop();
+            Until(() => WebSocketClient.instance.IsConnected && MyPage.root.currentPage.name == "LobbyPage");
+            Click("LobbyPage/free_btn");
+            Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -35,6 +36,9 @@ public class WebSocketClient : MonoBehaviour
 
     // A round trip past this shows the red end of the ping scale.
     const long SLOW_PING_MS = 500;
+    // Closes after which the player does not come back on its own: kicked by another login, a
+    // cheat (the client's own close), banned, verify failed, maintenance.
+    static readonly ushort[] FINAL_CLOSES = { 4002, 4003, 4004, 4005, 4008 };
 
     class Reply
     {
@@ -46,6 +50,7 @@ public class WebSocketClient : MonoBehaviour
     bool createUser;
     bool loginSent;
     bool loggedIn;
+    bool reconnecting;
     ushort lastCid;
     readonly Dictionary<ushort, Func<bool, bool>> pending = new Dictionary<ushort, Func<bool, bool>>();
 
@@ -148,18 +153,29 @@ public class WebSocketClient : MonoBehaviour
         loggedIn = false;
         FailPending();
         Alert.Init(ws.closeCode);
+        // In a battle a lost connection is made again to the same server, a second after each
+        // close, until a login gets through; onConnect then rejoins the room.
+        reconnecting = (wasConnected || reconnecting) && RoomData.isOnlineGame && Array.IndexOf(FINAL_CLOSES, ws.closeCode) < 0;
+        if (reconnecting)
+            StartCoroutine(Reconnect(ws.uri));
         if (wasConnected)
         {
             if (onConnectClosed != null)
                 onConnectClosed();
         }
-        else
+        else if (!reconnecting)
         {
             if (!ws.wasOpened)
                 Singleton<NotificationCenter>.Instance.Notify(NotificationID.WEBSOCKET_CONNECT_TIME_OUT);
             if (onConnectFailed != null)
                 onConnectFailed(ws.closeCode);
         }
+    }
+
+    IEnumerator Reconnect(Uri uri)
+    {
+        yield return new WaitForSeconds(1f);
+        Connect(uri.ToString(), createUser);
     }
 
     // Requests left without a reply fail quietly when the connection ends.

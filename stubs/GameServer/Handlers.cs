@@ -83,6 +83,11 @@ static partial class Handlers
         s.player = player;
         BeforeLogin(player);
         player.data["playingRoom"] = PlayingRoom(player);
+        // A battle already over is left: the game, started again or back after a lost connection,
+        // goes to the lobby and sends no ROOM_LEAVE.
+        Room room = RoomOf(player);
+        if (room != null && !room.playing && room.gameTime > 0)
+            RoomLeave(s, null);
 
         var update = new JObject
         {
