@@ -229,6 +229,10 @@ public class MatchTests : OnlineTest
             other.Wait(SocketCmd.ON_ROOM_FRAME, m => (int?)m["roomData"]["master"] == other.id);
             Until(() => WebSocketClient.instance.IsConnected && Player.playingRoom == null);
             Assert.Equal("IngamePage", MyPage.root.currentPage.name);
+            // The catch-up's troops that the game holds already are not made again.
+            Frames(5, 0.03f);
+            var troops = DFE.instance.teamA.Concat(DFE.instance.teamB).Select(t => t.netId).ToList();
+            Assert.Equal(troops.Distinct().Count(), troops.Count);
 
             // The game quits and starts again on this device: the battle is still on.
             EngineLoop.Quit();

@@ -104,7 +104,8 @@ public class RoomClient : MonoBehaviour
         WebSocketClient.instance.Post(SocketCmd.ROOM_SYNC, new { dead, hp });
     }
 
-    // New troops enter on every side's game; the deaths that the master reported (or the room
+    // New troops enter on every side's game, once (a game back from a lost connection has the
+    // troops of the catch-up already); the deaths that the master reported (or the room
     // decided: a hero given up, the time limit) happen on the games where the troop still lives.
     void OnGameDeltaInfo(dfList<ServerTroop>[] lists, System.Collections.Generic.Dictionary<int, ServerRoomGamer> gamers)
     {
@@ -112,7 +113,7 @@ public class RoomClient : MonoBehaviour
         {
             ServerTroop t = lists[0][i];
             PlayerSyncData player = DFE.instance.GetPlayerSyncDataByPos(t.seat + 1);
-            if (player == null)
+            if (player == null || DFE.instance.teamA.Exists(x => x.netId == t.uid) || DFE.instance.teamB.Exists(x => x.netId == t.uid))
                 continue;
             Troop troop = DFE.instance.CreateUnit(player, t.uid, t.troopId, EnetityInfo.IsHero(t.troopId) ? player.heroLv : 1);
             if (troop != null && t.manual)

@@ -391,7 +391,8 @@ static partial class Handlers
         return null;
     }
 
-    // The room's state, then a frame with the troops alive, for one who enters its battle.
+    // The room's state, then a frame with the troops alive (and those dead, for a game back from a
+    // lost connection that still holds them), for one who enters its battle.
     static void CatchUp(Session s, Room room)
     {
         var born = new List<uint>();
@@ -411,7 +412,7 @@ static partial class Handlers
             {
                 ["gameTime"] = room.gameTime,
                 ["gamers"] = last["gamers"]?.DeepClone() ?? new JObject(),
-                ["troops"] = new JArray(new JArray(born.Where(t => !dead.Contains(t))), new JArray()),
+                ["troops"] = new JArray(new JArray(born.Where(t => !dead.Contains(t))), new JArray(dead)),
             },
         });
     }
