@@ -215,7 +215,7 @@ public class MatchTests : OnlineTest
     }
 
     [Fact]
-    public void APlayerWhoLosesItsConnectionOrQuitsItsBattleRejoinsItAndPlaysOnToTheResult()
+    public void APlayerWhoLosesItsConnectionOrQuitsRejoinsTheBattleWhileItIsOnElseComesBackToTheLobby()
     {
         Lobby(Port, "{}", "--ai-wait", "60");
         using (Device other = QuickMatch())
@@ -255,6 +255,16 @@ public class MatchTests : OnlineTest
             Until(() => WebSocketClient.instance.IsConnected && MyPage.root.currentPage.name == "LobbyPage");
             Click("LobbyPage/free_btn");
             Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
+
+            // Lost in the next battle, which the other ends before the game is back (it runs no
+            // frame meanwhile, while the server hands the master's role on): back to the lobby.
+            other.Send(SocketCmd.ROOM_LEAVE, null);
+            Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
+            Until(() => DFE.instance.gameRunning);
+            Program.Drop();
+            System.Threading.Thread.Sleep(500);
+            other.Send(SocketCmd.ROOM_SYNC, new { dead = new int[0], hp = new JObject { [Player.id.ToString()] = 0 } });
+            Until(() => WebSocketClient.instance.IsConnected && MyPage.root.currentPage.name == "LobbyPage");
         }
     }
 

@@ -52,7 +52,7 @@ public class DataCenter : MonoBehaviour
         {
             // After a reconnect the game is reset only when no game is running or there is no
             // room; tutorial levels are never reset.
-            if (!DFE.instance.gameRunning || Singleton<PlayerData>.Instance.playingRoom == null)
+            if (!DFE.instance.gameRunning || string.IsNullOrEmpty(Singleton<PlayerData>.Instance.playingRoom))
                 DFE.instance.ResetGame();
         }
     }
