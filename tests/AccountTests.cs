@@ -82,7 +82,7 @@ public class AccountTests : SceneTest, IDisposable
     // The code sent to the address, once its alert has told so and been closed.
     string CodeSent(string address, int count = 1)
     {
-        Until(() => Alerted() != null && Alerted().EndsWith("-success-alert"));
+        Until(() => Alerted() != null && Alerted().Contains("-success-alert "));
         Ok();
         return Code(address, count);
     }
@@ -241,10 +241,10 @@ public class AccountTests : SceneTest, IDisposable
             Click("ok_btn");
         }
         // The right password is not even sent while the lock holds, nor after another start.
-        Assert.Equal("password-error-out", Alerted());
+        Assert.StartsWith("password-error-out minutes ", Alerted());
         Restart();
         Login("ann@example.com", "secret1");
-        Assert.Equal("password-error-out", Alerted());
+        Assert.StartsWith("password-error-out minutes ", Alerted());
         Assert.False(AccountData.IsAccountUser);
 
         // Ten minutes after the third failure the lock is over.

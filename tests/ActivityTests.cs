@@ -213,12 +213,12 @@ public class ActivityTests : SceneTest, IDisposable
         Application.systemLanguage = SystemLanguage.ChineseSimplified;
         Lobby("--remote", "ali_code=ALI123", "--player", "{\"activity\":{\"19\":{\"id\":1,\"score\":0,\"task\":0,\"bonus\":[\"c|10\"],\"hero\":-1,\"troop\":-1,\"cond\":0,\"completeAt\":0}}}");
         // The lobby's wish board opens the wishing-well tab.
-        Assert.Equal("wish-task-score", Text("wishBoard/lbl_task"));
+        Assert.Equal("wish-task-score 30", Text("wishBoard/lbl_task"));
         Click("LobbyPage/wishBoard");
         Assert.Equal("wishing-well", Text("ActivityWin/lbl_title"));
         Assert.Equal("btn-unfinished", Text("wish/lbl_state"));
         Click("tab_charge");
-        Assert.Equal("activity-charge-desc", Text("charge/lab_desc"));
+        Assert.Equal("activity-charge-desc 2 15.000001%", Text("charge/lab_desc"));
         MobileNative.SetClipboard(string.Empty);
         Click("tab_alipay");
         Click("alipay/btn_play");
@@ -235,7 +235,7 @@ public class ActivityTests : SceneTest, IDisposable
         Click("snatch/btn_pay");
         Click("DonateWin/confrim_btn");
         Until(() => Me.crystal == 95);
-        Until(() => Text("snatch/lbl_status") == "snatch-info");
+        Until(() => Text("snatch/lbl_status") == "snatch-info 1");
         Assert.Equal(1, Singleton<ServerData>.Instance.snatchInfo.selfPay);
         // The other 9 shares: the player holds all 10, wins the 5 gold bags, and a new round starts.
         Assert.True(Request(cb => WebSocketClient.instance.PaySnatch(1, 9, cb)));

@@ -213,7 +213,7 @@ public class LobbyTests : OnlineTest
 
         // A locked chest starts unlocking: its panel, then its time counts down.
         Click("chests/chest3");
-        Assert.Equal("chest-unlock-time", Text("chest_win/content_txt"));
+        Assert.Equal("chest-unlock-time second 35", Text("chest_win/content_txt"));
         Click("chest_win/ok_btn");
         Until(() => player.chestList[2].unlock > ServerData.instance.Now);
         Until(() => Text("chests/chest3/lbl_state").StartsWith("0:00:3"));

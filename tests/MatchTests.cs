@@ -138,9 +138,9 @@ public class MatchTests : OnlineTest
     {
         Lobby(Port);
         Click("LobbyPage/private_btn");
-        Assert.Equal("feature-limit-level", Alerted());
+        Assert.Equal("feature-limit-level 5", Alerted());
         Click("LobbyPage/embattle_btn");
-        Assert.Equal("feature-limit-level", Alerted());
+        Assert.Equal("feature-limit-level 8", Alerted());
         LobbyPage.instance.JoinPrivateGame("000000");
         Until(() => Alerted() == "room-not-exist");
         using (var other = new Device(Url, "second-device"))

@@ -145,7 +145,7 @@ public class NetworkTests : SceneTest, IDisposable
         Boot("--require-version", "99.0.0");
         try
         {
-            Assert.True(Until(() => GUI.Recorded.Any(c => c.text == "upgrade-popup")));
+            Assert.True(Until(() => GUI.Recorded.Any(c => c.text == "upgrade-popup 99.0.0")));
             Assert.False(CloudNet.instance.hasServerData);
             GUI.Press("btn-yes");
             Assert.True(Until(() => MobileNative.OpenedUrls.Contains("http://127.0.0.1:8207/download")));

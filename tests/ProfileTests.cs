@@ -107,10 +107,10 @@ public class ProfileTests : OnlineTest
         Lobby(Port, "{\"score\":350}");
         Click("LobbyPage/flag");
         Click("status/arenaBtn");
-        Assert.Equal("arena-level  (score)300+", Text("arenaNode/arenaLevelCell/arena_txt"));
+        Assert.Equal("arena-level arena-name-2  (score)300+", Text("arenaNode/arenaLevelCell/arena_txt"));
         Assert.Equal(0.1f, Shown("arenaNode/arenaLevelCell/score_bar").GetComponent<UISprite>().fillAmount, 3);
         Click("arenaNode/btn_prev_arena");
-        Assert.Equal("arena-level  (score)0-299", Text("arenaNode/arenaLevelCell/arena_txt"));
+        Assert.Equal("arena-level arena-name-1  (score)0-299", Text("arenaNode/arenaLevelCell/arena_txt"));
         Assert.Null(Shown("arenaNode/btn_prev_arena"));
         GameObject chest = Shown("arenaNode/arenaLevelCell/chests/chest1");
         chest.SendMessage("OnPress", true);
@@ -125,7 +125,7 @@ public class ProfileTests : OnlineTest
         Assert.Equal(7, cells.Length);
         Assert.Equal("btn_1_orange", cells.Single(c => c.name_txt.text == "2").bg_spr.spriteName);
         cells.Single(c => c.name_txt.text == "5").SendMessage("OnClick");
-        Assert.Equal("arena-level  (score)2300+", Text("ArenaLevelWin/arenaLevelCell/arena_txt"));
+        Assert.Equal("arena-level arena-name-5  (score)2300+", Text("ArenaLevelWin/arenaLevelCell/arena_txt"));
         Assert.Equal("income-init:800  income-max:12000  population:120", Text("ArenaLevelWin/arenaLevelCell/info_txt"));
         Shown("ArenaLevelWin/arenaLevelCell/chests/chest4").SendMessage("OnPress", true);
         Assert.NotNull(Shown("ArenaLevelWin/chestDetail"));
@@ -170,7 +170,7 @@ public class ProfileTests : OnlineTest
             Click("spr_tab_array/guild");
             ShowsRows("Knights 0");
             Click("spr_tab_array/hr");
-            ShowsRows("Player1 hr-display", "Player2 hr-display", "Player3 hr-display");
+            ShowsRows("Player1 hr-display 0", "Player2 hr-display 0", "Player3 hr-display 0");
             Assert.Equal("troop_1001", Active<LeaderboardResult>().First().troopIcon.GetComponentsInChildren<UISprite>().First().spriteName);
             Click("spr_tab_array/charm");
             ShowsRows("Player1 0", "Player2 0", "Player3 0");

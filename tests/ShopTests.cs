@@ -109,7 +109,7 @@ public class ShopTests : SceneTest, IDisposable
         Click("shop_btn");
 
         Click(Cell<ShopItem>(c => c.productId == 20));
-        Assert.Equal("shop-chest-crasher", Text("PurchaseWin/title_txt"));
+        Assert.Equal("shop-chest-crasher 1", Text("PurchaseWin/title_txt"));
         Click("PurchaseWin/btn_ok");
         Until(() => Shown("PurchaseWin") == null);
         Assert.Equal(2, Held(12));
@@ -141,7 +141,7 @@ public class ShopTests : SceneTest, IDisposable
         Click("couponCell");
         Until(() => Alerted() != null);
         Assert.Equal(60, Me.crystal);
-        Assert.Equal("coupon-crystal", Alerted());
+        Assert.Equal("coupon-crystal (c)60", Alerted());
         Assert.Equal(0, Held(40));
     }
 
@@ -179,7 +179,7 @@ public class ShopTests : SceneTest, IDisposable
         Assert.Null(Shown("charge_option"));
 
         Click(Cell<ChargeItem>(c => c.productId == "crystal_60"));
-        Assert.Equal("gift-confirm", Alerted());
+        Assert.Equal("gift-confirm ann", Alerted());
         Click("Alert/btn_ok");
         // The receiver is looked up (PlayerInfo), then the charge goes to the payment stand-in: never paid.
         Until(() => Alerted() != null);
@@ -326,7 +326,7 @@ public class ShopTests : SceneTest, IDisposable
         Use(41, () => Me.gold == 500);
         Assert.Equal(1, Held(41));
         Click("PackagePage/btn_sale");
-        Assert.Equal("confirm-sale", Alerted());
+        Assert.Equal("confirm-sale (g)100", Alerted());
         Click("Alert/btn_ok");
         Until(() => Me.gold == 600);
         Assert.Equal(0, Held(41));
@@ -350,7 +350,7 @@ public class ShopTests : SceneTest, IDisposable
         Named();
         Select(42);
         Click("PackagePage/btn_use");
-        Assert.Equal("clan-redpacket-limit", Alerted());
+        Assert.Equal("clan-redpacket-limit 10", Alerted());
         Click("Alert/btn_ok");
 
         Select(12);

@@ -311,7 +311,7 @@ public partial class SocialTests : SceneTest, IDisposable
         Click("friend_list_panel/add_btn");
         Type("AddFriendWin/input_txt", "Carol");
         Click("AddFriendWin/btn_submit");
-        Assert.Equal("friend-needmore", Alerted());
+        Assert.Equal("friend-needmore 500", Alerted());
     }
 
     // Annie, in the lobby, founds the clan of that name through the shop's purchase window.
@@ -407,7 +407,7 @@ public partial class SocialTests : SceneTest, IDisposable
     {
         Start();
         Click("LobbyPage/clan_btn");
-        Assert.Equal("feature-limit-level\n\nclan-feature-hint", Alerted());
+        Assert.Equal("feature-limit-level 10\n\nclan-feature-hint", Alerted());
     }
 
     // Bobby's clan Tigers, defended by his hero and two Militia (a lineup as the formation room saves
@@ -429,7 +429,7 @@ public partial class SocialTests : SceneTest, IDisposable
         Until(() => Text("original_cell/lbl_name") == "Tigers");
         Click("original_cell/btn_fight");
         Until(() => Text("GVGFightWin/original_cell/lbl_name") == "Bobby");
-        Assert.Equal("notice-gvg-start", Text("NoticeWin/title_txt"));
+        Assert.Equal("notice-gvg-start Tigers", Text("NoticeWin/title_txt"));
 
         Click("GVGFightWin/original_cell/btn_attack");
         Assert.Equal(new[] { 0, 0, 1001 }, DFE.instance.teamB.Select(t => (int)t.troopId).OrderBy(id => id));
@@ -529,7 +529,7 @@ public partial class SocialTests : SceneTest, IDisposable
         Bot bob = Friend("Bobby");
         Click("friendItem/btn_cell");
         Click("btnMentor");
-        Until(() => Alerted() == "apprentice-request-send");
+        Until(() => Alerted() == "apprentice-request-send Bobby");
         Ok();
         Assert.True(Wait(() => bob.Got(SocketCmd.ON_NOTICE) != null && (string)bob.Got(SocketCmd.ON_NOTICE)["type"] == "notice_apprentice_invite"));
         Assert.Null(bob.Call(SocketCmd.MENTOR_APPRENTICE_ACCEPT, new { id = Me }));
@@ -554,7 +554,7 @@ public partial class SocialTests : SceneTest, IDisposable
         Click("MentorRootWin/btn_close");
         Click("friendItem/btn_cell");
         Click("btnMentor");
-        Assert.Equal("mentor-away-punish", Alerted());
+        Assert.StartsWith("mentor-away-punish 2", Alerted());
     }
 
     [Fact]
@@ -574,6 +574,6 @@ public partial class SocialTests : SceneTest, IDisposable
 
         Assert.Null(bob.Call(SocketCmd.MENTOR_APPRENTICE, new { id = Me }));
         Answer("mentor-apprentice", "btn_ok");
-        Assert.Equal("mentor-kick-punish", Alerted());
+        Assert.StartsWith("mentor-kick-punish 2", Alerted());
     }
 }

@@ -226,7 +226,7 @@ public class TitleTests : SceneTest, IDisposable
         {
             Program.BuildScene(Launcher);
             Until(() => GuiButtons().Contains("btn-yes"));
-            Assert.Contains(GUI.Recorded, c => c.text == "upgrade-popup");
+            Assert.Contains(GUI.Recorded, c => c.text == "upgrade-popup 2.0.0");
 
             Click("btn_single_game");
             Assert.Equal("StartPage", Current);

@@ -126,7 +126,7 @@ public class TroopTests : SceneTest, IDisposable
         Assert.Equal("Lisa", Text("tab_hero/name_txt"));
         Assert.Equal("property-hp", Text("tab_hero/properties/hp/lbl_name"));
         Click("tab_hero/skill_cell");
-        Assert.Equal("skill_desc_1001", Text("SkillDescriptionWin/des_text"));
+        Assert.StartsWith("skill_desc_1001 [24B8F8]30.000002%[-]", Text("SkillDescriptionWin/des_text"));
         Click("SkillDescriptionWin/exit_btn");
 
         Click("spr_buffDetail");

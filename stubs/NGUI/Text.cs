@@ -1,6 +1,7 @@
 // Stand-in for NGUI's localization and text (Localization, NGUIText, UIFont, BMSymbol, UITextList): see README.md.
-// No text tables are loaded: Localization.Get gives the key back. Fonts hold no art: the
-// stand-in's font draws every character except the halves of surrogate pairs (emoji).
+// No text tables are loaded: Localization.Get gives the key back, Format the key and its
+// parameters. Fonts hold no art: the stand-in's font draws every character except the halves of
+// surrogate pairs (emoji).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -38,13 +39,20 @@ public static class Localization
     public static string Get(string key) { return Get(key, true); }
     public static string Get(string key, bool warnIfMissing) { return key; }
 
-    /// <summary>The key's text with the parameters put in ({0}, {1}, ...).</summary>
+    /// <summary>
+    /// The key's text with the parameters put in; with no text loaded, the key followed by the
+    /// parameters, so that their values still reach the screen.
+    /// </summary>
     public static string Format(string key, params object[] parameters)
     {
         string text = Get(key);
-        if (text == null) return null;
-        try { return string.Format(text, parameters); }
-        catch (FormatException) { return text; }
+        if (text == null || parameters == null) return text;
+        foreach (object parameter in parameters)
+        {
+            string value = Convert.ToString(parameter);
+            if (!string.IsNullOrEmpty(value)) text += " " + value;
+        }
+        return text;
     }
 }
 
