@@ -121,5 +121,15 @@ public partial class SocialTests
         Assert.Equal(810, Singleton<PlayerData>.Instance.crystal);
         Click("message_cell(Clone)/btn_take");
         Until(() => Alerted() == "redpacket-received");
+        Ok();
+
+        // A private room's number posted to the clan reaches the members with the number.
+        Click("ClanPage/btn_close");
+        Click("LobbyPage/private_btn");
+        Until(() => Shown("BattlePrivate/btn_create_normal") != null);
+        Click("BattlePrivate/btn_create_normal");
+        Until(() => MyPage.root.currentPage.name == "RoomPage");
+        Click("RoomPage/send_btn");
+        bob.Pushed("guildData", d => (string)d["message"]?["msg"] == "invite-member-to-room " + MatchingData.instance.name);
     }
 }
