@@ -138,9 +138,9 @@ public class MatchTests : OnlineTest
     {
         Lobby(Port);
         Click("LobbyPage/private_btn");
-        Assert.Equal("feature-limit-level", Alerted());
+        Assert.Equal("feature-limit-level 5", Alerted());
         Click("LobbyPage/embattle_btn");
-        Assert.Equal("feature-limit-level", Alerted());
+        Assert.Equal("feature-limit-level 8", Alerted());
         LobbyPage.instance.JoinPrivateGame("000000");
         Until(() => Alerted() == "room-not-exist");
         using (var other = new Device(Url, "second-device"))
@@ -215,7 +215,7 @@ public class MatchTests : OnlineTest
     }
 
     [Fact]
-    public void APlayerWhoQuitsItsBattleRejoinsItAtTheNextStartAndPlaysOnToTheResult()
+    public void APlayerWhoLosesItsConnectionOrQuitsRejoinsTheBattleWhileItIsOnElseComesBackToTheLobby()
     {
         Lobby(Port, "{}", "--ai-wait", "60");
         using (Device other = QuickMatch())
@@ -223,10 +223,19 @@ public class MatchTests : OnlineTest
             Until(() => MyPage.root.currentPage.name == "IngamePage");
             string name = RoomData.instance.name;
 
-            // The game quits (the other becomes the room's master) and starts again on this
-            // device: the battle is still on.
-            EngineLoop.Quit();
+            // The connection is lost as on a network loss (the other becomes the room's master):
+            // the game logs in again, login gives playingRoom, and JOIN_ROOM clears it.
+            Program.Drop();
             other.Wait(SocketCmd.ON_ROOM_FRAME, m => (int?)m["roomData"]["master"] == other.id);
+            Until(() => WebSocketClient.instance.IsConnected && Player.playingRoom == null);
+            Assert.Equal("IngamePage", MyPage.root.currentPage.name);
+            // The catch-up's troops that the game holds already are not made again.
+            Frames(5, 0.03f);
+            var troops = DFE.instance.teamA.Concat(DFE.instance.teamB).Select(t => t.netId).ToList();
+            Assert.Equal(troops.Distinct().Count(), troops.Count);
+
+            // The game quits and starts again on this device: the battle is still on.
+            EngineLoop.Quit();
             NewRun();
             Program.BuildScene(Url);
             Until(() => Shown("loggedView/btn_start_game") != null);
@@ -235,11 +244,27 @@ public class MatchTests : OnlineTest
             Assert.Equal(name, RoomData.instance.name);
             Until(() => DFE.instance.GetPlayerSyncData(other.id)?.boss != null);
 
-            // The other game, the room's master since this one quit, ends the battle here too.
+            // The other game, the room's master since this one left, ends the battle here too.
             other.Send(SocketCmd.ROOM_SYNC, new { dead = new int[0], hp = new JObject { [Player.id.ToString()] = 0 } });
             Until(() => Shown("lose/gameLoseResult") != null);
             Assert.True(string.IsNullOrEmpty(Player.playingRoom));
             Assert.Equal("room-not-exist", other.Ask(SocketCmd.JOIN_ROOM, new { room = name }));
+
+            // Lost after the battle's end, the game comes back to the lobby, free for a new match.
+            Program.Drop();
+            Until(() => WebSocketClient.instance.IsConnected && MyPage.root.currentPage.name == "LobbyPage");
+            Click("LobbyPage/free_btn");
+            Until(() => Shown("BattleAndReadyWin/moduleReady") != null);
+
+            // Lost in the next battle, which the other ends before the game is back (it runs no
+            // frame meanwhile, while the server hands the master's role on): back to the lobby.
+            other.Send(SocketCmd.ROOM_LEAVE, null);
+            Assert.Null(other.Ask(SocketCmd.ENLIST, new { mode = 1 }));
+            Until(() => DFE.instance.gameRunning);
+            Program.Drop();
+            System.Threading.Thread.Sleep(500);
+            other.Send(SocketCmd.ROOM_SYNC, new { dead = new int[0], hp = new JObject { [Player.id.ToString()] = 0 } });
+            Until(() => WebSocketClient.instance.IsConnected && MyPage.root.currentPage.name == "LobbyPage");
         }
     }
 
