@@ -113,7 +113,7 @@ public class RoomClient : MonoBehaviour
         {
             ServerTroop t = lists[0][i];
             PlayerSyncData player = DFE.instance.GetPlayerSyncDataByPos(t.seat + 1);
-            if (player == null || DFE.instance.teamA.Exists(x => x.netId == t.uid) || DFE.instance.teamB.Exists(x => x.netId == t.uid))
+            if (player == null || OnField(t.uid) != null)
                 continue;
             Troop troop = DFE.instance.CreateUnit(player, t.uid, t.troopId, EnetityInfo.IsHero(t.troopId) ? player.heroLv : 1);
             if (troop != null && t.manual)
@@ -124,11 +124,15 @@ public class RoomClient : MonoBehaviour
         }
         for (int i = 0; i < lists[1].Count; i++)
         {
-            int uid = lists[1][i].uid;
-            Troop troop = DFE.instance.teamA.Find(x => x.netId == uid) ?? DFE.instance.teamB.Find(x => x.netId == uid);
+            Troop troop = OnField(lists[1][i].uid);
             if (troop != null && troop.isAlive)
                 troop.die(-1);
         }
+    }
+
+    static Troop OnField(int uid)
+    {
+        return DFE.instance.teamA.Find(x => x.netId == uid) ?? DFE.instance.teamB.Find(x => x.netId == uid);
     }
 
     /// <summary>
