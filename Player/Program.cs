@@ -126,13 +126,13 @@ public static class Program
         if (socket != null) ((System.Net.WebSockets.ClientWebSocket)typeof(MyWebSocket).GetField("socket", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(socket)).Abort();
     }
 
-    /// <summary>A hierarchy path from a root, or the name of one active object; PATH#N is the Nth
-    /// (from 1, in the order show lists them) of several, as the cells of a list.</summary>
     static float Coordinate(string text)
     {
         return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
     }
 
+    /// <summary>A hierarchy path from a root, or the name of one active object; PATH#N is the Nth
+    /// (from 1, in the order show lists them) of several, as the cells of a list.</summary>
     static GameObject Find(string path)
     {
         int hash = path.LastIndexOf('#'), nth = 0;
@@ -140,8 +140,8 @@ public static class Program
         GameObject[] matches = Scene.AllObjects()
             .Where(go => go.activeInHierarchy && (PathOf(go) == path || go.name == path)).ToArray();
         if (nth > 0 && nth <= matches.Length) return matches[nth - 1];
-        if (matches.Length == 1) return matches[0];
-        Console.WriteLine(matches.Length == 0 ? "no active object " + path : "several objects are named " + path + "; give the path");
+        if (nth == 0 && matches.Length == 1) return matches[0];
+        Console.WriteLine(nth > 0 || matches.Length == 0 ? "no active object " + path + (nth > 0 ? "#" + nth : "") : "several objects are named " + path + "; give the path");
         return null;
     }
 

@@ -269,6 +269,20 @@ public class MatchTests : OnlineTest
     }
 
     [Fact]
+    public void APlayerKickedInABattleByAnotherLoginLeavesItForTheTitle()
+    {
+        Lobby(Port, "{}", "--ai-wait", "1");
+        Click("LobbyPage/free_btn");
+        Until(() => MyPage.root.currentPage.name == "IngamePage" && DFE.instance.gameRunning);
+        using (new Device(Url, AccountData.UDID))
+        {
+            Until(() => Alerted() == "kick-by-login");
+            Assert.Equal("StartPage", MyPage.root.currentPage.name);
+            Assert.False(DFE.instance.gameRunning);
+        }
+    }
+
+    [Fact]
     public void AStakedPrivateRoomTakesEachStakePaysTheWinnersAndRefusesOneWhoCannotPay()
     {
         Lobby(Port, "{\"exp\":30,\"crystal\":10}", "--private-bet", "1");

@@ -430,6 +430,7 @@ public partial class SocialTests : SceneTest, IDisposable
         Click("original_cell/btn_fight");
         Until(() => Text("GVGFightWin/original_cell/lbl_name") == "Bobby");
         Assert.Equal("notice-gvg-start Tigers", Text("NoticeWin/title_txt"));
+        Assert.Equal("guild-battle-target Tigers", Text("GVGFightWin/lbl_def_name"));
         // Started again against the clan it fights (as after a lost attack, which sends nothing), the battle opens again.
         Click("GVGFightWin/btn_exit");
         Click("ClanPage/btn_war");

@@ -78,7 +78,7 @@ public class GVGFightWin: MonoBehaviour, IReappear {
 		if (battleData == null) {
 			battleData = Singleton<GuildData>.Instance.crtBattleData;
 		}
-		lbl_def_name.text = Localization.Format("guild-battle-target", battleData.attacker.name);
+		lbl_def_name.text = Localization.Format("guild-battle-target", battleData.defender.name);
 		lbl_time_left.text = string.Empty;
 		lbl_result.text = string.Empty;
 		var isWin = battleData.IsWin();

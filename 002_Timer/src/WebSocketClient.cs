@@ -158,6 +158,9 @@ public class WebSocketClient : MonoBehaviour
         reconnecting = (wasConnected || reconnecting) && RoomData.isOnlineGame && Array.IndexOf(FINAL_CLOSES, ws.closeCode) < 0;
         if (reconnecting)
             StartCoroutine(Reconnect(ws.uri));
+        // A close that ends the session in a battle ends the battle too, as a lost server does.
+        else if (wasConnected && RoomData.isOnlineGame && onConnectFailed != null)
+            onConnectFailed(ws.closeCode);
         if (wasConnected)
         {
             if (onConnectClosed != null)
