@@ -496,7 +496,7 @@ public class Attack : Entity, IUnifyComponent {
     public static Attack InitAttackMeteor(Troop agent, float x, float y, int damage) {
         Attack attack = _initAttack(string.Empty, agent, null, damage, 0f);
         _initAttackMeteor(attack, x, y);
-        return null;
+        return attack;
     }
     private static void _initAttackMeteor(Attack attack, float x, float y) {
         // The meteor is tilted 15 degrees one way or the other, depending on which side of the
@@ -618,6 +618,10 @@ public class Attack : Entity, IUnifyComponent {
             // the array. The value is the number of dashing copies, the main attack included.
             var shadowArea = (int)(float)skillInfo.evo_real_param[agent.skillLv - 1];
             Troop closedHero = HeroActiveSkillHelper.FindClosedEnemyHero(agent);
+            if (closedHero == null) {
+                attack.Release();
+                return null;
+            }
             attackWss = "fly";
             DamageChecker.TargetType attackTargetType = agent.isLeft ? DamageChecker.TargetType.EnemyHero
                                                                      : DamageChecker.TargetType.CommonEnemy;
@@ -803,6 +807,7 @@ public class Attack : Entity, IUnifyComponent {
 
             var target = HeroActiveSkillHelper.FindClosedEnemyHero(agent);
             if (target == null) {
+                attack.Release();
                 return null;
             }
             attackWss = "shuriken";
