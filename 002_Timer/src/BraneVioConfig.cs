@@ -130,10 +130,10 @@ public class BraneVioConfig
 
     public static float GetFloat(string key, float defaultValue = 0f)
     {
-        var value = GetString(key, defaultValue.ToString());
+        var value = GetString(key, defaultValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
         float floatValue;
-        // A failed parse returns 0; parsing follows the current culture.
-        float.TryParse(value, out floatValue);
+        // A failed parse returns 0; parsing uses the invariant culture.
+        float.TryParse(value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out floatValue);
         return floatValue;
     }
 
