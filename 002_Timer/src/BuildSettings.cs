@@ -181,6 +181,16 @@ public class BuildSettings : ScriptableObject
                     (fieldSymbolEnable == null || (bool)fieldSymbolEnable.GetValue(this)))
                     symbolsForTarget[key].Add(symbol);
             }
+
+            foreach (FieldInfo fieldSymbol in this.GetType().GetFields())
+            {
+                if (!fieldSymbol.Name.EndsWith("_Symbol"))
+                    continue;
+                var symbolName = (string)fieldSymbol.GetValue(this);
+                FieldInfo fieldEnable = this.GetType().GetField(symbolName + "_Enabled");
+                if (fieldEnable != null && (bool)fieldEnable.GetValue(this) && !symbolsForTarget[key].Contains(symbolName))
+                    symbolsForTarget[key].Add(symbolName);
+            }
         }
 
         foreach (var kvp in symbolsForTarget) //apply symbols
