@@ -32,6 +32,10 @@ public class ChestWin : MonoBehaviour {
 		Localization.onLocalize += OnLocalize;
     }
 
+	private void OnDestroy() {
+		Localization.onLocalize -= OnLocalize;
+	}
+
     private void OnLocalize()
     {
         // Rebuilds the texts on language change only while visible with a chest bound.
