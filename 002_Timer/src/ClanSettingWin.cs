@@ -47,13 +47,14 @@ public class ClanSettingWin : TabSubviewBase
 		NotificationCenter.Instance.RemoveListener(NotificationID.GUILD_SIGNET, this.OnSignetChanged);
 
 		// Pending edits are committed here, so closing or switching away from the tab is what
-		// saves them; only members allowed to change the join type send anything.
+		// saves them; each edit is sent only by members allowed to make it.
 		if (enableChangeLimit) {
 			if (value != GuildData.Instance.joinLimit)
 			{
 				WebSocketClient.instance.GuildJoinLimit (value);
 			}
-
+		}
+		if (GuildData.Instance.EnableChangeNotice) {
 			if (notice_input.value != GuildData.Instance.notice) {
 				WebSocketClient.instance.GuildNotice (notice_input.value, delegate(bool success) {
 					if (success)
