@@ -1209,7 +1209,7 @@ public class DFE : MonoBehaviour
             if (Singleton<EmbattleData>.Instance.dataList.Count == 0)
                 _createEmbattleUnits(ps2, Singleton<EmbattleData>.Instance.otherBattleDic, startX, startY, offX, offY);
             else
-                _createEmbattleUnits(ps2, Singleton<EmbattleData>.Instance.dataList, false, 0);
+                _createEmbattleUnits(ps2, Singleton<EmbattleData>.Instance.dataList, false, 10001);
 
             ps2.boss = DFE.instance.CreateUnit(ps2, 1, ps2.currentHero, ps2.heroLv);
             ps2.boss.faceDirection = 1f;
