@@ -28,6 +28,11 @@ public class DailyRewardView : TabSubviewBase {
         WebSocketClient.instance.onCheckIn += OnCheckIn;
     }
 
+    void OnDestroy()
+    {
+        WebSocketClient.instance.onCheckIn -= OnCheckIn;
+    }
+
     public override void Refresh()
     {
         wid_cover.gameObject.SetActive(false);
