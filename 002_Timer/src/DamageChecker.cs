@@ -304,7 +304,7 @@ public class DamageChecker : IPoolable
                     return true;
                 break;
             case Type.BodyCrack:
-                if(isChecked)
+                if(isChecked && node_1 != node_2)
                 {
                     var tPos = new Vector2(target._fixedX, target._fixedY);
                     // Checking that the point is on the inner side of all four edges in order
