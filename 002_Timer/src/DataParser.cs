@@ -211,7 +211,7 @@ public class DataParser
             string[] strs = data.Split('|');
             for (int i = 0; i < strs.Length; ++i)
             {
-                dataList.Add(float.Parse(strs[i]));
+                dataList.Add(float.Parse(strs[i], System.Globalization.CultureInfo.InvariantCulture));
             }
     	}
     	catch 
