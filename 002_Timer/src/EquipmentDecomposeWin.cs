@@ -72,13 +72,13 @@ public class EquipmentDecomposeWin : MonoBehaviour
 			btn_confrim.isEnabled = false;
 			break;
 		case Case.gold:
-			spr_select.gameObject.SetActive(false);
+			spr_select.gameObject.SetActive(true);
 			spr_select.transform.SetParent(btn_gold.transform);
 			spr_select.transform.localPosition = Vector3.zero;
 			btn_confrim.isEnabled = true;
 			break;
 		case Case.ess:
-			spr_select.gameObject.SetActive(false);
+			spr_select.gameObject.SetActive(true);
 			spr_select.transform.SetParent(btn_ess.transform);
 			spr_select.transform.localPosition = Vector3.zero;
 			btn_confrim.isEnabled = true;
