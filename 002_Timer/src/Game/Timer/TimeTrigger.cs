@@ -29,7 +29,7 @@ namespace Game.Timer
         {
             if (OnUpdate != null) OnUpdate();
 
-            foreach (var item in timerList)
+            foreach (var item in timerList.ToArray())
             {
                 item.Update();
             }
