@@ -62,6 +62,7 @@ public class GamePlayback : MonoBehaviour
 		var str = Decompress(System.Convert.ToString(room_data["record"]));
 		dataList = DataParser.DeserializeObject<List<object>>(str);
 		startTime = Time.time;
+		index = 0;
 
 		// The last frame's "t" gives the duration. An empty record throws here.
 		var last = ((JToken)dataList[dataList.Count-1]).ToObject<Dictionary<string, object>>();
@@ -84,6 +85,7 @@ public class GamePlayback : MonoBehaviour
 		// The extra 0.5 s pads the embattle playback length.
 		durationTime = (float)(double)last["t"]+0.5f;
 		startTime = Time.time;
+		index = 0;
 
 		Singleton<RoomData>.Instance.Reset();
 		var embattleList = DataParser.DeserializeObject<List<string>>(embattle);
