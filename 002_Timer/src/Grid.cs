@@ -250,7 +250,7 @@ public class Grid {
         int hrMax = 0;
         for(int i = 0; i < hrPointConfig.Length; i ++){
             if(hrMax < hrPointConfig[i].hr){
-                hrMax = hrPointConfig[i].point;
+                hrMax = hrPointConfig[i].hr;
             }
         }
         return hrMax;
