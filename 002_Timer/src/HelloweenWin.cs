@@ -22,6 +22,7 @@ public class HelloweenWin : MonoBehaviour {
 	}
 
 	void Update() {
+		if (this.activity == null) return;
 		// While the chest is shown, it is hidden once today's task is recorded, and a countdown to
 		// the next server midnight is shown.
 		if (this.chest_spr.gameObject.activeSelf) {
@@ -57,7 +58,7 @@ public class HelloweenWin : MonoBehaviour {
 	}
 
 	void OnEnter() {
-		// Update dereferences activity without a null check, while this lookup can return null.
+		// Update skips its work while activity is null, as this lookup can return null.
 		this.activity = Grid.GetActivityByType(4);
 		if (this.activity != null) {
 			this.date_txt.text = Localization.Format("activity-date",
