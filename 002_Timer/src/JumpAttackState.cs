@@ -439,10 +439,14 @@ public class JumpAttackState : StateBase
             for (int y = minY; y <= maxY; ++y)
             {
                 int key = y * s_numInX + x;
+                if (s_counts[key] == 0)
+                {
+                    continue;
+                }
                 int count = 0;
                 // Weighted plus-shaped sum: the centre cell counts double and its four neighbours
-                // count once each. Neighbours are indexed without edge checks.
-                count = s_counts[key - 1] + s_counts[key] * 2 + s_counts[key + 1] + s_counts[key + s_numInX] + s_counts[key - s_numInX];
+                // count once each. Neighbours outside the grid count as zero.
+                count = _countAt(x - 1, y) + s_counts[key] * 2 + _countAt(x + 1, y) + _countAt(x, y + 1) + _countAt(x, y - 1);
                 if (count > maxCount)
                 {
                     maxKey = key;
@@ -500,6 +504,15 @@ public class JumpAttackState : StateBase
 
         // Lists are emptied but kept in the dictionary, so later searches reuse them.
         _clearPosDic();
+    }
+
+    private static int _countAt(int x, int y)
+    {
+        if (x < 0 || x >= s_numInX || y < 0 || y >= s_numInY)
+        {
+            return 0;
+        }
+        return s_counts[y * s_numInX + x];
     }
 
     private List<Troop> _getPosList(int key)
