@@ -345,6 +345,7 @@ public class LoginByAccount : MonoBehaviour {
 
 	public void ForgetPassword(string account) {
 		this.account = account;
+		this.phone_input.value = account;
 		currentStep = Step.ResetPassword;
 		RequestSmsCode ();
 	}
