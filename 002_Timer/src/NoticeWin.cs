@@ -266,6 +266,8 @@ public class NoticeWin : MonoBehaviour
 	public static void ShowServerClose(int second)
 	{
 		NoticeWin noticeWin = GameObjectPool.Instantiate<NoticeWin>("NoticeWin", HUD.instance.transform, default(Vector3));
+		noticeWin.onClickOk = null;
+		noticeWin.onClickCancel = null;
 		// Integer division: 59 seconds gives minutes 0, so the seconds text is used. Zero or less
 		// uses the generic closing text.
 		int minutes = second / 60;
