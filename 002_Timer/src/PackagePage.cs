@@ -378,9 +378,9 @@ public class PackagePage : MonoBehaviour {
                         }
                     } else {
                         // last_selected_id can be null here: an item without an id that is
-                        // selected first leaves it unset. Only the chip loop below guards against
-                        // that.
-                        if (last_selected_id.Equals(item.id)) {
+                        // selected first leaves it unset. It is checked before the comparison, as
+                        // in the chip loop below.
+                        if (last_selected_id != null && last_selected_id.Equals(item.id)) {
                             scroll_to_item = cell;
                             RefreshInfo(item);
                             has_selected_item = true;
