@@ -232,6 +232,7 @@ public class PackageSelectHero : MonoBehaviour
 		if( enable )
 		{
 			lbl_title.text = title;
+			confrim_btn.isEnabled = true;
 			if( mode == Mode.HeroExchange )
 			{
 				ShowNotOwner();
