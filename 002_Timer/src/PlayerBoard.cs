@@ -18,6 +18,11 @@ public class PlayerBoard : MonoBehaviour
 		Singleton<PlayerData>.Instance.onChange += OnDataChange;
 	}
 
+	void OnDestroy()
+	{
+		Singleton<PlayerData>.Instance.onChange -= OnDataChange;
+	}
+
 	public void OnDataChange()
 	{
 		// Stops any running countdown first, so repeated changes never leave two refresh loops
