@@ -1281,11 +1281,11 @@ public class PlayerData : Singleton<PlayerData>
       {
         if (this.troopsInfo.Count != old_data.Count)
         {
-          for (int i = 0; i < this.troopsInfo.Count; ++i)
+          foreach (var newTroop in this.troopsInfo.Values)
           {
-            for (int j = 0; j < old_data.Count; ++j)
+            foreach (var oldTroop in old_data.Values)
             {
-              if (this.troopsInfo[i].id == old_data[j].id)
+              if (newTroop.id == oldTroop.id)
               {
                 continue;
               }
