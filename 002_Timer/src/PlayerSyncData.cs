@@ -230,12 +230,15 @@ public class PlayerSyncData : IPoolable
         population = 0;
 
         selectedId = 0;
+        lastSelectedId = 0;
         playerUserId = -1;
         playerNickName = string.Empty;
         title = string.Empty;
         guildId = -1;
+        guildName = string.Empty;
         country = string.Empty;
         vip = false;
+        ai = false;
         selected = true;
 
         lv = 0;
