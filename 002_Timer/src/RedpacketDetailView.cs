@@ -103,9 +103,9 @@ public class RedpacketDetailView : MonoBehaviour
         // Pooled cells left over from a longer earlier list are moved out of view.
         container.UnifyRest(MyUtils.MoveAway);
 
-        // After an odd count, vec.y stops on the last row's top, so the final half row is left out
-        // of the height; e.g. 3 claims give 100, not 200.
-        drag_view.height = (int)Mathf.Abs(vec.y);
+        // After an odd count, vec.y stops on the last row's top, so the final half row is added
+        // to the height; e.g. 3 claims give 200.
+        drag_view.height = (int)(Mathf.Abs(vec.y) + (index % 2 == 1 ? CELL_HEIGHT : 0));
         scrollview.panel.ResetAnchors();
         scrollview.panel.UpdateAnchors();
         scrollview.ResetPosition();
