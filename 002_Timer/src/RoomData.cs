@@ -334,9 +334,9 @@ public class RoomData : Singleton<RoomData>
             // left is true when there are at most two real players and is passed to SetPos with
             // the 1-based slot number.
             var left = nr_player <= 2;
-            // This loop runs over list.Count while players was capped at ROOM_PLAYER_MAX above, so
-            // the two counts must agree for the indexing to hold.
-            for (int i = 0; i < list.Count; ++i)
+            // This loop runs over players, which was capped at ROOM_PLAYER_MAX above, so extra
+            // payload entries are not indexed.
+            for (int i = 0; i < players.Count; ++i)
             {
                 if (players[i].id > 0)
                 {
@@ -385,9 +385,9 @@ public class RoomData : Singleton<RoomData>
                     }
                     if (players[i].skillState != null && players[i].skillState.ContainsKey("silenceSecs"))
                     {
-                        // silenceSecs is cast straight to double, so the parsed value must already
-                        // be a double and not an integer or string.
-                        psd.silenceTime = (float)((double)(players[i].skillState["silenceSecs"]));
+                        // silenceSecs is converted to double, so integer and floating values are
+                        // both accepted.
+                        psd.silenceTime = (float)Convert.ToDouble(players[i].skillState["silenceSecs"]);
                     }
                     psd.activeSkillLv = psd.activeSkillLv == 0 ? 1 : psd.activeSkillLv;
                     psd.SetPos(i + 1, left, arena);
