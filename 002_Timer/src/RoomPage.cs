@@ -401,15 +401,17 @@ public class RoomPage : MonoBehaviour
 				// updates do not stack countdowns.
 				CoroutinueGame();
 			}
-			// The server dropped back to PREPARE while the countdown was running, so the start is
+			// The server dropped back to PREPARE during or after the countdown, so the start is
 			// cancelled and the leave button comes back.
-			if(roomFadingCoroutine != null && Singleton<MatchingData>.Instance.state == MatchingData.PREPARE){
-				StopCoroutine(roomFadingCoroutine);
+			if(isRoomFading && Singleton<MatchingData>.Instance.state == MatchingData.PREPARE){
+				if(roomFadingCoroutine != null)
+					StopCoroutine(roomFadingCoroutine);
 				leave_btn.isEnabled = true;
 				roomFadingCoroutine = null;
+				isRoomFading = false;
 				textChat.MsgOutput (Localization.Get ("game-cancel-start"));
 				SoundManager.PlaySFX("Sounds/sfx/timer");
-				SetStartBtn ();
+				ShowMatchingInfo ();
 			}
 		}
 	}
@@ -614,6 +616,7 @@ public class RoomPage : MonoBehaviour
 	public void CoroutinueGame()
 	{
 		if(roomFadingCoroutine == null){
+			isRoomFading = true;
 			roomFadingCoroutine = StartCoroutine(FadeStart());
 		}
 	}
@@ -652,6 +655,8 @@ public class RoomPage : MonoBehaviour
 					// The start button is re-enabled only when the START request fails.
 					if(!s){
 						start_btn.isEnabled = true;
+						leave_btn.isEnabled = true;
+						isRoomFading = false;
 					}
 
 					return false;
