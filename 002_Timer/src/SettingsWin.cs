@@ -51,6 +51,11 @@ public class SettingsWin : MonoBehaviour
         versionLabel.text = Localization.Format("current-version", BuildSettings.instance.BundleVersion);
     }
 
+    void OnDestroy()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     void OnEnable()
     {
         // Leaving the lobby is offered only while connected and when the current page is not a
