@@ -325,10 +325,10 @@ public class StartPageRoot : MonoBehaviour
         btn_single_game.gameObject.SetActive(true);
 
         //测试模式下默认手动以未登录的游客模式登录
-        if (HUD.instance.isAutoTest)
+        if (HUD.instance.isAutoTest && curInfo != null)
         {
             // Auto test mode forces a logged-in guest with the logged view as entrance, so SetInfo
-            // goes straight to the lobby; this assumes curInfo is not null.
+            // goes straight to the lobby; this applies only when curInfo is set.
             curInfo.isGuest = true;
             curInfo.isLogged = true;
             curInfo.entrance = "StartPageLogged";
@@ -349,7 +349,10 @@ public class StartPageRoot : MonoBehaviour
 
         // A forced upgrade passes the no-server-data check in SetInfo, so the logged or selector
         // view can still show.
-        curInfo.needVersionUpgrade = true;
+        if (curInfo != null)
+        {
+            curInfo.needVersionUpgrade = true;
+        }
         OnGetServerPathSuccess();
     }
 
