@@ -41,6 +41,10 @@ public abstract class TabPageBase : CustomUIBase {
 		}
 	}
 
+	protected virtual void OnDestroy () {
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	private void _anchorWidget(){
 		if (btn_close != null) {
 			UIWidget widget = btn_close.GetComponent<UIWidget> ();
