@@ -90,9 +90,10 @@ public class TilemapManager : Singleton<TilemapManager>
         }
         else
         {
-            // The constructor calls OnLoadFinish before this assignment. So the new group is not
-            // yet in the dictionary during that call, and its layers stay active as instantiated.
-            terrainDic[type] = new TerrainGroup(type, rootNode, OnLoadFinish);
+            // OnLoadFinish runs after this assignment, so the new group is already in the
+            // dictionary during that call.
+            terrainDic[type] = new TerrainGroup(type, rootNode, null);
+            OnLoadFinish();
         }
     }
 
