@@ -946,7 +946,7 @@ public class Troop : Entity, IComparable<Troop> {
                     _addParticle("Particles/ghost_bind");
                 }
             }
-        } else if (clip.name.Equals("dead")) {
+        } else if (clip.name.Equals("dead") && troopId == 1011) {
             GameObject partMono = GameObjectPool.Instantiate("Prefabs/Weapon_1011", transform);
             if (faceDirection < 0) {
                 partMono.transform.localScale = new Vector3(-1, 1, 1);
