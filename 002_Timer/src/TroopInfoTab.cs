@@ -244,6 +244,10 @@ public class TroopInfoTab : EntityInfoTab
 		else
 		{
 			var product = Grid.GetProductWithValueID("troop",crt_id);
+			if (product == null)
+			{
+				return;
+			}
 			int product_id = product.id;
 			if (Singleton<PlayerData>.Instance.GetItemNum(ItemID.TroopsCard) > 0)
 			{
