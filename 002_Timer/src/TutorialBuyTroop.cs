@@ -105,10 +105,12 @@ public class TutorialBuyTroop : ITutorial
 			Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.OPEN_TROOP_LIST);
 			break;
 		case Step.SELECT_TROOP:
-			targetTroopIcon.gameObject.SetActive(false);
-			targetTroopIcon.transform.parent = _old_root.transform;
-			targetTroopIcon.gameObject.SetActive(true);
-			troopPage.scrollView.transform.localPosition = _old_offset;
+			if (targetTroopIcon != null) {
+				targetTroopIcon.gameObject.SetActive(false);
+				targetTroopIcon.transform.parent = _old_root.transform;
+				targetTroopIcon.gameObject.SetActive(true);
+				troopPage.scrollView.transform.localPosition = _old_offset;
+			}
 
 			Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.SHOW_TROOP_INFO);
 			break;
@@ -188,8 +190,8 @@ public class TutorialBuyTroop : ITutorial
 
 				// get suite troop
 				int goldLimit = Singleton<TutorialConfig>.Instance.GetConfig<int>(GetTutorialID(), "gold_limit");
-				// The first unowned troop priced at or below gold_limit is picked; the lines after
-				// it read targetTroopIcon without checking it is set.
+				// The first unowned troop priced at or below gold_limit is picked; if none is found
+				// the tutorial ends.
 				HashSet<TroopIcon> nset = troopPage.NotOwnSet;
 				targetTroopIcon = null;
 				foreach(var tIcon in nset) {
@@ -198,6 +200,10 @@ public class TutorialBuyTroop : ITutorial
 						targetTroopIcon = tIcon;
 						break;
 					}
+				}
+				if (targetTroopIcon == null) {
+					SetStep(Step.END);
+					return;
 				}
 				// Scrolls the list by the height difference so the chosen icon lines up with
 				// spr_hero_icon; e.g. icon y -400 and hero icon y -100 give dy -300, moving the
