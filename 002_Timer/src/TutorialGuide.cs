@@ -183,10 +183,10 @@ public class TutorialGuide : ITutorial
 
     private void OnChangeView(Notification no)
     {
-		// During the wait a view change only finishes the tutorial through OnEnd; crtStep stays
-		// WAIT_SECONDS and the timer keeps going.
+		// During the wait a view change stops the timer; the tutorial is then finished below
+		// through SetStep(Step.END).
 		if (crtStep == Step.WAIT_SECONDS) {
-			OnEnd();
+			ClearTimer();
 		}
 
 		string panelName = (string)no.GetInfo(0);
