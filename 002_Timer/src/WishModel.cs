@@ -296,7 +296,7 @@ public class WishModel
             }
             // With a hero wish, being able to choose means the player already owns every shown
             // hero, and likewise for troops.
-            if (id <= 3) {
+            if (nextID <= 3) {
                 return hasAllHero;
             } else {
                 return hasAllTroop;
