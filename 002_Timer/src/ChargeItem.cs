@@ -76,7 +76,7 @@ public class ChargeItem : MonoBehaviour {
         if (!string.IsNullOrEmpty(rate))
         {
             // The VIP part is extra times rate, truncated: extra 60 at rate 0.1 shows (c)60+(c)6.
-            s = string.Format("(c){0}+(c){1}", extra, (int)(extra * Convert.ToDouble(rate)));
+            s = string.Format("(c){0}+(c){1}", extra, (int)(extra * Convert.ToDouble(rate, System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         itemDes_txt.text = Localization.Format(product.description, s);

@@ -117,7 +117,7 @@ public class ChestWin : MonoBehaviour {
                 ActivityInfo info = Grid.GetActivityByType((int)ActivityType.CHEST_UNLOCK);
                 if (info != null)
                 {
-                    var rate = float.Parse(info.value1);
+                    var rate = float.Parse(info.value1, System.Globalization.CultureInfo.InvariantCulture);
                     // An active chest-unlock activity shortens the time by its rate, e.g. 4 hours
                     // at rate 0.25 becomes 3.
                     _unlockTime *= (1 - rate);
