@@ -199,10 +199,15 @@ public class BindAccountWin : MonoBehaviour
 		UIEventListener.Get(btn).onClick += OnClick;
 		UIEventListener.Get(btn_close).onClick += OnClick;
 		requestSmsCode_btn.onClick.Add(new EventDelegate(RequestVerifyCode));
-		// Subscribes to the socket events once per Awake; nothing shown here unsubscribes.
+		// Subscribes to the socket events once per Awake; OnDestroy unsubscribes.
 		WebSocketClient.instance.onBindAccount += OnBindAccount;
         WebSocketClient.instance.onLoadAccount += OnLoadAccount;
     }
+
+	void OnDestroy(){
+		WebSocketClient.instance.onBindAccount -= OnBindAccount;
+		WebSocketClient.instance.onLoadAccount -= OnLoadAccount;
+	}
 
 	void OnBindAccount() {
 		if (OnBind != null) {

@@ -43,6 +43,11 @@ public class GlyphsTab : TabSubviewBase
 		Localization.onLocalize += OnLocalize;
 	}
 
+	void OnDestroy()
+	{
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	void OnLocalize()
 	{
 		if (gameObject.activeInHierarchy)

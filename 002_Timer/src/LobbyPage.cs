@@ -66,6 +66,10 @@ public class LobbyPage : MonoBehaviour {
         Localization.onLocalize += OnLocalize;
     }
 
+    void OnDestroy() {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     private void Start() {
         if (friend_list_panel == null) {
             friend_list_panel = GameObjectPool.Instantiate<FriendList>(FriendList.instance.gameObject, transform, new Vector3(3000, 0, 0));

@@ -57,6 +57,10 @@ public class PackagePage : MonoBehaviour {
         Localization.onLocalize += OnLocalize;
     }
 
+    void OnDestroy() {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     void OnLocalize() {
         if (gameObject.activeInHierarchy) {
             RefreshInfo(selectItem);

@@ -74,6 +74,11 @@ public class ResultPage : MonoBehaviour {
 		WebSocketClient.instance.onGetExtraBonusAvailiable += onGetExtraBonusAvailiable;
 	}
 
+	void OnDestroy() {
+		WebSocketClient.instance.onRoomResult -= OnRoomResult;
+		WebSocketClient.instance.onGetExtraBonusAvailiable -= onGetExtraBonusAvailiable;
+	}
+
 	void OnEnter() {
 		NewPlayerTracking.Event("F_ResultUI");
 		ClearAnim();

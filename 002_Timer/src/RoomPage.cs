@@ -162,6 +162,14 @@ public class RoomPage : MonoBehaviour
 		Localization.onLocalize += OnLocalize;
 	}
 
+	private void OnDestroy()
+	{
+		WebSocketClient.instance.onMatchingInfo -= ShowMatchingInfo;
+		WebSocketClient.instance.onMatchingLeave -= OnMatchingLeave;
+		WebSocketClient.instance.onRoomChat -= OnRoomChat;
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	/// <summary>
 	/// Raises the localize event.
 	/// </summary>

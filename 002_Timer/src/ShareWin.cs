@@ -31,6 +31,10 @@ public class ShareWin : TabSubviewBase {
         Localization.onLocalize += this.OnLocalize;
     }
 
+    void OnDestroy() {
+        Localization.onLocalize -= this.OnLocalize;
+    }
+
     void OnLocalize() {
         // Only an active view reformats on a language change; an inactive one gets the text again
         // from Refresh when it is shown.

@@ -57,6 +57,11 @@ public class ShopPage : TabSubviewBase
 		Localization.onLocalize += OnLocalize;
 	}
 
+	void OnDestroy()
+	{
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	void OnLocalize()
 	{
 		if (gameObject.activeSelf) {

@@ -47,6 +47,12 @@ public class StartPageRoot : MonoBehaviour
         InvokeRepeating("ClickCheck", 1f, 1f);
     }
 
+    void OnDestroy()
+    {
+        Localization.onLocalize -= OnLocalize;
+        WebSocketClient.instance.onConnect -= OnConnect;
+    }
+
     void OnLocalize()
     {
         // Inactive pages skip relocalization; SetInfo runs again on the next OnEnter.

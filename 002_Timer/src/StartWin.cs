@@ -45,6 +45,10 @@ public class StartWin : MonoBehaviour {
 		WebSocketClient.instance.onConnectClosed += OnConnectClosed;
 	}
 
+	void OnDestroy() {
+		WebSocketClient.instance.onConnectClosed -= OnConnectClosed;
+	}
+
 	void onClick(GameObject go) {
 		SoundManager.PlaySFX("Sounds/sfx/decide");
 		instance.gameObject.SetActive(false);

@@ -112,6 +112,11 @@ public class TroopArrayPage : MonoBehaviour
 
     }
 
+    void OnDestroy()
+    {
+        Localization.onLocalize -= OnLocalize;
+    }
+
     /// <summary>
     /// The open info tabs are refreshed only while this page is active. Passing 0 as the trial id
     /// drops any trial shown on the tab.

@@ -102,6 +102,10 @@ public  class TroopArrayTab : TabSubviewBase {
         Localization.onLocalize += this.OnLocalize;
 	}
 
+	void OnDestroy(){
+        Localization.onLocalize -= this.OnLocalize;
+	}
+
 	private void OnLocalize(){
         if( this.gameObject.activeSelf ){
             if(tab_troop.IsOpen()){
