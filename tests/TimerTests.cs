@@ -38,4 +38,16 @@ public class TimerTests : SceneTest
         Frames(5, 0.1f);
         Assert.Equal(0, calls);
     }
+
+    [Fact]
+    public void ATimersCallbackMayInsertTheNextTimerWithoutStoppingTheOthers()
+    {
+        int calls = 0;
+        TimeTrigger.Instance.InsertTimer(new Timer(0.25f, () => TimeTrigger.Instance.InsertTimer(new Timer(0.25f, () => calls++))));
+        TimeTrigger.Instance.InsertTimer(new Timer(0.25f, () => calls++));
+        Frames(3, 0.1f);
+        Assert.Equal(1, calls);
+        Frames(3, 0.1f);
+        Assert.Equal(2, calls);
+    }
 }
