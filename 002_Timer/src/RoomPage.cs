@@ -162,6 +162,14 @@ public class RoomPage : MonoBehaviour
 		Localization.onLocalize += OnLocalize;
 	}
 
+	private void OnDestroy()
+	{
+		WebSocketClient.instance.onMatchingInfo -= ShowMatchingInfo;
+		WebSocketClient.instance.onMatchingLeave -= OnMatchingLeave;
+		WebSocketClient.instance.onRoomChat -= OnRoomChat;
+		Localization.onLocalize -= OnLocalize;
+	}
+
 	/// <summary>
 	/// Raises the localize event.
 	/// </summary>
@@ -401,15 +409,17 @@ public class RoomPage : MonoBehaviour
 				// updates do not stack countdowns.
 				CoroutinueGame();
 			}
-			// The server dropped back to PREPARE while the countdown was running, so the start is
+			// The server dropped back to PREPARE during or after the countdown, so the start is
 			// cancelled and the leave button comes back.
-			if(roomFadingCoroutine != null && Singleton<MatchingData>.Instance.state == MatchingData.PREPARE){
-				StopCoroutine(roomFadingCoroutine);
+			if(isRoomFading && Singleton<MatchingData>.Instance.state == MatchingData.PREPARE){
+				if(roomFadingCoroutine != null)
+					StopCoroutine(roomFadingCoroutine);
 				leave_btn.isEnabled = true;
 				roomFadingCoroutine = null;
+				isRoomFading = false;
 				textChat.MsgOutput (Localization.Get ("game-cancel-start"));
 				SoundManager.PlaySFX("Sounds/sfx/timer");
-				SetStartBtn ();
+				ShowMatchingInfo ();
 			}
 		}
 	}
@@ -614,6 +624,7 @@ public class RoomPage : MonoBehaviour
 	public void CoroutinueGame()
 	{
 		if(roomFadingCoroutine == null){
+			isRoomFading = true;
 			roomFadingCoroutine = StartCoroutine(FadeStart());
 		}
 	}
@@ -652,6 +663,8 @@ public class RoomPage : MonoBehaviour
 					// The start button is re-enabled only when the START request fails.
 					if(!s){
 						start_btn.isEnabled = true;
+						leave_btn.isEnabled = true;
+						isRoomFading = false;
 					}
 
 					return false;
