@@ -262,7 +262,7 @@ public class PlayerData : Singleton<PlayerData>
   }
 
   public bool HasCheckinTask() {
-    ActivityInfo ai = Grid.GetActivityByType(14);
+    ActivityInfo ai = Grid.GetActivityByType(ActivityType.CHECK_IN_TASK);
     if (!Singleton<PlayerData>.Instance.activity.ContainsKey(ai.id)) return true;
     CheckInTaskConfig[] confs = Grid.GetAllCheckInTask();
     Dictionary<string, object> data = DataParser.ToObject<Dictionary<string, object>>(Singleton<PlayerData>.Instance.activity[ai.id]);

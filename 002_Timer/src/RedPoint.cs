@@ -53,7 +53,7 @@ public class RedPoint : MonoBehaviour
                 return PlayerData.CanCheckIn;
             case PointType.LobbyActivity:
                 return (Grid.GetActivityByType(15) != null && player.HasLevelTask())
-                    || (Grid.GetActivityByType(14) != null && player.HasCheckinTask());
+                    || (Grid.GetActivityByType(ActivityType.CHECK_IN_TASK) != null && player.HasCheckinTask());
             case PointType.LobbyTask:
                 // Nothing is known before the first player data arrives.
                 if (player.dailyTask == null || player.dailyTask.data == null)
