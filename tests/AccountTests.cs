@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The accounts (issue 10) through the scene that Player builds, against the stand-in server: the
+/// The accounts through the scene that Player builds, against the stand-in server: the
 /// guest start, registering by email or phone, logging in and out, the login lockout, resetting a
 /// password, binding and modifying the account, the safety code and the server choice.
 /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 
 /// <summary>
 /// Activities, check-in, tasks, achievements, free bonus and share, events and the online
-/// tutorials (issue 16), through the scene that Player builds, against the stand-in server.
+/// tutorials, through the scene that Player builds, against the stand-in server.
 /// </summary>
 public class ActivityTests : SceneTest, IDisposable
 {

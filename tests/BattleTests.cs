@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The battle engine and offline play (issue 9) through the scene that Player builds: a single game
+/// The battle engine and offline play through the scene that Player builds: a single game
 /// against the AI, the tutorial battles, the in-game settings popup, the speed-hack detector, an
 /// embattle level and a replayed record; then the rules they rest on. Long battles run frames of a
 /// large dt in a bounded loop.

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The core (issue 6): config tables and Grid's lookups, a server update reaching the data models
+/// The core: config tables and Grid's lookups, a server update reaching the data models
 /// through DataCenter, Grid's rules, the conversions, MyUIInput and UIToggleGroup.
 /// </summary>
 public class CoreDataTests : SceneTest, IDisposable

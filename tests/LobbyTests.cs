@@ -135,7 +135,7 @@ public abstract class OnlineTest : SceneTest, IDisposable
 }
 
 /// <summary>
-/// The lobby (issue 11): its resources, chests, player board, activity bar and buttons; a chest
+/// The lobby: its resources, chests, player board, activity bar and buttons; a chest
 /// unlocks over its time and opens then, or at once for crystals, and its reward reaches the
 /// resources.
 /// </summary>

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The matches (issue 11): the quick match between two players or with AI seats, its battle
+/// The matches: the quick match between two players or with AI seats, its battle
 /// relayed by the room and its result page; private rooms; challenges; embattle level rewards.
 /// The other player is a second device on the game socket.
 /// </summary>

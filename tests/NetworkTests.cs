@@ -11,7 +11,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The network (issue 7): SocketMsg's framing, the boot through the launcher (CloudNet's STATUS),
+/// The network: SocketMsg's framing, the boot through the launcher (CloudNet's STATUS),
 /// an account login through CloudNet, and a game socket session through WebSocketClient against
 /// the stand-in server, with their error paths.
 /// </summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 15 through the scene that Player builds and the stand-in server: the status page (the
+/// The profile and the leaderboards through the scene that Player builds and the stand-in server: the status page (the
 /// player's and another's), titles, arena tiers and their chests, the leaderboards and the season,
 /// watching a live battle and following its player, the battle records, shared and played back.
 /// Other players are bare socket devices.

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The shop, purchases, charge and package (issue 12) through the scene that Player builds, against
+/// The shop, purchases, charge and package through the scene that Player builds, against
 /// the stand-in server: a new player named, then its starting items (a coupon, two gold bags, a red
 /// packet, a chest crasher, three chat paints, two chest keys, a sword) spent as a user would.
 /// </summary>

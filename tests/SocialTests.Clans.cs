@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Clans of many members (issue 22): joining, the clan's team battle, chips donated to an ask,
+/// Clans of many members: joining, the clan's team battle, chips donated to an ask,
 /// the clan's messages and red packets; Annie is the scene's player, the others Bots.
 /// </summary>
 public partial class SocialTests

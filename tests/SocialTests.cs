@@ -11,7 +11,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Friends, notices, clans, the guild war and mentors (issue 14) through the scene that Player
+/// Friends, notices, clans, the guild war and mentors through the scene that Player
 /// builds, against the stand-in server: the scene's player is one person; another is a Bot, a
 /// second client on the game socket.
 /// </summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The title screen (issue 8) through the scene that Player builds: offline, with the stand-in
+/// The title screen through the scene that Player builds: offline, with the stand-in
 /// server (login, chosen server, start), the settings popup, the startup notices, the real-name
 /// dialog, the forced upgrade and the hidden debug menu.
 /// </summary>

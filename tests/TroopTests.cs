@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Troops and heroes (issue 13) through the scene that Player builds, against the stand-in server:
+/// Troops and heroes through the scene that Player builds, against the stand-in server:
 /// the troop page's deck and formations, troop and hero info, hero level and skill, a hero trial,
 /// equipment, glyphs and halos, each run as a user would, then the rules the server keeps.
 /// </summary>

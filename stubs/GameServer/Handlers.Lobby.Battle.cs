@@ -5,7 +5,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// In a battle (issue 24): the troop skills (troopconfig skill2: switch_cd, trigger) relayed in
+/// In a battle: the troop skills (troopconfig skill2: switch_cd, trigger) relayed in
 /// the room's frames; a player rejoining the battle it still plays in (playingRoom, JOIN_ROOM);
 /// the master's role handed on (CHANGE_MASTER, or its player gone); and the stake of a private
 /// room (--private-bet N: gameconfig private_bet_list's Nth), taken at the start and paid to the

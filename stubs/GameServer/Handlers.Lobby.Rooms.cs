@@ -44,10 +44,10 @@ class Room
     public readonly List<uint> born = new List<uint>(), dead = new List<uint>();
     public readonly JArray chats = new JArray(), skills = new JArray();
     public readonly JObject like = new JObject();
-    // Issue 15: the frames relayed (for the battle's record), and who watches it live.
+    // The frames relayed (for the battle's record), and who watches it live.
     public readonly JArray frames = new JArray();
     public readonly List<Player> watchers = new List<Player>();
-    // Issue 24: what the next frames carry besides the troops (Handlers.NextFrame), and the stakes paid.
+    // What the next frames carry besides the troops (Handlers.NextFrame), and the stakes paid.
     public readonly List<JProperty> next = new List<JProperty>();
     public int pot;
 
