@@ -4,7 +4,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// The config tables sent at login as MsgData.configData: each file of 002_Timer/Resources/config
+/// The config tables sent at login as MsgData.configData: each file of Resources/config
 /// (copied beside the server) under its name without extension, with its text.
 /// </summary>
 static class Config
