@@ -238,6 +238,8 @@ public class DamageChecker : IPoolable
             // Without repeat, a troop in damagedList is skipped, so it is hit once per attack.
             if (damageRepeated == false && damagedList.Contains(troop))
                 continue;
+            if (!IncludeHero && EnetityInfo.IsHero(troop.troopId))
+                continue;
             if (Check(agent, troop))
             {
                 if(tType == TargetType.SpecifiedAndRange)

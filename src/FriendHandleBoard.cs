@@ -52,6 +52,11 @@ public class FriendHandleBoard : MonoBehaviour {
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.MENTOR_ALLOW, OnMentorAccept);
     }
 
+    void OnDestroy() {
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.MENTOR_ACCEPT, OnMentorAccept);
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.MENTOR_ALLOW, OnMentorAccept);
+    }
+
     /// <summary>
     /// Must be called with an id present in friendsInfo; the name lookup throws otherwise.
     /// </summary>

@@ -119,12 +119,12 @@ public class HeroSkillProperty : Singleton<HeroSkillProperty>
     }
 
     /// <summary>
-    /// A non-negative first target names a troop in the description; otherwise only the parameter
-    /// is passed to the format.
+    /// A negative first target is all troops and a positive one names a troop in the description;
+    /// with none (0) only the parameter is passed to the format.
     /// </summary>
     public string GetDescription(SkillInfo info, string colorCode = "")
     {
-        bool isTargetAll = info.targetList[0] >= 0;
+        bool isTargetAll = info.targetList[0] != 0;
         string strDesc;
         // Types 111 and 112 store fractions, so a first parameter of 0.15 is shown as "15%". All
         // other types print the raw value.

@@ -123,21 +123,21 @@ public class ItemInfoPopup : MonoBehaviour
 		root.transform.position = pos;
 		// World position converted to local before it is compared with the thresholds.
 		pos = root.transform.localPosition;
-		// Points left of 0.2 × width get a right pivot, and points above 0.3 × height a bottom
-		// pivot, the two combining into a corner pivot.
+		// Points left of 0.2 × width get a left pivot, so the popup opens rightwards, and points
+		// above 0.3 × height a top pivot, so it opens downwards; the two combine into a corner pivot.
 		if (pos.x < (0.2f * screenWidth)) 
-		{
-			root.pivot = UIWidget.Pivot.Right;
-		}
-		else 
 		{
 			root.pivot = UIWidget.Pivot.Left;
 		}
+		else 
+		{
+			root.pivot = UIWidget.Pivot.Right;
+		}
 		if (pos.y > (0.3f * screenHeight)) {
-			root.pivot = root.pivot == UIWidget.Pivot.Right ? UIWidget.Pivot.BottomRight : UIWidget.Pivot.BottomLeft;
+			root.pivot = root.pivot == UIWidget.Pivot.Right ? UIWidget.Pivot.TopRight : UIWidget.Pivot.TopLeft;
 		}
 		else {
-			root.pivot = root.pivot == UIWidget.Pivot.Right ? UIWidget.Pivot.TopRight : UIWidget.Pivot.TopLeft;
+			root.pivot = root.pivot == UIWidget.Pivot.Right ? UIWidget.Pivot.BottomRight : UIWidget.Pivot.BottomLeft;
 		}
 	}
 }

@@ -902,7 +902,7 @@ public class MyUtils
 			string antiStr = targetString.Replace("anti", string.Empty);
 			// A target such as "anti3" yields 3; any non-numeric remainder throws.
 			int anti = System.Int32.Parse(antiStr);
-			target = Localization.Format("skill_target_anti_type", Localization.Get(string.Format("anti-type", anti)));
+			target = Localization.Format("skill_target_anti_type", Localization.Get(string.Format("anti-type-{0}", anti)));
 		}
 		else 
 			target = "  ";

@@ -32,6 +32,13 @@ public class TerrainMgr : MonoBehaviour
         Singleton<NotificationCenter>.Instance.AddListener(NotificationID.TERRAIN_CHANGE_VISIBLE, OnNotifyChangeVisible);
     }
 
+    void OnDestroy()
+    {
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.TERRAIN_LOAD, OnNotifyLoadTerrain);
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.TERRAIN_UNLOAD, OnNotifyUnloadTerrain);
+        Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.TERRAIN_CHANGE_VISIBLE, OnNotifyChangeVisible);
+    }
+
     private void OnNotifyLoadTerrain(Notification no)
     {
         int terrainID = (int)no.GetInfo(0);

@@ -59,7 +59,7 @@ public class TutorialGuide : ITutorial
 			Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.ENLIST);
 			break;
 		case Step.START_CHOOSE_2V2:
-			Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.SELECT_FREE_MATCH);
+			Singleton<NotificationCenter>.Instance.RemoveListener(NotificationID.SELECT_MATCH_2V2);
 			break;
 		}
 
@@ -109,7 +109,7 @@ public class TutorialGuide : ITutorial
             Vector3 pos2 = GameCamera.instance.GetUIPosition(bw.moduleBattle.btn2v2.transform.position, new Vector3(0,0,0));
             TutorialCanvas.DoCommand(TutorialCanvas.TCommand.SHOW_HINT, pos2);
 			TutorialCanvas.DoCommand(TutorialCanvas.TCommand.SHOW_HAND, pos2, 0.7f);
-            Singleton<NotificationCenter>.Instance.AddListener(NotificationID.SELECT_FREE_MATCH, OnClickMatch2v2);
+            Singleton<NotificationCenter>.Instance.AddListener(NotificationID.SELECT_MATCH_2V2, OnClickMatch2v2);
             break;
 		case Step.END:
 			OnEnd();

@@ -363,6 +363,21 @@ public class ActivityTests : SceneTest, IDisposable
     }
 
     [Fact]
+    public void TheGuideMovesToThe2v2ChoiceAndEndsWhenItIsChosen()
+    {
+        // Past the newcomer battles the match button opens the choice; player 1's lobby popups are banned.
+        PlayerPrefs.SetString("1_ban_mess_popup", DateTime.MaxValue.Ticks.ToString());
+        Lobby("--player", "{\"win\":3}");
+        Until(() => TutorialID == TutorialGuide.TUTORIALID && Shown("TutorialCanvas/hand") != null);
+        Click("free_btn");
+        Until(() => Shown("BattleAndReadyWin/moduleBattle/btn2v2") != null);
+        Assert.NotNull(Shown("TutorialCanvas/hand"));
+        Click("BattleAndReadyWin/moduleBattle/btn2v2");
+        Assert.Equal(-1, TutorialID);
+        Assert.Null(Shown("TutorialCanvas/hand"));
+    }
+
+    [Fact]
     public void TheNewbieForceTutorialLeadsGroupAToA2v2MatchUntilTheRoomIsJoined()
     {
         server = ServerProcess.Start(Port, "--ai-wait", "1");

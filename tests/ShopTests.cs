@@ -193,8 +193,11 @@ public class ShopTests : SceneTest, IDisposable
         Named();
         Assert.Equal("btn_busy", Shown("ResourceBar/crystal_btn").GetComponent<UIButton>().normalSprite);
         Click("shop_btn");
+        // The charge tab at the screen's top left (1280x720 UI units): the info opens rightwards and downwards.
+        Shown("tab_charge").transform.position = new Vector3(-560, 300, 0);
         Click("tab_charge");
         Assert.Equal("purchase-info-title", Text("ItemInfoWin/root/lbl_name"));
+        Assert.Equal(UIWidget.Pivot.TopLeft, Shown("ItemInfoWin/root").GetComponent<UIWidget>().pivot);
         Assert.Null(Shown("ShopWin/tab_views/charge"));
         Assert.NotNull(Shown("ShopWin/tab_views/shop"));
 

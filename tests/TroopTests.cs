@@ -131,6 +131,8 @@ public class TroopTests : SceneTest, IDisposable
 
         Click("spr_buffDetail");
         Assert.Equal("skill_target_hero", Text("buffView/scrollview/tempTitle"));
+        // Lisa's skill 101 targets all troops (-1).
+        Assert.Contains("skill_des_101 [10C0EE]all_troops[-] 20", Text("buffView/scrollview/tempContent"));
         Assert.Equal("glyphs", Text("buffView/scrollview/tempTitle(Clone)"));
     }
 
